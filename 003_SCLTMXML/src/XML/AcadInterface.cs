@@ -7,6 +7,7 @@ using braraVia.ScLTM.XML;
 using System.IO;
 using System.Collections.Generic;
 using braraVia.Properties;
+using Version = braraVia.Properties.Version;
 
 namespace braraVia.ScLTM
 {

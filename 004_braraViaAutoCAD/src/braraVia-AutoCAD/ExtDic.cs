@@ -214,7 +214,7 @@ namespace braraVia.AutoCAD
         else if (odata.GetType() == typeof(int))
           oRes.Add(new TypedValue((int)DxfCode.Int32, odata));
         else if (odata.GetType() == typeof(double))
-          oRes.Add(new TypedValue((int)DxfCode.Double, odata));
+          oRes.Add(new TypedValue((int)DxfCode.Real, odata));
         else if (odata.GetType() == typeof(string))
           oRes.Add(new TypedValue((int)DxfCode.Text, odata));
         else if (odata.GetType() == typeof(Autodesk.AutoCAD.Geometry.Point3d))
