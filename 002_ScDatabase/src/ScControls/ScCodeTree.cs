@@ -3,7 +3,6 @@ using System.Collections.Generic;
 using System.ComponentModel;
 using System.Windows.Forms;
 using System.Drawing;
-using braraVia.Core;
 using braraVia.StadtCAD;
 using braraVia.Properties;
 

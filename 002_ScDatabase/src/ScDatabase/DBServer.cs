@@ -6,7 +6,6 @@ using System.Runtime.InteropServices;
 using braraVia.Common;
 using braraVia.Forms;
 using braraVia.Properties;
-using braraVia.Constants;
 
 namespace braraVia.StadtCAD
 {
@@ -21,7 +20,7 @@ namespace braraVia.StadtCAD
         //------------------------------------------------------------------------------
         private static string _DBServer = Properties.Version.Name + ".DBServer.Application." + Properties.Version.MainRelease;
         private static Type
-            ScInstanceType = Type.GetTypeFromProgID(_DBServer);
+            ScInstanceType = OS.GetTypeFromProgID(_DBServer);
         //------------------------------------------------------------------------------
         // Instance of the dbase object
         //------------------------------------------------------------------------------
@@ -167,7 +166,8 @@ namespace braraVia.StadtCAD
             {
                 try
                 {
-                    Marshal.ReleaseComObject(ComObject);
+                    if (Marshal.IsComObject(ComObject))
+                        Marshal.ReleaseComObject(ComObject);
                 }
                 finally
                 {

@@ -4,8 +4,6 @@ using System.Linq;
 using System.IO;
 using System.Windows.Forms;
 using braraVia.Common;
-using braraVia.Exceptions;
-using braraVia.Constants;
 using braraVia.Forms;
 
 namespace braraVia.StadtCAD

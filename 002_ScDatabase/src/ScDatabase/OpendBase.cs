@@ -2,7 +2,6 @@ using System;
 using System.Data;
 using System.Data.Odbc;
 using braraVia.Common;
-using braraVia.Constants;
 using braraVia.StadtCAD;
 
 namespace braraVia.ADO

@@ -1,4 +1,3 @@
-using braraVia.Core;
 using braraVia.StadtCAD;
 using braraVia.Properties;
 using System;

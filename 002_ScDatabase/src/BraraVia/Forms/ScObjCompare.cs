@@ -4,7 +4,6 @@ using System.Collections.Generic;
 using System.Windows.Forms;
 using braraVia.Controls;
 using braraVia.Common;
-using braraVia.Main;
 using braraVia.Properties;
 using braraVia.StadtCAD;
 

@@ -3,10 +3,7 @@ using System.IO;
 using System.Collections.Generic;
 using braraVia.Common;
 using braraVia.StadtCAD;
-using braraVia.StadtCAD.StadtAbeit.Planzeichenkatalog;
 using Convert = braraVia.Common.Convert; // !!! ohne diese Zeile wird die Methode ToString nicht gefunden
-using braraVia.StadtCAD.VectWork;
-using braraVia.StadtCAD.Database.Settings;
 
 namespace braraVia.StadtCAD
 {
@@ -364,7 +361,7 @@ namespace braraVia.StadtCAD
 		/// <param name="CodeID">Code des Datensatzes (Index).</param>
 		/// <param name="Fields">Array von Feldnamen die zu bestimmen sind</param>
 		/// <returns>Eine <see cref="!:DataRecord"/> den Werten</returns>
-		public static DataRecord FieldsGet(string ProfID, string CodeID, string[] Fields)
+		public static DataRecord FieldsGet(string ProfID, string CodeID, params string[] Fields)
 		{
             DataRecord lstRes = null;
             if (ProfID == null) ProfID = ObjectProfiles.ActiveProfileID;

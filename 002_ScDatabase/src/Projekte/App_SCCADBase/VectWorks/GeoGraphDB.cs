@@ -1,11 +1,7 @@
 using System;
 using braraVia.Common;
 using braraVia.Forms;
-using braraVia.Graphic;
 using braraVia.StadtCAD;
-using braraVia.StadtCAD.StadtAbeit.Planzeichenkatalog;
-using braraVia.StadtCAD.VectWork;
-using braraVia.StadtCAD.Database.Settings;
 using Convert = braraVia.Common.Convert; // !!! ohne diese Zeile wird die Methode ToString nicht gefunden
 
 namespace braraVia.StadtCAD

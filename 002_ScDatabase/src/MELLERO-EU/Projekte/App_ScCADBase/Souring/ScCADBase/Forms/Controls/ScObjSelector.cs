@@ -1,9 +1,7 @@
 using System;
 using System.Windows.Forms;
 using braraVia.Common;
-using braraVia.Extensions;
 using braraVia.StadtCAD;
-using braraVia.StadtCAD.VectWork;
 using Convert = braraVia.Common.Convert; // !!! ohne diese Zeile wird die Methode ToString nicht gefunden
 
 namespace braraVia.Controls
