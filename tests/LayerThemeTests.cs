@@ -1,5 +1,6 @@
 using System.IO;
 using System.Linq;
+using System.Text.RegularExpressions;
 using Autodesk.AutoCAD.DatabaseServices;
 using braraVia.AutoCAD;
 using braraVia.ScLTM;
@@ -72,7 +73,7 @@ namespace StadtCAD.Tests
             Assert.Equal("Verkehrsflächen", theme.Groups.Items[0].Items.GetFirstOfGC(1).Value);
             // a template keeps no layers, states or xrefs of the drawing
             Assert.DoesNotContain(theme.Groups.Items[1].Items, p => p.Type == "layer");
-            Assert.Equal(File.ReadAllText(h.PathOf("a.xml")).Replace("b.xml", ""), File.ReadAllText(h.PathOf("b.xml")).Replace("b.xml", ""), ignoreLineEndingDifferences: true);
+            Assert.Equal(Regex.Replace(File.ReadAllText(h.PathOf("a.xml")), "created=\"[^\"]*\"", ""), Regex.Replace(File.ReadAllText(h.PathOf("b.xml")), "created=\"[^\"]*\"", ""));
         }
 
         [Fact]

@@ -499,7 +499,7 @@ namespace braraVia.StadtCAD
 		public static DataRecord GetTemplate()
 		{
             DataRecord lstRes = new DataRecord();
-            string sStructPath = ScProduct.ScProductDb + "structure.dbf";
+            string sStructPath = ScProduct.ScProductDb + "STRUCTURE.DBF";
             if (File.Exists(sStructPath))
             {
                 object oDb = null;

@@ -37,6 +37,15 @@ namespace braraVia.StadtCAD
 		/// Punktobjekt
 		/// </summary>
         Point = 16,
+		/// <summary>
+		/// Andere Namen derselben Typen in anderen Teilen
+		/// </summary>
+        Undefined = None,
+        Area = Polygon,
+        Symbol = Polygon,
+        Line = Polyline,
+        ErrorFixSymbol = Block,
+        Any = Polygon | Polyline | Block | Point,
 	}
 	#endregion
 
@@ -50,6 +59,11 @@ namespace braraVia.StadtCAD
 		/// Sachdaten sind korrekt
 		/// </summary>
 		CorrectData = 0x00,
+		/// <summary>
+		/// Andere Namen für korrekte Sachdaten in anderen Teilen
+		/// </summary>
+		OK = CorrectData,
+		None = CorrectData,
 		/// <summary>
 		/// Kein Code ist zugeordnet
 		/// </summary>

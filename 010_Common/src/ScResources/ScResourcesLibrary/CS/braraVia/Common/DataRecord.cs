@@ -7,6 +7,11 @@ namespace braraVia.Common
     /// <summary>Ein Datensatz: Feldname und Wert</summary>
     public class DataRecord : SortedList<string, object>
     {
+        /// <summary>Kennung des Datensatzes, z. B. des Objekts, aus dem er stammt</summary>
+        public long Id { get; set; }
+
+        /// <summary>Tabelle, in die der Datensatz gehört</summary>
+        public string Table { get; set; }
     }
 
     /// <summary>Datensätze, z. B. eines Datenlesers</summary>
