@@ -98,14 +98,46 @@ namespace AcadHost
                 case "entlast":
                     BlockTableRecord ms = (BlockTableRecord)db.CurrentSpaceId.GetObject(OpenMode.ForRead);
                     return ms.Cast<ObjectId>().Select(x => (object)x).LastOrDefault();
-                case "ssget":
-                    return SelectionHook == null ? throw new NotSupportedException("ssget") : SelectionHook(args.Select(Eval).ToArray());
+                case "ssget": return SsGet(args.Select(Eval).ToList());
             }
             throw new ArgumentException("Funktion " + fn + " gibt es hier nicht");
         }
 
-        /// <summary>(ssget "X" ['filter]): set by the stand-in's selection, where it has one.</summary>
-        public static Func<object[], object> SelectionHook;
+        /// <summary>(ssget "X" ['filter]): the selection set of all entities passing the filter, nil where there is none.</summary>
+        static object SsGet(List<object> args)
+        {
+            string mode = args.Count > 0 ? args[0] as string : null;
+            if (mode == null || !mode.TrimStart('_').Equals("X", StringComparison.OrdinalIgnoreCase))
+                throw new NotSupportedException("ssget gibt es hier nur mit \"X\"");
+            Editor ed = Application.DocumentManager.MdiActiveDocument.Editor;
+            List filter = args.Count > 1 ? args[1] as List : null;
+            PromptSelectionResult res = filter == null ? ed.SelectAll() : ed.SelectAll(new SelectionFilter(filter.Items.SelectMany(FilterGroups).ToArray()));
+            return res.Status == PromptStatus.OK ? res.Value : null;
+        }
+
+        // one filter group: (code . value), (code x y [z]) for a point, (-3 ("APP") ...) for applications of the xdata
+        static IEnumerable<TypedValue> FilterGroups(object item)
+        {
+            List l = item as List;
+            if (l == null || l.Items.Count == 0 || !(l.Items[0] is int)) throw new ArgumentException("ssget: ungültiger Filter");
+            int code = (int)l.Items[0];
+            if (code == -3)
+            {
+                yield return new TypedValue(-3);
+                foreach (List app in l.Items.Skip(1).OfType<List>()) yield return new TypedValue(1001, app.Items[0]);
+            }
+            else if (l.Dotted) yield return new TypedValue(code, FilterValue(code, l.Tail));
+            else if (l.Items.Count >= 3) yield return new TypedValue(code, new Point3d(D(l.Items[1]), D(l.Items[2]), l.Items.Count > 3 ? D(l.Items[3]) : 0));
+            else throw new ArgumentException("ssget: ungültiger Filter");
+        }
+        // a number typed as AutoCAD types the group: 16-bit for 60-79, 170-179, 270-289, 370-389, 400-409, 1060-1070, reals for 10-59 and 1010-1059
+        static object FilterValue(int code, object v)
+        {
+            if (!(v is int) && !(v is double)) return v;
+            bool real = code >= 10 && code <= 59 || code >= 110 && code <= 149 || code >= 210 && code <= 239 || code >= 1010 && code <= 1059;
+            bool small = code >= 60 && code <= 79 || code >= 170 && code <= 179 || code >= 270 && code <= 289 || code >= 370 && code <= 389 || code >= 400 && code <= 409 || code >= 1060 && code <= 1070;
+            return real ? D(v) : small ? (object)(short)Convert.ToInt32(v) : v is int ? v : D(v);
+        }
 
         static object Quoted(object datum)
         {

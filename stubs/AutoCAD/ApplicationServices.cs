@@ -7,6 +7,7 @@ using System.IO;
 using System.Linq;
 using Autodesk.AutoCAD.DatabaseServices;
 using Autodesk.AutoCAD.EditorInput;
+using Autodesk.AutoCAD.Geometry;
 
 namespace Autodesk.AutoCAD.ApplicationServices
 {
@@ -16,6 +17,8 @@ namespace Autodesk.AutoCAD.ApplicationServices
         {
             { "ACADVER", "24.1s (LMS Tech)" }, { "CMDECHO", (short)1 }, { "FILEDIA", (short)1 }, { "PRODUCT", "AutoCAD" },
             { "PROGRAM", "acad" }, { "LOCALE", "DEU" }, { "SYSCODEPAGE", "ANSI_1252" }, { "CMDACTIVE", (short)0 }, { "LISPSYS", (short)1 },
+            { "OSMODE", (short)4133 }, { "CVPORT", (short)2 }, { "TILEMODE", (short)1 }, { "CTAB", "Model" }, { "ORTHOMODE", (short)0 },
+            { "PICKBOX", (short)3 }, { "PLINEWID", 0.0 }, { "ELEVATION", 0.0 }, { "PLINETYPE", (short)2 },
         };
         public static DocumentCollection DocumentManager { get; } = new DocumentCollection();
 
@@ -40,6 +43,13 @@ namespace Autodesk.AutoCAD.ApplicationServices
                     return dir.EndsWith(Path.DirectorySeparatorChar.ToString()) ? dir : dir + Path.DirectorySeparatorChar;
                 case "DWGTITLED": return (short)(doc != null && doc.IsNamedDrawing ? 1 : 0);
                 case "CLAYER": return doc?.Database.Clayer.Object is LayerTableRecord l ? l.Name : "0";
+                // the view of the active document (Editor.GetCurrentView)
+                case "VIEWSIZE": return doc == null ? 9.0 : doc.Editor.ViewSize;
+                case "VIEWCTR": return doc == null ? new Point3d(6.2, 4.5, 0) : new Point3d(doc.Editor.ViewCenter.X, doc.Editor.ViewCenter.Y, 0);
+                case "SCREENSIZE": return Editor.ScreenSize;
+                case "LASTPOINT": return doc == null ? Point3d.Origin : doc.Editor.LastPoint;
+                case "EXTMIN": return doc == null ? Point3d.Origin : doc.Database.Extmin;
+                case "EXTMAX": return doc == null ? Point3d.Origin : doc.Database.Extmax;
             }
             object v;
             if (_sysvars.TryGetValue(name, out v)) return v;

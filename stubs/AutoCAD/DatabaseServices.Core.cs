@@ -44,6 +44,7 @@ namespace Autodesk.AutoCAD.DatabaseServices
             }
         }
         public RXClass ObjectClass { get { DBObject o = Object; return o == null ? null : o.GetRXClass(); } }
+        public IntPtr OldIdPtr => IsNull ? IntPtr.Zero : new IntPtr(_handle);
         public DBObject GetObject(OpenMode mode) { return GetObject(mode, false); }
         public DBObject GetObject(OpenMode mode, bool openErased)
         {
@@ -131,10 +132,29 @@ namespace Autodesk.AutoCAD.DatabaseServices
         ExtendedDataWorldXCoordinate = 1011, ExtendedDataWorldXDisp = 1012, ExtendedDataWorldXDir = 1013,
         ExtendedDataYCoordinate = 1020, ExtendedDataZCoordinate = 1030, ExtendedDataReal = 1040, ExtendedDataDist = 1041,
         ExtendedDataScale = 1042, ExtendedDataInteger16 = 1070, ExtendedDataInteger32 = 1071, Comment = 999, Int64 = 160,
-        Bool = 290, ExtendedDataWorldYCoordinate = 1021, ExtendedDataWorldZCoordinate = 1031
+        Bool = 290, ExtendedDataWorldYCoordinate = 1021, ExtendedDataWorldZCoordinate = 1031, LayoutName = 410, PolylineFlag = 70,
+        Elevation = 38, Thickness = 39
     }
 
-    public abstract class DBObject : DisposableWrapper
+    public class DBObjectCollection : DisposableWrapper, IEnumerable<DBObject>
+    {
+        readonly List<DBObject> _l = new List<DBObject>();
+        public DBObjectCollection() { }
+        public int Count => _l.Count;
+        public DBObject this[int i] { get { return _l[i]; } set { _l[i] = value; } }
+        public int Add(DBObject o) { _l.Add(o); return _l.Count - 1; }
+        public void Insert(int i, DBObject o) { _l.Insert(i, o); }
+        public bool Contains(DBObject o) { return _l.Contains(o); }
+        public int IndexOf(DBObject o) { return _l.IndexOf(o); }
+        public void Remove(DBObject o) { _l.Remove(o); }
+        public void RemoveAt(int i) { _l.RemoveAt(i); }
+        public void Clear() { _l.Clear(); }
+        public void CopyTo(DBObject[] a, int i) { _l.CopyTo(a, i); }
+        public IEnumerator<DBObject> GetEnumerator() { return _l.GetEnumerator(); }
+        IEnumerator IEnumerable.GetEnumerator() { return GetEnumerator(); }
+    }
+
+    public abstract class DBObject : GraphicsInterface.Drawable
     {
         internal Database _db;
         internal long _handle;
@@ -176,12 +196,18 @@ namespace Autodesk.AutoCAD.DatabaseServices
             get { return _xdata == null || !_xdata.Any() ? null : new ResultBuffer(_xdata.AsArray()); }
             set
             {
-                // AutoCAD replaces the xdata of each application named in value, and keeps the others
+                // AutoCAD replaces the xdata of each application named in value, and keeps the others;
+                // xdata begins with an application name (1001) and holds only the groups 1000 to 1071
+                TypedValue[] arr = value == null ? new TypedValue[0] : value.AsArray();
+                if (arr.Length > 0 && arr[0].TypeCode != 1001 || arr.Any(tv => tv.TypeCode < 1000 || tv.TypeCode > 1071))
+                    throw new Runtime.Exception(ErrorStatus.BadDxfSequence, "eBadDxfSequence");
+                // numbers are kept as the group's type, as AutoCAD returns them (1070 short, 1071 int, 1040-1042 double)
+                value = new ResultBuffer(arr.Select(tv => DxfTypes.Normalize(DxfTypes.Check(tv))).ToArray());
                 List<TypedValue> lst = _xdata == null ? new List<TypedValue>() : _xdata.ToList();
                 foreach (var app in XDataApps(value))
                 {
                     if (_db != null && !_db.HasRegApp(app.Key))
-                        throw new Runtime.Exception(ErrorStatus.InvalidInput, "RegApp " + app.Key + " fehlt");
+                        throw new Runtime.Exception(ErrorStatus.RegappIdNotFound, "eRegappIdNotFound: " + app.Key);
                     lst = XDataRemove(lst, app.Key);
                     if (app.Value.Count > 1) lst.AddRange(app.Value);
                 }
@@ -219,18 +245,54 @@ namespace Autodesk.AutoCAD.DatabaseServices
 
         internal abstract string DxfName { get; }
         internal abstract string ClassName { get; }
-        internal RXClass GetRXClass() { return RXClassOf(ClassName, DxfName); }
-        static readonly Dictionary<string, RXClass> _classes = new Dictionary<string, RXClass>();
-        internal static RXClass RXClassOf(string name, string dxf)
+        public RXClass GetRXClass() { return ClassOf(GetType()); }
+
+        // the runtime classes by AutoCAD's names, each with its parent
+        static readonly Dictionary<Type, RXClass> _classes = new Dictionary<Type, RXClass>();
+        static readonly Dictionary<Type, string[]> _abstract = new Dictionary<Type, string[]>
         {
-            RXClass c;
-            if (!_classes.TryGetValue(name, out c)) _classes[name] = c = new RXClass(name) { DxfName = dxf };
-            return c;
+            { typeof(DBObject), new[] { "AcDbObject", "" } }, { typeof(Entity), new[] { "AcDbEntity", "" } }, { typeof(Curve), new[] { "AcDbCurve", "" } },
+            { typeof(SymbolTable), new[] { "AcDbSymbolTable", "" } }, { typeof(SymbolTableRecord), new[] { "AcDbSymbolTableRecord", "" } },
+            { typeof(Vertex), new[] { "AcDbVertex", "" } }, { typeof(AbstractViewTableRecord), new[] { "AcDbAbstractViewTableRecord", "" } },
+        };
+        internal static RXClass ClassOf(Type t)
+        {
+            lock (_classes)
+            {
+                RXClass c;
+                if (_classes.TryGetValue(t, out c)) return c;
+                if (!typeof(DBObject).IsAssignableFrom(t)) return _classes[t] = new RXClass(t == typeof(RXObject) ? "AcRxObject" : t.Name);
+                string[] names;
+                if (!_abstract.TryGetValue(t, out names))
+                {
+                    DBObject o = (DBObject)Activator.CreateInstance(t, true);
+                    names = new[] { o.ClassName, o.DxfName };
+                }
+                c = _classes[t] = new RXClass(names[0]) { DxfName = names[1] };
+                c.MyParent = ClassOf(t == typeof(DBObject) ? typeof(RXObject) : t.BaseType);
+                return c;
+            }
         }
+
+        /// <summary>A copy outside the database, with the xdata, as AutoCAD's Clone gives it.</summary>
+        public override object Clone()
+        {
+            DBObject o = (DBObject)MemberwiseClone();
+            o._db = null; o._handle = 0; o._owner = 0; o._xdict = 0; o.IsErased = false; o.IsNewObject = false;
+            o._xdata = _xdata == null ? null : new ResultBuffer(_xdata.AsArray());
+            o.CloneFixup();
+            return o;
+        }
+        /// <summary>Deep-copies what a clone must not share.</summary>
+        internal virtual void CloneFixup() { }
+        /// <summary>Called when the object has been added to a database.</summary>
+        internal virtual void OnAdded() { }
         // DXF: the subclass data after the common part (handle, owner, extension dictionary)
         internal virtual void DxfOut(DxfWriter w) { }
         internal virtual void DxfIn(int code, string value, DxfReader r) { }
         internal virtual void DxfInEnd(DxfReader r) { }
+        // DXF: what follows the object and its xdata (a polyline's VERTEXes and SEQEND)
+        internal virtual void DxfOutFollowers(DxfWriter w) { }
     }
 
     public class DBDictionaryEntry

@@ -54,6 +54,7 @@ namespace Autodesk.AutoCAD.DatabaseServices
             obj._db = this; obj._handle = handle; obj._owner = owner; obj.IsNewObject = true;
             _objects[handle] = obj;
             _order.Add(obj);
+            obj.OnAdded();
             return obj;
         }
         internal bool HasRegApp(string name) { return ((RegAppTable)RegAppTableId.Object).Has(name); }
@@ -83,11 +84,114 @@ namespace Autodesk.AutoCAD.DatabaseServices
             Filename = fileName;
         }
 
+        /// <summary>Writes ASCII DXF: AC1009 as Release 12 (POLYLINE for LWPOLYLINE, no handles, no OBJECTS), else as Release 2000.</summary>
         public void DxfOut(string fileName, int precision, DwgVersion version)
         {
-            new DxfWriter(this, precision).Write(fileName);
+            new DxfWriter(this, precision) { R12 = version == DwgVersion.AC1009 }.Write(fileName);
         }
         public void DxfOut(string fileName, int precision, bool saveThumbnailImage) { DxfOut(fileName, precision, DwgVersion.Current); }
+
+        /// <summary>The extents of model space.</summary>
+        public Point3d Extmin => ModelExtents()?.MinPoint ?? new Point3d(1e20, 1e20, 1e20);
+        public Point3d Extmax => ModelExtents()?.MaxPoint ?? new Point3d(-1e20, -1e20, -1e20);
+        internal Extents3d? ModelExtents()
+        {
+            Extents3d? ext = null;
+            foreach (ObjectId id in (BlockTableRecord)((BlockTable)BlockTableId.Object)[BlockTableRecord.ModelSpace].Object)
+            {
+                Entity e = id.Object as Entity;
+                if (e == null || !e.HasExtents) continue;
+                Extents3d x = e.GeometricExtents;
+                if (ext == null) ext = x; else { Extents3d y = ext.Value; y.AddExtents(x); ext = y; }
+            }
+            return ext;
+        }
+
+        /// <summary>A new database with copies of the entities (and the layers, linetypes, applications and blocks they use) in
+        /// its model space, moved so that basePoint becomes the origin.</summary>
+        public Database Wblock(ObjectIdCollection outObjIds, Point3d basePoint)
+        {
+            Database db = new Database(true, true);
+            BlockTableRecord ms = (BlockTableRecord)((BlockTable)db.BlockTableId.Object)[BlockTableRecord.ModelSpace].Object;
+            foreach (ObjectId id in outObjIds)
+            {
+                if (!(id.Object is Entity e) || e.IsErased) continue;
+                Entity c = db.CopyIn(e);
+                ms.AppendEntity(c);
+                if (basePoint != Point3d.Origin) c.TransformBy(Matrix3d.Displacement(Point3d.Origin - basePoint));
+            }
+            return db;
+        }
+        /// <summary>A copy of the whole drawing: its tables and blocks, and the entities of model space.</summary>
+        public Database Wblock()
+        {
+            ObjectIdCollection ids = new ObjectIdCollection();
+            foreach (ObjectId id in (BlockTableRecord)CurrentSpaceId.Object) ids.Add(id);
+            Database db = Wblock(ids, Point3d.Origin);
+            foreach (ObjectId id in (LinetypeTable)LinetypeTableId.Object) db.CopyLinetype(((LinetypeTableRecord)id.Object).Name, this);
+            foreach (ObjectId id in (LayerTable)LayerTableId.Object) db.CopyLayer(((LayerTableRecord)id.Object).Name, this);
+            foreach (ObjectId id in (RegAppTable)RegAppTableId.Object) db.CopyRegApp(((RegAppTableRecord)id.Object).Name);
+            foreach (ObjectId id in (BlockTable)BlockTableId.Object) if (!((BlockTableRecord)id.Object).IsLayout) db.CopyBlock((BlockTableRecord)id.Object);
+            if (Clayer.Object is LayerTableRecord cl) db.Clayer = ((LayerTable)db.LayerTableId.Object)[cl.Name];
+            return db;
+        }
+        // a clone of an entity of another database, with what it refers to copied into this one
+        Entity CopyIn(Entity e)
+        {
+            Entity c = (Entity)e.Clone();
+            c.PaperSpace = false;
+            CopyLayer(e.Layer, e._db);
+            CopyLinetype(e.Linetype, e._db);
+            foreach (var app in XDataApps(e._xdata)) CopyRegApp(app.Key);
+            if (c is BlockReference br && e is BlockReference src && src.BlockTableRecord.Object is BlockTableRecord b) br._block = CopyBlock(b);
+            return c;
+        }
+        static IEnumerable<KeyValuePair<string, List<TypedValue>>> XDataApps(ResultBuffer rb) { return DBObject.XDataApps(rb); }
+        void CopyRegApp(string name)
+        {
+            RegAppTable t = (RegAppTable)RegAppTableId.Object;
+            if (!t.Has(name)) t.Add(new RegAppTableRecord { Name = name });
+        }
+        void CopyLinetype(string name, Database from)
+        {
+            LinetypeTable t = (LinetypeTable)LinetypeTableId.Object, ft = (LinetypeTable)from?.LinetypeTableId.Object;
+            if (t.Has(name) || ft == null || !ft.Has(name)) return;
+            LinetypeTableRecord r = (LinetypeTableRecord)ft[name].Object, n = new LinetypeTableRecord { Name = r.Name, AsciiDescription = r.AsciiDescription, PatternLength = r.PatternLength };
+            n._dashes.AddRange(r._dashes);
+            t.Add(n);
+        }
+        void CopyLayer(string name, Database from)
+        {
+            LayerTable t = (LayerTable)LayerTableId.Object, ft = (LayerTable)from?.LayerTableId.Object;
+            if (t.Has(name) || ft == null || !ft.Has(name)) return;
+            LayerTableRecord r = (LayerTableRecord)ft[name].Object;
+            string lt = r.LinetypeObjectId.Object is LinetypeTableRecord ltr ? ltr.Name : "Continuous";
+            CopyLinetype(lt, from);
+            t.Add(new LayerTableRecord
+            {
+                Name = r.Name, Color = r.Color, IsOff = r.IsOff, IsFrozen = r.IsFrozen, IsLocked = r.IsLocked, IsPlottable = r.IsPlottable,
+                Description = r.Description, LineWeight = r.LineWeight, LinetypeObjectId = ((LinetypeTable)LinetypeTableId.Object)[lt],
+            });
+        }
+        ObjectId CopyBlock(BlockTableRecord b)
+        {
+            BlockTable t = (BlockTable)BlockTableId.Object;
+            if (t.Has(b.Name)) return t[b.Name];
+            BlockTableRecord n = new BlockTableRecord { Name = b.Name, Origin = b.Origin, PathName = b.PathName, Comments = b.Comments, BlockFlags = b.BlockFlags };
+            ObjectId id = t.Add(n);
+            foreach (ObjectId e in b) n.AppendEntity(CopyIn((Entity)e.Object));
+            return id;
+        }
+    }
+
+    public static class SymbolUtilityServices
+    {
+        public static ObjectId GetLinetypeContinuousId(Database db) { return ((LinetypeTable)db.LinetypeTableId.Object)["Continuous"]; }
+        public static ObjectId GetLinetypeByLayerId(Database db) { return ((LinetypeTable)db.LinetypeTableId.Object)["ByLayer"]; }
+        public static ObjectId GetLinetypeByBlockId(Database db) { return ((LinetypeTable)db.LinetypeTableId.Object)["ByBlock"]; }
+        public static ObjectId GetLayerZeroId(Database db) { return ((LayerTable)db.LayerTableId.Object)["0"]; }
+        public static ObjectId GetBlockModelSpaceId(Database db) { return ((BlockTable)db.BlockTableId.Object)[BlockTableRecord.ModelSpace]; }
+        public static ObjectId GetBlockPaperSpaceId(Database db) { return ((BlockTable)db.BlockTableId.Object)[BlockTableRecord.PaperSpace]; }
     }
 
     public class HostApplicationServices

@@ -96,7 +96,14 @@ namespace Autodesk.AutoCAD.DatabaseServices
         internal override void DxfInEnd(DxfReader r) { r.Later(() => { var t = (LinetypeTable)_db.LinetypeTableId.Object; if (_ltype != null && t.Has(_ltype)) LinetypeObjectId = t[_ltype]; }); }
     }
 
-    public enum LineWeight { ByLineWeightDefault = -3, ByBlock = -2, ByLayer = -1, LineWeight000 = 0, LineWeight025 = 25, LineWeight050 = 50 }
+    public enum LineWeight
+    {
+        ByLineWeightDefault = -3, ByBlock = -2, ByLayer = -1, LineWeight000 = 0, LineWeight005 = 5, LineWeight009 = 9, LineWeight013 = 13,
+        LineWeight015 = 15, LineWeight018 = 18, LineWeight020 = 20, LineWeight025 = 25, LineWeight030 = 30, LineWeight035 = 35,
+        LineWeight040 = 40, LineWeight050 = 50, LineWeight053 = 53, LineWeight060 = 60, LineWeight070 = 70, LineWeight080 = 80,
+        LineWeight090 = 90, LineWeight100 = 100, LineWeight106 = 106, LineWeight120 = 120, LineWeight140 = 140, LineWeight158 = 158,
+        LineWeight200 = 200, LineWeight211 = 211
+    }
 
     public class LinetypeTable : SymbolTable
     {
@@ -168,6 +175,7 @@ namespace Autodesk.AutoCAD.DatabaseServices
         public Geometry.Point3d Origin { get; set; }
         public ObjectId AppendEntity(Entity ent)
         {
+            ent.PaperSpace = string.Equals(Name, PaperSpace, StringComparison.OrdinalIgnoreCase);
             if (ent._db == null) _db.Add(ent, _handle); else ent._owner = _handle;
             _entities.Add(ent._handle);
             return ent.ObjectId;
@@ -177,6 +185,23 @@ namespace Autodesk.AutoCAD.DatabaseServices
             return _entities.Select(h => _db.Lookup(h)).Where(o => o != null && !o.IsErased).Select(o => o.ObjectId).ToList().GetEnumerator();
         }
         IEnumerator IEnumerable.GetEnumerator() { return GetEnumerator(); }
+    }
+
+    public abstract class AbstractViewTableRecord : SymbolTableRecord
+    {
+        public Geometry.Point2d CenterPoint { get; set; }
+        public double Height { get; set; }
+        public double Width { get; set; }
+        public Geometry.Point3d Target { get; set; }
+        public Geometry.Vector3d ViewDirection { get; set; } = Geometry.Vector3d.ZAxis;
+        public double ViewTwist { get; set; }
+    }
+
+    /// <summary>A view; the editor's current view is one (Editor.GetCurrentView), not kept in a table here.</summary>
+    public class ViewTableRecord : AbstractViewTableRecord
+    {
+        internal override string DxfName => "VIEW";
+        internal override string ClassName => "AcDbViewTableRecord";
     }
 
     public class Transaction : DisposableWrapper

@@ -28,6 +28,16 @@ namespace Autodesk.AutoCAD.DatabaseServices
             if (c >= 310 && c <= 319 || c == 1004) return Kind.Binary;
             return Kind.String;
         }
+        public static TypedValue Normalize(TypedValue tv)
+        {
+            switch (Of(tv.TypeCode))
+            {
+                case Kind.Short: return tv.Value is short ? tv : new TypedValue(tv.TypeCode, System.Convert.ToInt16(tv.Value));
+                case Kind.Int: return tv.Value is int ? tv : new TypedValue(tv.TypeCode, System.Convert.ToInt32(tv.Value));
+                case Kind.Double: return tv.Value is double ? tv : new TypedValue(tv.TypeCode, System.Convert.ToDouble(tv.Value));
+            }
+            return tv;
+        }
         // AutoCAD refuses a value whose type does not fit its group code
         public static TypedValue Check(TypedValue tv)
         {
@@ -55,9 +65,13 @@ namespace Autodesk.AutoCAD.DatabaseServices
         readonly StringBuilder _sb = new StringBuilder();
         readonly int _precision;
         public DxfWriter(Database db, int precision) { _db = db; _precision = precision <= 0 ? 16 : precision; }
+        /// <summary>Release 12 (AC1009): no handles, owners, subclass markers, lineweights or transparency.</summary>
+        public bool R12;
+        static readonly HashSet<int> _notR12 = new HashSet<int> { 5, 100, 102, 105, 290, 330, 340, 350, 360, 370, 390, 420, 440 };
 
         public void Write(int code, object value)
         {
+            if (R12 && _notR12.Contains(code)) return;
             _sb.Append(code.ToString().PadLeft(3)).Append("\r\n");
             string s;
             if (value is double d) s = D(d);
@@ -90,7 +104,7 @@ namespace Autodesk.AutoCAD.DatabaseServices
 
         void Common(DBObject o, bool withXdict = true)
         {
-            Write(0, o.DxfName);
+            Write(0, R12 && o is Polyline ? "POLYLINE" : o.DxfName);
             Write(5, o.Handle.ToString());
             if (withXdict && !o.ExtensionDictionary.IsNull)
             {
@@ -98,20 +112,21 @@ namespace Autodesk.AutoCAD.DatabaseServices
             }
             Write(330, o.OwnerId.IsNull ? "0" : o.OwnerId.Handle.ToString());
         }
-        void Object(DBObject o)
+        internal void Object(DBObject o)
         {
             Common(o);
             o.DxfOut(this);
             if (o._xdata != null) foreach (TypedValue tv in o._xdata) WriteTyped(tv);
+            o.DxfOutFollowers(this);
         }
 
         public void Write(string fileName)
         {
             Write(0, "SECTION"); Write(2, "HEADER");
-            Write(9, "$ACADVER"); Write(1, "AC1015");
-            Write(9, "$HANDSEED"); Write(5, _db._nextHandle.ToString("X"));
+            Write(9, "$ACADVER"); Write(1, R12 ? "AC1009" : "AC1015");
+            if (!R12) { Write(9, "$HANDSEED"); Write(5, _db._nextHandle.ToString("X")); }
             if (_db.Clayer.Object is LayerTableRecord cl) { Write(9, "$CLAYER"); Write(8, cl.Name); }
-            foreach (var kv in _db._header.Where(kv => kv.Key != "$ACADVER" && kv.Key != "$HANDSEED" && kv.Key != "$CLAYER" && kv.Value is TypedValue[]))
+            foreach (var kv in _db._header.Where(kv => kv.Key != "$ACADVER" && kv.Key != "$HANDSEED" && kv.Key != "$CLAYER" && kv.Value is TypedValue[] && !R12))
             {
                 Write(9, kv.Key);
                 foreach (TypedValue tv in (TypedValue[])kv.Value) WriteTyped(tv);
@@ -119,14 +134,15 @@ namespace Autodesk.AutoCAD.DatabaseServices
             Write(0, "ENDSEC");
 
             Write(0, "SECTION"); Write(2, "TABLES");
-            foreach (long h in new[] { _db._linetypeTable, _db._layerTable, _db._regAppTable, _db._blockTable })
+            foreach (long h in R12 ? new[] { _db._linetypeTable, _db._layerTable, _db._regAppTable } : new[] { _db._linetypeTable, _db._layerTable, _db._regAppTable, _db._blockTable })
             {
                 SymbolTable t = (SymbolTable)_db.Lookup(h);
                 Write(0, "TABLE"); Write(2, t.TableName); Write(5, t.Handle.ToString());
                 if (!t.ExtensionDictionary.IsNull) { Write(102, "{ACAD_XDICTIONARY"); Write(360, t.ExtensionDictionary.Handle.ToString()); Write(102, "}"); }
                 Write(330, "0");
                 t.DxfOut(this);
-                foreach (ObjectId id in t) Object(id.Object);
+                foreach (ObjectId id in t)
+                    if (!(R12 && t is LinetypeTable && ((SymbolTableRecord)id.Object).Name.StartsWith("By", StringComparison.OrdinalIgnoreCase))) Object(id.Object);
                 Write(0, "ENDTAB");
             }
             Write(0, "ENDSEC");
@@ -136,6 +152,7 @@ namespace Autodesk.AutoCAD.DatabaseServices
             foreach (ObjectId id in bt)
             {
                 BlockTableRecord r = (BlockTableRecord)id.Object;
+                if (R12 && r.IsLayout) continue;
                 Write(0, "BLOCK"); Write(330, r.Handle.ToString()); Write(100, "AcDbEntity"); Write(8, "0"); Write(100, "AcDbBlockBegin");
                 Write(2, r.Name); Write(70, r.BlockFlags); WritePoint(10, r.Origin); Write(3, r.Name); Write(1, r.PathName);
                 if (!r.IsLayout) foreach (ObjectId e in r) Object(e.Object);
@@ -148,20 +165,23 @@ namespace Autodesk.AutoCAD.DatabaseServices
                 foreach (ObjectId e in (BlockTableRecord)bt[n].Object) Object(e.Object);
             Write(0, "ENDSEC");
 
-            Write(0, "SECTION"); Write(2, "OBJECTS");
-            Object(_db.NamedObjectsDictionaryId.Object);
-            foreach (DBObject o in _db._order)
-                if (!o.IsErased && !(o is SymbolTable) && !(o is SymbolTableRecord) && !(o is Entity) && o._handle != _db._nod && !o.ObjectId.IsEffectivelyErased)
-                    Object(o);
-            Write(0, "ENDSEC");
+            if (!R12)
+            {
+                Write(0, "SECTION"); Write(2, "OBJECTS");
+                Object(_db.NamedObjectsDictionaryId.Object);
+                foreach (DBObject o in _db._order)
+                    if (!o.IsErased && !(o is SymbolTable) && !(o is SymbolTableRecord) && !(o is Entity) && o._handle != _db._nod && !o.ObjectId.IsEffectivelyErased)
+                        Object(o);
+                Write(0, "ENDSEC");
+            }
             Write(0, "EOF");
-            File.WriteAllText(fileName, _sb.ToString(), Encoding.UTF8);
+            File.WriteAllText(fileName, _sb.ToString(), new UTF8Encoding(false));
         }
     }
 
     internal class DxfReader
     {
-        class Item { public DBObject Obj; public long Handle, Owner, XDict; public Item Container; public bool IsNod; }
+        class Item { public DBObject Obj; public long Handle, Owner, XDict; public Item Container, Parent; public bool IsNod; }
         readonly Database _db;
         readonly List<Item> _items = new List<Item>();
         readonly List<Action> _later = new List<Action>();
@@ -196,6 +216,7 @@ namespace Autodesk.AutoCAD.DatabaseServices
         }
         public bool Peek(int code) { return _pos < _pairs.Count && _pairs[_pos].Key == code; }
         public Point3d ReadPoint(string x) { return (Point3d)ToTyped(10, x).Value; }
+        public Point3d ReadPoint(int code, string x) { return (Point3d)ToTyped(code, x).Value; }
 
         public void Read(string fileName)
         {
@@ -204,7 +225,7 @@ namespace Autodesk.AutoCAD.DatabaseServices
             for (int i = 0; i + 1 < lines.Length; i += 2)
                 _pairs.Add(new KeyValuePair<int, string>(int.Parse(lines[i].Trim(), CultureInfo.InvariantCulture), lines[i + 1].TrimEnd('\r')));
             _pos = 0;
-            Item table = null, block = null;
+            Item table = null, block = null, polyline = null;
             string section = null;
             Dictionary<string, Item> blockRecords = new Dictionary<string, Item>(StringComparer.OrdinalIgnoreCase);
             while (_pos < _pairs.Count)
@@ -215,8 +236,15 @@ namespace Autodesk.AutoCAD.DatabaseServices
                 if (type == "SECTION") { section = _pairs[_pos++].Value.Trim(); if (section == "HEADER") ReadHeader(); continue; }
                 if (type == "ENDSEC" || type == "EOF" || type == "ENDTAB") { if (type == "ENDTAB") table = null; continue; }
                 DBObject obj = Create(section, type, table);
-                Item it = new Item { Obj = obj };
+                // the VERTEXes of a POLYLINE follow it up to SEQEND; other followers (an INSERT's ATTRIBs) are left out
+                if (type == "VERTEX" && polyline == null || type == "SEQEND") obj = null;
+                if (obj is Polyline2d p2) p2._seqend = -1;
+                if (type == "SEQEND" && polyline != null)
+                    for (int k = _pos; k < _pairs.Count && _pairs[k].Key != 0; k++) if (_pairs[k].Key == 5) ((Polyline2d)polyline.Obj)._seqend = ParseHandle(_pairs[k].Value);
+                Item it = new Item { Obj = obj, Parent = type == "VERTEX" ? polyline : null };
                 ReadObject(it, type);
+                if (type != "VERTEX") polyline = obj is Polyline2d ? it : null;
+                if (it.Parent != null) { if (obj != null) _items.Add(it); continue; }
                 if (section == "TABLES" && type == "TABLE") { table = it; }
                 else if (section == "TABLES" && obj != null) { it.Container = table; if (obj is BlockTableRecord) blockRecords[((BlockTableRecord)obj).Name] = it; }
                 else if (section == "BLOCKS" && type == "BLOCK")
@@ -329,7 +357,8 @@ namespace Autodesk.AutoCAD.DatabaseServices
                 else if (o is BlockTable) _db._blockTable = o._handle;
                 if (it.IsNod) _db._nod = o._handle;
                 if (o is SymbolTableRecord && it.Container != null) ((SymbolTable)it.Container.Obj)._records.Add(o._handle);
-                if (o is Entity) ((BlockTableRecord)(it.Container?.Obj ?? null) ?? null)?._entities.Add(o._handle);
+                if (it.Parent != null) { o._owner = it.Parent.Obj._handle; ((Polyline2d)it.Parent.Obj)._verts.Add((Vertex2d)o); }
+                else if (o is Entity) ((BlockTableRecord)(it.Container?.Obj ?? null) ?? null)?._entities.Add(o._handle);
             }
             if (_db._blockTable == 0) _db._blockTable = _db.Add(new BlockTable(), 0)._handle;
             if (_db._layerTable == 0) _db._layerTable = _db.Add(new LayerTable(), 0)._handle;
@@ -343,7 +372,7 @@ namespace Autodesk.AutoCAD.DatabaseServices
                 it.Obj._owner = bt._handle; bt._records.Add(it.Obj._handle);
             }
             _db.BuildDefaults();
-            foreach (Item it in _items.Where(i => i.Obj is Entity && i.Container == null))
+            foreach (Item it in _items.Where(i => i.Obj is Entity && i.Container == null && i.Parent == null))
             {
                 Entity e = (Entity)it.Obj;
                 BlockTableRecord space = (BlockTableRecord)bt[e.PaperSpace ? BlockTableRecord.PaperSpace : BlockTableRecord.ModelSpace].Object;
@@ -360,6 +389,7 @@ namespace Autodesk.AutoCAD.DatabaseServices
             }
             if (_db._header.TryGetValue("$HANDSEED", out object seed) && seed is TypedValue[] hs && hs.Length > 0)
                 _db._nextHandle = Math.Max(_db._nextHandle, ParseHandle(hs[0].Value.ToString()));
+            foreach (Polyline2d p in _items.Select(i => i.Obj).OfType<Polyline2d>().Where(p => p._seqend <= 0)) p._seqend = _db._nextHandle++;
         }
     }
 }

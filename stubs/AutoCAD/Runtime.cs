@@ -41,7 +41,12 @@ namespace Autodesk.AutoCAD.Runtime
         ListEnd = 5017, DottedPair = 5018, Nil = 5019, DxfCode = 5020, T_atom = 5021
     }
 
-    public enum ErrorStatus { OK = 0, InvalidInput = 5, NullObjectId = 6, KeyNotFound = 25, DuplicateKey = 53, NotOpenForWrite = 81, WasErased = 84, InvalidDxfCode = 90, NotApplicable = 3, NotImplementedYet = 4, InvalidIndex = 87 }
+    public enum ErrorStatus
+    {
+        OK = 0, NotApplicable = 3, NotImplementedYet = 4, InvalidInput = 5, NullObjectId = 6, KeyNotFound = 25, DuplicateKey = 53,
+        WrongObjectType = 56, NotOpenForWrite = 81, WasErased = 84, InvalidIndex = 87, InvalidDxfCode = 90, BadDxfSequence = 93,
+        NotInDatabase = 102, NoDatabase = 103, RegappIdNotFound = 106, InvalidExtents = 110, DegenerateGeometry = 115
+    }
 
     public class Exception : System.Exception
     {
@@ -55,6 +60,13 @@ namespace Autodesk.AutoCAD.Runtime
         internal RXClass(string name) { Name = name; }
         public string Name { get; }
         public string DxfName { get; internal set; }
+        public RXClass MyParent { get; internal set; }
+        public bool IsDerivedFrom(RXClass other)
+        {
+            for (RXClass c = this; c != null; c = c.MyParent) if (c == other) return true;
+            return false;
+        }
+        public static RXClass GetClass(Type type) { return DatabaseServices.DBObject.ClassOf(type); }
         public override string ToString() { return Name; }
     }
 
@@ -64,5 +76,26 @@ namespace Autodesk.AutoCAD.Runtime
         public virtual void Dispose() { }
     }
 
-    public abstract class RXObject : DisposableWrapper { }
+    public abstract class RXObject : DisposableWrapper
+    {
+        public virtual object Clone() { return MemberwiseClone(); }
+    }
+
+    /// <summary>AutoCAD's progress bar; the stand-in writes its label to the command line.</summary>
+    public class ProgressMeter : DisposableWrapper
+    {
+        int _limit, _pos;
+        public ProgressMeter() { }
+        public void SetLimit(int max) { _limit = max; _pos = 0; }
+        public void Start() { _pos = 0; }
+        public void Start(string displayString)
+        {
+            _pos = 0;
+            var doc = ApplicationServices.Application.DocumentManager.MdiActiveDocument;
+            if (doc != null) doc.Editor.WriteMessage("\n" + displayString + "\n");
+            else { Console.Out.WriteLine(displayString); Console.Out.Flush(); }
+        }
+        public void MeterProgress() { if (_pos < _limit) _pos++; }
+        public void Stop() { _pos = 0; }
+    }
 }

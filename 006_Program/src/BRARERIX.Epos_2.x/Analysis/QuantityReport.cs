@@ -107,9 +107,7 @@ namespace braraVia.Analyse
       if (oPSR.Status == PromptStatus.OK && oPSR.Value.Count > 0)
       {
         var rb = new ResultBuffer();
-        braraVia.AutoCAD.Convert.ListBegin(rb);
-        rb.Add(new TypedValue((int)DxfCode.XDataStart, _MapKey));
-        braraVia.AutoCAD.Convert.ListEnd(rb);
+        rb.Add(new TypedValue((int)DxfCode.ExtendedDataRegAppName, _MapKey));
         foreach (ObjectId oId in oPSR.Value.GetObjectIds())
         {
           using (DBObject oObj = oTrans.GetObject(oId, OpenMode.ForWrite))
@@ -154,8 +152,7 @@ namespace braraVia.Analyse
 
     private ResultBuffer GetIslandsData(int nId, bool isIsland)
     {
-      TypedValue[] arrFilter = new TypedValue[] { new TypedValue((int)DxfCode.XDataStart), 
-                                                  new TypedValue((int)DxfCode.ExtendedDataRegAppName, _MapKey), 
+      TypedValue[] arrFilter = new TypedValue[] { new TypedValue((int)DxfCode.ExtendedDataRegAppName, _MapKey), 
                                                   new TypedValue((int)DxfCode.ExtendedDataInteger32, 2),
                                                   new TypedValue((int)DxfCode.ExtendedDataInteger32, nId), 
                                                   new TypedValue((int)DxfCode.ExtendedDataInteger32, isIsland ? -1 : 1) };

@@ -1,13 +1,9 @@
 using braraVia.AutoCAD;
-using braraVia.AutoCAD.Contracts;
 using braraVia.Common;
 using braraVia.StadtCAD;
-using braraVia.StadtCAD.Contracts;
-using braraVia.StadtCAD.Projects.Contracts;
 using System.Collections.Generic;
 using System.Linq;
 using Autodesk.AutoCAD.ApplicationServices;
-using CM = braraVia.StadtCAD.CustomMessages;
 
 namespace braraVia.Analyse
 {

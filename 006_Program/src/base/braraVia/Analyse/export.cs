@@ -90,7 +90,7 @@ namespace braraVia.Analyse
 										"Sollte diese Datei vorhanden sein, stellen Sie bitte sicher, dass diese Datei nicht in Benutzung ist "+
 										"und versuchen Sie den Vorgang erneut!","");
 					}
-					catch(Exception err)
+					catch(System.Exception err)
 					{
 						DBServer.Error(err);
 					}
@@ -118,7 +118,7 @@ namespace braraVia.Analyse
 				{
 					// zuerst alle vorhandenen Datensätze löschen
 					if (DBServer.Count(objDB)>0) 
-						while (!DBServer.NotEOF(objDB))
+						while (DBServer.NotEOF(objDB))
 						{
 							DBServer.Delete(objDB);
 							DBServer.Skip(objDB);
@@ -192,7 +192,7 @@ namespace braraVia.Analyse
 				{
 					// zuerst alle vorhandenen Datensätze löschen
 					if (DBServer.Count(objDB)>0) 
-						while (!DBServer.NotEOF(objDB))
+						while (DBServer.NotEOF(objDB))
 						{
 							DBServer.Delete(objDB);
 							DBServer.Skip(objDB);
@@ -346,8 +346,8 @@ namespace braraVia.Analyse
 						objRecord.Add("CODE_NR_P2",objSc1.ScData.Code);
 						objRecord.Add("ID_P1",objSco.ScData.Prof);
 						objRecord.Add("ID_P2",objSc1.ScData.Prof);
-						objRecord.Add("PROFILE_P1",ObjectProfiles.NameOf(objSco.ScData.Code));
-						objRecord.Add("PROFILE_P2",ObjectProfiles.NameOf(objSc1.ScData.Code));
+						objRecord.Add("PROFILE_P1",ObjectProfiles.NameOf(objSco.ScData.Prof));
+						objRecord.Add("PROFILE_P2",ObjectProfiles.NameOf(objSc1.ScData.Prof));
 						objRecord.Add("TYPUS_P1",objSco.Name);
 						objRecord.Add("TYPUS_P2",objSc1.Name);
 					}

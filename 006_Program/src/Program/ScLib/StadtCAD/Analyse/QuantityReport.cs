@@ -38,10 +38,10 @@ namespace braraVia.Analyse
       #endregion
       #region properties
       public double AreaByGeometry { get { return _ScObj.IsPolyline ? _Geometry.Area : 0.0; } }
-      public double AreaByIslands { get { return _Geometry.Area - AreaOfIslands; } }
+      public double AreaByIslands { get { return AreaByGeometry - AreaOfIslands; } }
       public double AreaOfIslands {
         get {
-             return HasIslands ? _Islands.Sum(oItem => oItem.AreaByIslands) : 0.0;
+             return HasIslands ? _Islands.Sum(oItem => oItem.AreaByGeometry) : 0.0;
         }
       }
       public bool Closed { get { return _Geometry.Closed; } }
@@ -78,7 +78,7 @@ namespace braraVia.Analyse
                                    { "OBJ", ScObj.ObjectId },
                                    { "CODE", ScObj.ScData.Code },
                                    { "PROF", ScObj.ScData.Prof },
-                                   { "LEN", Geometry.Length},
+                                   { "LEN", Length},
                                    { "ARE", AreaByGeometry},
                                    { "ARI", AreaByIslands},
                                    { "ISL", Islands.Select(oItem => oItem.ScObj.ObjectId) },

@@ -255,8 +255,8 @@ namespace braraVia.Common
         public static string AddBackSlash(string strPath)
         {
             if (strPath == null || strPath == "") return "";
-            if (strPath.Substring(strPath.Length - 1) == "\\") return strPath;
-            return strPath + "\\";
+            if (strPath.Substring(strPath.Length - 1) == Path.DirectorySeparatorChar.ToString()) return strPath;
+            return strPath + Path.DirectorySeparatorChar;
         }
 
         /// <summary>

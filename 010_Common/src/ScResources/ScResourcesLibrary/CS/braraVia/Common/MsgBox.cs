@@ -1,7 +1,7 @@
 using System;
 using System.Windows.Forms;
 
-namespace braraVia.Forms
+namespace braraVia.Common
 {
     /// <summary>Meldungen an den Anwender</summary>
     public static class MsgBox
