@@ -27,7 +27,7 @@ namespace StadtCAD.Tests
         public ProductData()
         {
             Directory.CreateDirectory(Db);
-            foreach (string f in Directory.GetFiles(Path.Combine(Host.Bin, "data", "DBK"))) File.Copy(f, Path.Combine(Db, Path.GetFileName(f)));
+            foreach (string f in Directory.GetFiles(Path.Combine(Host.Bin, "data", "DBK")).Where(f => !f.EndsWith(".cdx"))) File.Copy(f, Path.Combine(Db, Path.GetFileName(f)));
             using (RegistryKey k = Registry.CurrentUser.OpenSubKey(ScProduct.ScProductReg))
                 if (_HadKey = k != null) Save(k, "");
             Registry.CurrentUser.DeleteSubKeyTree(ScProduct.ScProductReg, false);

@@ -145,7 +145,7 @@ namespace StadtCAD.Tests
                 Assert.Equal(new[] { "20100|Straßenbegrenzungslinie", "31100|Baum, zu erhalten", "99999|" },
                     recs.Select(r => r["CODE_NR"] + "|" + (r.ContainsKey("TYPUS") ? r["TYPUS"] : "")));
                 Assert.Equal(BP, recs[0]["PROF_ID"]);
-                Assert.Equal(13, ObjectManager.Query(codes)[0].Count);    // all 12 fields and PROF_ID
+                Assert.Equal(15, ObjectManager.Query(codes)[0].Count);    // all 14 fields and PROF_ID
             }
         }
 
@@ -160,13 +160,13 @@ namespace StadtCAD.Tests
                 Assert.Equal("Höhenbezugspunkt", ObjectManager.FieldGet(BP, "40100", "TYPUS"));
                 Assert.Equal(3, ObjectManager.FieldGet(BP, "40100", "FLAECHE"));
                 DataRecord rec = ObjectManager.FieldsGet(BP, "10100");
-                Assert.Equal(new[] { "CODE_NR", "FLAECHE", "INSEL_KENN", "MITSYMB", "PARENT_ID", "RECHT", "RECHT2", "TYPUS", "UEBERL", "WERT1", "WERT2", "WERT3" }, rec.Keys);
-                Assert.Equal(new object[] { "10100", 1, 1, 0, "10000", "§ 4 BauNVO", "1.1.3", "Allgemeines Wohngebiet", 0, 0.4, 1.2, 2.0 }, rec.Values);
+                Assert.Equal(new[] { "CODE_NR", "FLAECHE", "INSEL_KENN", "MITSYMB", "PARENT_ID", "PREVIEW", "RECHT", "RECHT2", "SYMB", "TYPUS", "UEBERL", "WERT1", "WERT2", "WERT3" }, rec.Keys);
+                Assert.Equal(new object[] { "10100", 1, 1, 0, "10000", "10100.png", "§ 4 BauNVO", "1.1.3", "", "Allgemeines Wohngebiet", 0, 0.4, 1.2, 2.0 }, rec.Values);
                 rec = ObjectManager.FieldsGet(BP, "31100", "MITSYMB", "RECHT2");
                 Assert.Equal(new object[] { 1, "13.2.2" }, rec.Values);
 
                 DataRecords info = ObjectManager.FieldInfo(BP);
-                Assert.Equal(12, info.Count);
+                Assert.Equal(14, info.Count);
                 Assert.Equal(new object[] { "WERT1", "N", 6, 2 }, new[] { "NAME", "TYPE", "LEN", "DEC" }.Select(k => info[9][k]));
             }
         }
@@ -484,10 +484,10 @@ namespace StadtCAD.Tests
                         Assert.Equal(new[] { "10100", "Allgemeines Wohngebiet", "StadtCAD Bauleitplanung", "10200", "Mischgebiet" },
                             new[] { "edtCode1", "edtName1", "edtProfileName1", "edtCode2", "edtName2" }.Select(n => Field<TextBox>(f, n).Text));
                         ListView lst = Field<ListView>(f, "lstDif");
-                        Assert.Equal(new[] { "CODE_NR", "RECHT", "RECHT2", "TYPUS", "WERT1", "WERT3" }, lst.Items.Cast<ListViewItem>().Select(i => i.Text));
+                        Assert.Equal(new[] { "CODE_NR", "PREVIEW", "RECHT", "RECHT2", "TYPUS", "WERT1", "WERT3" }, lst.Items.Cast<ListViewItem>().Select(i => i.Text));
                         Field<CheckBox>(f, "chbAll").Checked = true;       // all fields, the differing ones marked
-                        Assert.Equal(12, lst.Items.Count);
-                        Assert.Equal(new[] { "CODE_NR", "RECHT", "RECHT2", "TYPUS", "WERT1", "WERT3" },
+                        Assert.Equal(14, lst.Items.Count);
+                        Assert.Equal(new[] { "CODE_NR", "PREVIEW", "RECHT", "RECHT2", "TYPUS", "WERT1", "WERT3" },
                             lst.Items.Cast<ListViewItem>().Where(i => i.BackColor == Color.Salmon).Select(i => i.Text));
                         ListViewItem w = lst.Items.Cast<ListViewItem>().First(i => i.Text == "WERT1");
                         Assert.Equal(new[] { 0.4.ToString(), 0.6.ToString(), "Wert 1 (GRZ)" }, new[] { 1, 2, 3 }.Select(n => w.SubItems[n].Text));

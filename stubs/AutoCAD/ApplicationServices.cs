@@ -1,10 +1,13 @@
 // Stand-in for AutoCAD's .NET API (Autodesk.AutoCAD.ApplicationServices): the application with its documents.
 // The host example (host/) opens the drawing, loads the plug-in and feeds the editor's prompts from its input.
+// Strings sent with Document.SendStringToExecute go to that input ahead of what is still to be read, one line each.
+// The main window, its status bar and the support file search path stand in Windows.MainWindow.cs and below.
 using System;
 using System.Collections;
 using System.Collections.Generic;
 using System.IO;
 using System.Linq;
+using System.Threading;
 using Autodesk.AutoCAD.DatabaseServices;
 using Autodesk.AutoCAD.EditorInput;
 using Autodesk.AutoCAD.Geometry;
@@ -22,8 +25,21 @@ namespace Autodesk.AutoCAD.ApplicationServices
         };
         public static DocumentCollection DocumentManager { get; } = new DocumentCollection();
 
-        /// <summary>Where the editor takes its answers to prompts from, one line each (the host's input).</summary>
-        public static TextReader Input { get; set; } = Console.In;
+        /// <summary>Where the editor takes its answers to prompts from, one line each (the host's input), after the lines
+        /// that SendStringToExecute has sent. Set it to another reader to take the input from there.</summary>
+        public static TextReader Input
+        {
+            get { return _input; }
+            set { _input = value as InputQueue ?? new InputQueue(value); }
+        }
+        static InputQueue _input = new InputQueue(Console.In);
+
+        /// <summary>AutoCAD's main window (its caption, handle and status bar).</summary>
+        public static Windows.Window MainWindow { get; } = new Windows.Window();
+        /// <summary>The status bar of the main window.</summary>
+        public static Windows.StatusBar StatusBar => MainWindow.StatusBar;
+        /// <summary>The options of the OPTIONS dialog that StadtCAD reads: the support file search path.</summary>
+        public static Preferences Preferences { get; } = new Preferences();
 
         public static event EventHandler Idle;
         public static event EventHandler QuitWillStart;
@@ -95,6 +111,113 @@ namespace Autodesk.AutoCAD.ApplicationServices
         public DocumentLock LockDocument() { return new DocumentLock(this); }
         public DocumentLock LockDocument(DocumentLockMode mode, string globalCommandName, string localCommandName, bool promptIfFails) { return new DocumentLock(this); }
         public void Dispose() { }
+
+        /// <summary>Hands the text to the command line, as if typed: the host runs it as its next input line(s). A line ends at
+        /// a line break or at a closing blank (AutoCAD's Enter); what follows the last one is a line as well.</summary>
+        public void SendStringToExecute(string command, bool activate, bool wrapUpInactiveDoc, bool echoCommand)
+        {
+            if (activate) Application.DocumentManager.MdiActiveDocument = this;
+            ((InputQueue)Application.Input).Send(command);
+        }
+    }
+
+    /// <summary>The host's input as the command line reads it: first the lines sent by SendStringToExecute, then those of the
+    /// reader. The reader is read ahead on a thread of its own, so that a line sent while the command line waits (a keyword
+    /// clicked in a context menu) is taken at once.</summary>
+    internal sealed class InputQueue : TextReader
+    {
+        readonly TextReader _source;
+        readonly Queue<string> _sent = new Queue<string>(), _read = new Queue<string>();
+        readonly object _lock = new object();
+        Thread _reader;
+        bool _end;
+
+        internal InputQueue(TextReader source) { _source = source ?? TextReader.Null; }
+
+        internal void Send(string text)
+        {
+            if (string.IsNullOrEmpty(text)) return;
+            string[] lines = text.Replace("\r\n", "\n").Replace('\r', '\n').Split('\n');
+            lock (_lock)
+            {
+                for (int i = 0; i < lines.Length; i++)
+                {
+                    // the text after the last line break is a line too, unless it is empty
+                    if (i == lines.Length - 1 && lines[i].Length == 0) break;
+                    string line = lines[i].EndsWith(" ") ? lines[i].Substring(0, lines[i].Length - 1) : lines[i];
+                    _sent.Enqueue(line);
+                }
+                Monitor.PulseAll(_lock);
+            }
+        }
+
+        public override string ReadLine()
+        {
+            lock (_lock)
+            {
+                while (true)
+                {
+                    if (_sent.Count > 0) return _sent.Dequeue();
+                    if (_read.Count > 0) return _read.Dequeue();
+                    if (_end) return null;
+                    if (_reader == null)
+                    {
+                        _reader = new Thread(ReadAhead) { IsBackground = true, Name = "AutoCAD command line" };
+                        _reader.Start();
+                    }
+                    Monitor.Wait(_lock);
+                }
+            }
+        }
+
+        void ReadAhead()
+        {
+            string line;
+            try
+            {
+                while ((line = _source.ReadLine()) != null)
+                    lock (_lock) { _read.Enqueue(line); Monitor.PulseAll(_lock); }
+            }
+            catch (IOException) { }
+            catch (ObjectDisposedException) { }
+            lock (_lock) { _end = true; Monitor.PulseAll(_lock); }
+        }
+
+        public override int Peek() { return -1; }
+        public override int Read() { return -1; }
+    }
+
+    /// <summary>AutoCAD's options (AcadPreferences), as far as StadtCAD reads them.</summary>
+    public class Preferences
+    {
+        internal Preferences() { }
+        public PreferencesFiles Files { get; } = new PreferencesFiles();
+    }
+
+    /// <summary>The Files tab of the options.</summary>
+    public class PreferencesFiles
+    {
+        string _support;
+        internal PreferencesFiles() { }
+        /// <summary>The support file search path, folders separated by ';'. At the start AutoCAD puts the folders of the
+        /// environment variable ACAD first; then come its own support folders: here data/Support beside the stand-in.</summary>
+        public string SupportPath
+        {
+            get
+            {
+                if (_support == null)
+                {
+                    List<string> dirs = new List<string>();
+                    string env = Environment.GetEnvironmentVariable("ACAD");
+                    if (!string.IsNullOrEmpty(env)) dirs.AddRange(env.Split(new[] { ';', Path.PathSeparator }, StringSplitOptions.RemoveEmptyEntries).Select(d => d.Trim()).Where(d => d.Length > 0));
+                    string own = Path.Combine(Path.GetDirectoryName(typeof(Application).Assembly.Location), "data", "Support");
+                    if (Directory.Exists(own)) dirs.Add(own);
+                    _support = string.Join(";", dirs.Distinct());
+                }
+                return _support;
+            }
+            set { _support = value ?? ""; }
+        }
     }
 
     public class DocumentCollection : IEnumerable
@@ -119,12 +242,15 @@ namespace Autodesk.AutoCAD.ApplicationServices
             string full = Path.GetFullPath(fileName);
             Database db = new Database(false, true);
             db.ReadDxfFile(full);
+            // AutoCAD gives a drawing that lacks them the standard visual styles when it opens it
+            DBVisualStyle.AddStandardStyles(db);
             return Activate(new Document(db, full, true));
         }
-        /// <summary>A new unnamed drawing.</summary>
+        /// <summary>A new unnamed drawing, with what the template acad.dwt has: the standard visual styles.</summary>
         public Document Add(string template)
         {
             Database db = new Database(true, false);
+            DBVisualStyle.AddStandardStyles(db);
             return Activate(new Document(db, "Drawing" + (++_unnamed) + ".dwg", false));
         }
         Document Activate(Document doc)

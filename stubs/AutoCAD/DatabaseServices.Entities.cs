@@ -17,6 +17,7 @@ namespace Autodesk.AutoCAD.DatabaseServices
         {
             { "LWPOLYLINE", () => new Polyline() }, { "POLYLINE", () => new Polyline2d() }, { "VERTEX", () => new Vertex2d() },
             { "POINT", () => new DBPoint() }, { "INSERT", () => new BlockReference() }, { "LINE", () => new Line() },
+            { "ATTRIB", () => new AttributeReference() }, { "ATTDEF", () => new AttributeDefinition() },
         };
         internal static Entity Create(string dxfName) { Func<Entity> f; return _types.TryGetValue(dxfName, out f) ? f() : null; }
 
@@ -28,7 +29,7 @@ namespace Autodesk.AutoCAD.DatabaseServices
             set { _layer = ((LayerTableRecord)value.Object).Name; }
         }
         public Color Color { get; set; } = Color.FromColorIndex(ColorMethod.ByLayer, 256);
-        public short ColorIndex { get { return Color.ColorIndex; } set { Color = Color.FromColorIndex(ColorMethod.ByAci, value); } }
+        public int ColorIndex { get { return Color.ColorIndex; } set { Color = Color.FromColorIndex(ColorMethod.ByAci, (short)value); } }
         public string Linetype { get; set; } = "ByLayer";
         public ObjectId LinetypeId
         {
@@ -183,7 +184,8 @@ namespace Autodesk.AutoCAD.DatabaseServices
         }
     }
 
-    public class BlockReference : Entity
+    // attributes and dynamic blocks: DatabaseServices.Attributes.cs
+    public partial class BlockReference : Entity
     {
         internal ObjectId _block;
         string _name;
@@ -196,8 +198,6 @@ namespace Autodesk.AutoCAD.DatabaseServices
         public Scale3d ScaleFactors { get; set; } = new Scale3d(1);
         public Vector3d Normal { get; set; } = Vector3d.ZAxis;
         public ObjectId BlockTableRecord { get { return _block; } set { _block = value; } }
-        public ObjectId DynamicBlockTableRecord => _block;
-        public bool IsDynamicBlock => false;
         public string Name => (_block.Object as BlockTableRecord)?.Name ?? _name ?? "";
         public Matrix3d BlockTransform
         {
@@ -247,6 +247,7 @@ namespace Autodesk.AutoCAD.DatabaseServices
             switch (code)
             {
                 case 2: return Name;
+                case 66: return (short)(HasAttributes ? 1 : 0);
                 case 10: return Position;
                 case 41: return ScaleFactors.X;
                 case 42: return ScaleFactors.Y;
@@ -259,6 +260,7 @@ namespace Autodesk.AutoCAD.DatabaseServices
         {
             base.DxfOut(w);
             w.Write(100, "AcDbBlockReference");
+            if (HasAttributes) w.Write(66, 1);
             w.Write(2, Name);
             w.WritePoint(10, Position);
             if (ScaleFactors.X != 1) w.Write(41, ScaleFactors.X);

@@ -225,7 +225,7 @@ namespace Autodesk.AutoCAD.DatabaseServices
             for (int i = 0; i + 1 < lines.Length; i += 2)
                 _pairs.Add(new KeyValuePair<int, string>(int.Parse(lines[i].Trim(), CultureInfo.InvariantCulture), lines[i + 1].TrimEnd('\r')));
             _pos = 0;
-            Item table = null, block = null, polyline = null;
+            Item table = null, block = null, polyline = null, insert = null;
             string section = null;
             Dictionary<string, Item> blockRecords = new Dictionary<string, Item>(StringComparer.OrdinalIgnoreCase);
             while (_pos < _pairs.Count)
@@ -236,14 +236,17 @@ namespace Autodesk.AutoCAD.DatabaseServices
                 if (type == "SECTION") { section = _pairs[_pos++].Value.Trim(); if (section == "HEADER") ReadHeader(); continue; }
                 if (type == "ENDSEC" || type == "EOF" || type == "ENDTAB") { if (type == "ENDTAB") table = null; continue; }
                 DBObject obj = Create(section, type, table);
-                // the VERTEXes of a POLYLINE follow it up to SEQEND; other followers (an INSERT's ATTRIBs) are left out
-                if (type == "VERTEX" && polyline == null || type == "SEQEND") obj = null;
+                // the VERTEXes of a POLYLINE and the ATTRIBs of an INSERT follow it up to SEQEND
+                if (type == "VERTEX" && polyline == null || type == "ATTRIB" && insert == null || type == "SEQEND") obj = null;
                 if (obj is Polyline2d p2) p2._seqend = -1;
                 if (type == "SEQEND" && polyline != null)
                     for (int k = _pos; k < _pairs.Count && _pairs[k].Key != 0; k++) if (_pairs[k].Key == 5) ((Polyline2d)polyline.Obj)._seqend = ParseHandle(_pairs[k].Value);
-                Item it = new Item { Obj = obj, Parent = type == "VERTEX" ? polyline : null };
+                if (type == "SEQEND" && insert != null)
+                    for (int k = _pos; k < _pairs.Count && _pairs[k].Key != 0; k++) if (_pairs[k].Key == 5) ((BlockReference)insert.Obj)._attSeqend = ParseHandle(_pairs[k].Value);
+                Item it = new Item { Obj = obj, Parent = type == "VERTEX" ? polyline : type == "ATTRIB" ? insert : null };
                 ReadObject(it, type);
                 if (type != "VERTEX") polyline = obj is Polyline2d ? it : null;
+                if (type != "ATTRIB") insert = obj is BlockReference ? it : null;
                 if (it.Parent != null) { if (obj != null) _items.Add(it); continue; }
                 if (section == "TABLES" && type == "TABLE") { table = it; }
                 else if (section == "TABLES" && obj != null) { it.Container = table; if (obj is BlockTableRecord) blockRecords[((BlockTableRecord)obj).Name] = it; }
@@ -313,6 +316,7 @@ namespace Autodesk.AutoCAD.DatabaseServices
             {
                 if (type == "DICTIONARY") return new DBDictionary();
                 if (type == "XRECORD") return new Xrecord();
+                if (type == "VISUALSTYLE") return new DBVisualStyle();
             }
             return null;
         }
@@ -357,7 +361,12 @@ namespace Autodesk.AutoCAD.DatabaseServices
                 else if (o is BlockTable) _db._blockTable = o._handle;
                 if (it.IsNod) _db._nod = o._handle;
                 if (o is SymbolTableRecord && it.Container != null) ((SymbolTable)it.Container.Obj)._records.Add(o._handle);
-                if (it.Parent != null) { o._owner = it.Parent.Obj._handle; ((Polyline2d)it.Parent.Obj)._verts.Add((Vertex2d)o); }
+                if (it.Parent != null)
+                {
+                    o._owner = it.Parent.Obj._handle;
+                    if (it.Parent.Obj is BlockReference br) br._attribs.Add((AttributeReference)o);
+                    else ((Polyline2d)it.Parent.Obj)._verts.Add((Vertex2d)o);
+                }
                 else if (o is Entity) ((BlockTableRecord)(it.Container?.Obj ?? null) ?? null)?._entities.Add(o._handle);
             }
             if (_db._blockTable == 0) _db._blockTable = _db.Add(new BlockTable(), 0)._handle;

@@ -461,6 +461,7 @@ namespace Autodesk.AutoCAD.EditorInput
         public Point3d ComputedPoint { get; }
         public Point3d RawPoint { get; }
         public Point3d LastPoint { get; }
+        public Point3d BasePoint => LastPoint;
         public Point3d ObjectSnappedPoint => ComputedPoint;
     }
 

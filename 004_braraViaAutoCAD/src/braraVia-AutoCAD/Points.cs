@@ -39,6 +39,19 @@ namespace braraVia.AutoCAD
       return nSum;
     }
 
+    /// <summary>Der Punkt in der Ebene mit der Höhe nZ</summary>
+    public static Point3d To3d(this Point2d pt, double nZ = 0)
+    {
+      return new Point3d(pt.X, pt.Y, nZ);
+    }
+
+    /// <summary>Der Punkt der Liste, der ptRef am nächsten liegt (ptRef selbst bei leerer Liste)</summary>
+    public static Point3d Nearest(this Point3dCollection lstPoints, Point3d ptRef)
+    {
+      if (lstPoints == null || lstPoints.Count == 0) return ptRef;
+      return lstPoints.Cast<Point3d>().OrderBy(pt => pt.DistanceTo(ptRef)).First();
+    }
+
     private static double DistanceToSegment(Point3d pt, Point3d a, Point3d b)
     {
       double dx = b.X - a.X, dy = b.Y - a.Y, nLen2 = dx * dx + dy * dy;

@@ -10,17 +10,9 @@ using Autodesk.AutoCAD.Geometry;
 using Autodesk.AutoCAD.EditorInput;
 using Autodesk.AutoCAD.GraphicsInterface;
 using Microsoft.Win32;
-using ScLib;
-using ScResources;
-using ScDatabase;
-using ScDatabase.Base;
-using ScProjects;
-using ScAcad;
-using ScEsriShape;
 using braraVia.AutoCAD;
 using Common = braraVia.Common;
 using Acad = braraVia.AutoCAD;
-using ScCommon = braraVia.StadtCAD.Common;
 using app = Autodesk.AutoCAD.ApplicationServices.Application;
 #endregion 
 

@@ -23,6 +23,7 @@ namespace braraVia.Forms
             pbAccept = new Button { Text = "OK", DialogResult = DialogResult.OK, Size = new Size(88, 24) };
             pbCancel = new Button { Text = "Abbrechen", DialogResult = DialogResult.Cancel, Size = new Size(88, 24) };
             pbHelp = new Button { Text = "Hilfe", Size = new Size(88, 24) };
+            pbHelp.Click += (s, e) => ScHelp.Show(this, Help);
             Controls.AddRange(new Control[] { pbAccept, pbCancel, pbHelp });
             AcceptButton = pbAccept;
             CancelButton = pbCancel;

@@ -10,18 +10,12 @@ using braraVia.Common;
 using braraVia.StadtCAD;
 using braraVia.AutoCAD;
 using braraVia.AutoCAD.StatusBar;
-using braraVia.Extern;
-using braraVia.Common.PDF;
 using System.IO;
-using braraVia.AutoCAD.Snap;
-using Autodesk.AutoCAD.Customization;
 
 using ScStadtCAD=braraVia.StadtCAD;
 using Convert=System.Convert;
 using braraVia.Forms;
 using System.Windows.Forms;
-using AutoCAD;
-using braraVia.Analyse.Objects;
 
 namespace braraVia
 {

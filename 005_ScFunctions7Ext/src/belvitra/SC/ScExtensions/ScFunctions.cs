@@ -8,7 +8,7 @@ using Autodesk.AutoCAD.Runtime;
 using braraVia.AutoCAD;
 using braraVia.StadtCAD;
 using braraVia.Analyse;
-using braraVia.EsriShape;
+using ArcShapeFile;
 using Convert = braraVia.AutoCAD.Convert;
 
 namespace braraVia
@@ -454,40 +454,40 @@ namespace braraVia
 
                                 ShapeFile polygons = new ShapeFile();
                                 string sFile = System.IO.Path.Combine(Docs.CurrentDocDir, System.IO.Path.GetFileNameWithoutExtension(report.Document.Name) + FILENAME);
-                                polygons.Open(sFile, ShapeType.Polygon);
-                                polygons.Fields.Add(FIELD_OBJECT_ID, ShapeFieldType.String, 20);
-                                polygons.Fields.Add(FIELD_SYMBOL_NUMBER, ShapeFieldType.String, 250);
-                                polygons.Fields.Add(FIELD_SYMBOL_NAME, ShapeFieldType.String, 10);
-                                polygons.Fields.Add(FIELD_PROF_ID, ShapeFieldType.String, 20);
-                                polygons.Fields.Add(FIELD_PROF_NAME, ShapeFieldType.String, 250);
-                                polygons.Fields.Add(FIELD_PROF_CODE, ShapeFieldType.String, 30);
-                                polygons.Fields.Add(FIELD_SYMBOL_DISPLAY_NAME, ShapeFieldType.String, 250);
-                                polygons.Fields.Add(FIELD_LEGEND_1, ShapeFieldType.String, 250);
-                                polygons.Fields.Add(FIELD_LEGEND_2, ShapeFieldType.String, 250);
-                                polygons.Fields.Add(FIELD_VALUE_1, ShapeFieldType.Number, 10, 2);
-                                polygons.Fields.Add(FIELD_VALUE_2, ShapeFieldType.Number, 10, 2);
-                                polygons.Fields.Add(FIELD_VALUE_3, ShapeFieldType.Number, 10, 2);
-                                polygons.Fields.Add(FIELD_AREA_ISLAND, ShapeFieldType.Number, 10, 2);
-                                polygons.Fields.Add(FIELD_AREA, ShapeFieldType.Number, 10, 4);
-                                polygons.Fields.Add(FIELD_OVL, ShapeFieldType.String, 1);
-                                polygons.Fields.Add(FIELD_ISLANDS, ShapeFieldType.String, 250);
+                                polygons.Open(sFile, eShapeType.shpPolygon, true);
+                                polygons.Fields.Add(FIELD_OBJECT_ID, eFieldType.shpText, 20);
+                                polygons.Fields.Add(FIELD_SYMBOL_NUMBER, eFieldType.shpText, 250);
+                                polygons.Fields.Add(FIELD_SYMBOL_NAME, eFieldType.shpText, 10);
+                                polygons.Fields.Add(FIELD_PROF_ID, eFieldType.shpText, 20);
+                                polygons.Fields.Add(FIELD_PROF_NAME, eFieldType.shpText, 250);
+                                polygons.Fields.Add(FIELD_PROF_CODE, eFieldType.shpText, 30);
+                                polygons.Fields.Add(FIELD_SYMBOL_DISPLAY_NAME, eFieldType.shpText, 250);
+                                polygons.Fields.Add(FIELD_LEGEND_1, eFieldType.shpText, 250);
+                                polygons.Fields.Add(FIELD_LEGEND_2, eFieldType.shpText, 250);
+                                polygons.Fields.Add(FIELD_VALUE_1, eFieldType.shpNumeric, 10, 2);
+                                polygons.Fields.Add(FIELD_VALUE_2, eFieldType.shpNumeric, 10, 2);
+                                polygons.Fields.Add(FIELD_VALUE_3, eFieldType.shpNumeric, 10, 2);
+                                polygons.Fields.Add(FIELD_AREA_ISLAND, eFieldType.shpNumeric, 10, 2);
+                                polygons.Fields.Add(FIELD_AREA, eFieldType.shpNumeric, 10, 4);
+                                polygons.Fields.Add(FIELD_OVL, eFieldType.shpText, 1);
+                                polygons.Fields.Add(FIELD_ISLANDS, eFieldType.shpText, 250);
 
-                                EsriShape.ShapeField fieldObjectId = polygons.Fields[FIELD_OBJECT_ID];
-                                EsriShape.ShapeField fieldSymbolNumber = polygons.Fields[FIELD_SYMBOL_NUMBER];
-                                EsriShape.ShapeField fieldSymbolName = polygons.Fields[FIELD_SYMBOL_NAME];
-                                EsriShape.ShapeField fieldProfId = polygons.Fields[FIELD_PROF_ID];
-                                EsriShape.ShapeField fieldProfName = polygons.Fields[FIELD_PROF_NAME];
-                                EsriShape.ShapeField fieldProfCode = polygons.Fields[FIELD_PROF_CODE];
-                                EsriShape.ShapeField fieldSymbolDisplayName = polygons.Fields[FIELD_SYMBOL_DISPLAY_NAME];
-                                EsriShape.ShapeField fieldLegend1 = polygons.Fields[FIELD_LEGEND_1];
-                                EsriShape.ShapeField fieldLegend2 = polygons.Fields[FIELD_LEGEND_2];
-                                EsriShape.ShapeField fieldValue1 = polygons.Fields[FIELD_VALUE_1];
-                                EsriShape.ShapeField fieldValue2 = polygons.Fields[FIELD_VALUE_2];
-                                EsriShape.ShapeField fieldValue3 = polygons.Fields[FIELD_VALUE_3];
-                                EsriShape.ShapeField fieldIsland = polygons.Fields[FIELD_AREA_ISLAND];
-                                EsriShape.ShapeField fieldArea = polygons.Fields[FIELD_AREA];
-                                EsriShape.ShapeField fieldOvl = polygons.Fields[FIELD_OVL];
-                                EsriShape.ShapeField fieldIslands = polygons.Fields[FIELD_ISLANDS];
+                                ArcShapeFile.Field fieldObjectId = polygons.Fields[FIELD_OBJECT_ID];
+                                ArcShapeFile.Field fieldSymbolNumber = polygons.Fields[FIELD_SYMBOL_NUMBER];
+                                ArcShapeFile.Field fieldSymbolName = polygons.Fields[FIELD_SYMBOL_NAME];
+                                ArcShapeFile.Field fieldProfId = polygons.Fields[FIELD_PROF_ID];
+                                ArcShapeFile.Field fieldProfName = polygons.Fields[FIELD_PROF_NAME];
+                                ArcShapeFile.Field fieldProfCode = polygons.Fields[FIELD_PROF_CODE];
+                                ArcShapeFile.Field fieldSymbolDisplayName = polygons.Fields[FIELD_SYMBOL_DISPLAY_NAME];
+                                ArcShapeFile.Field fieldLegend1 = polygons.Fields[FIELD_LEGEND_1];
+                                ArcShapeFile.Field fieldLegend2 = polygons.Fields[FIELD_LEGEND_2];
+                                ArcShapeFile.Field fieldValue1 = polygons.Fields[FIELD_VALUE_1];
+                                ArcShapeFile.Field fieldValue2 = polygons.Fields[FIELD_VALUE_2];
+                                ArcShapeFile.Field fieldValue3 = polygons.Fields[FIELD_VALUE_3];
+                                ArcShapeFile.Field fieldIsland = polygons.Fields[FIELD_AREA_ISLAND];
+                                ArcShapeFile.Field fieldArea = polygons.Fields[FIELD_AREA];
+                                ArcShapeFile.Field fieldOvl = polygons.Fields[FIELD_OVL];
+                                ArcShapeFile.Field fieldIslands = polygons.Fields[FIELD_ISLANDS];
 
                                 polygons.WriteFieldDefs();
 
@@ -533,6 +533,7 @@ namespace braraVia
                                         report.Document.Editor.WriteMessage("\nFehler beim Erzeugen der Umgrenzung für Objekt " + polygon.ScObj.Handle + ": " + exInner.Message);
                                     }
                                 }
+                                polygons.Close();
                             }
                             catch (System.Exception ex)
                             {
