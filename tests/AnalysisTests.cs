@@ -16,9 +16,7 @@ namespace StadtCAD.Tests
     {
         static Document Open(ProductData oData)
         {
-            string strDwg = Path.Combine(oData.Dir, "analysis.dxf");
-            File.Copy(Path.Combine(Host.Bin, "data", "analysis.dxf"), strDwg);
-            return Application.DocumentManager.Open(strDwg);
+            return Application.DocumentManager.Open(Path.Combine(oData.Dir, "analysis.dxf"));     // the fixture's copy
         }
 
         static string[] Handles(QuantityReportGeometries lst) { return lst.Select(o => o.ScObj.Handle).OrderBy(h => h).ToArray(); }

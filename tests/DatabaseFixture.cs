@@ -26,8 +26,13 @@ namespace StadtCAD.Tests
 
         public ProductData()
         {
-            Directory.CreateDirectory(Db);
-            foreach (string f in Directory.GetFiles(Path.Combine(Host.Bin, "data", "DBK")).Where(f => !f.EndsWith(".cdx"))) File.Copy(f, Path.Combine(Db, Path.GetFileName(f)));
+            string strData = Path.Combine(Host.Bin, "data");
+            foreach (string f in Directory.GetFiles(strData, "*", SearchOption.AllDirectories).Where(f => !f.EndsWith(".cdx")))
+            {
+                string strTo = Path.Combine(Dir, f.Substring(strData.Length + 1));
+                Directory.CreateDirectory(Path.GetDirectoryName(strTo));
+                File.Copy(f, strTo);
+            }
             using (RegistryKey k = Registry.CurrentUser.OpenSubKey(ScProduct.ScProductReg))
                 if (_HadKey = k != null) Save(k, "");
             Registry.CurrentUser.DeleteSubKeyTree(ScProduct.ScProductReg, false);

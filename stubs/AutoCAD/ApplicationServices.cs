@@ -45,7 +45,14 @@ namespace Autodesk.AutoCAD.ApplicationServices
         public static event EventHandler QuitWillStart;
         /// <summary>Raised by the host after each line, as AutoCAD does when it waits for input.</summary>
         public static void RaiseIdle() { Idle?.Invoke(null, EventArgs.Empty); }
-        public static void RaiseQuit() { QuitWillStart?.Invoke(null, EventArgs.Empty); }
+        /// <summary>Raised once: by the host when it ends, else when the process ends (see Windows.Window).</summary>
+        public static void RaiseQuit()
+        {
+            if (_quitRaised) return;
+            _quitRaised = true;
+            QuitWillStart?.Invoke(null, EventArgs.Empty);
+        }
+        static bool _quitRaised;
 
         public static object GetSystemVariable(string name)
         {

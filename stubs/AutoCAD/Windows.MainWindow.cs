@@ -1,6 +1,10 @@
 // Stand-in for AutoCAD's .NET API (Autodesk.AutoCAD.Windows): AutoCAD's main window and its status bar.
-// The main window keeps its caption; once its handle is asked for, it is a real window (a WinForms form on a thread of its
-// own, with the caption and the status bar's panes) where a display is at hand, else the handle is zero.
+// The main window keeps its caption; once its handle is asked for, it is a real window where a display is at hand (an empty
+// WinForms form with the caption, on a thread of its own with a message loop: AutoCAD's UI thread, on which WinForms
+// controls of the plug-in can run through Control.FromHandle(handle).Invoke), else the handle is zero. The form draws no
+// text: GDI+ (libgdiplus, pango) must not draw on two threads at once. The status bar keeps its panes; it draws nothing.
+// When the process ends, AutoCAD quits (Application.QuitWillStart, so that the plug-in closes its windows on this thread),
+// then the thread leaves its loop and frees the window: Mono would otherwise abort it in the middle of a message.
 using System;
 using System.Collections;
 using System.Collections.Generic;
@@ -16,8 +20,9 @@ namespace Autodesk.AutoCAD.Windows
     {
         string _text = "AutoCAD 2022";
         bool _visible = true, _failed;
+        volatile bool _quit;
+        Thread _ui;
         WinForms.Form _form;
-        WinForms.StatusStrip _strip;
         readonly object _lock = new object();
 
         internal Window() { StatusBar = new StatusBar(this); }
@@ -62,6 +67,15 @@ namespace Autodesk.AutoCAD.Windows
         /// <summary>Gives the main window the keyboard focus (it comes to the front).</summary>
         public void Focus() { OnForm(f => { f.Activate(); f.Focus(); }); }
 
+        // AutoCAD quits: the plug-in closes what it has open on the window's thread, then the thread ends
+        void Quit()
+        {
+            try { ApplicationServices.Application.RaiseQuit(); } catch (Exception) { }
+            _quit = true;
+            if (_ui != null && _ui != Thread.CurrentThread) _ui.Join(3000);
+            _form = null;
+        }
+
         // runs the action on the window's thread, if the window is open
         void OnForm(Action<WinForms.Form> action)
         {
@@ -88,13 +102,10 @@ namespace Autodesk.AutoCAD.Windows
                     try
                     {
                         f = new WinForms.Form { Text = _text, Width = 800, Height = 500, ShowInTaskbar = true };
-                        _strip = new WinForms.StatusStrip();
-                        f.Controls.Add(_strip);
                         // closing AutoCAD's main window would end AutoCAD: the host ends it
                         f.FormClosing += (s, e) => { if (e.CloseReason == WinForms.CloseReason.UserClosing) e.Cancel = true; };
                         IntPtr h = f.Handle;
                         _form = f;
-                        ShowPanes();
                         if (_visible) f.Show();
                     }
                     catch (Exception)
@@ -102,24 +113,22 @@ namespace Autodesk.AutoCAD.Windows
                         _failed = true; _form = null;
                     }
                     ready.Set();
-                    if (_form != null) WinForms.Application.Run();
+                    if (_form == null) return;
+                    // the message loop (Application.ExitThread does not end the right one under Mono where several threads have one)
+                    while (!_quit)
+                    {
+                        WinForms.Application.DoEvents();
+                        Thread.Sleep(10);
+                    }
+                    try { f.Dispose(); } catch (Exception) { }
                 })
                 { IsBackground = true, Name = "AutoCAD main window" };
                 ui.SetApartmentState(ApartmentState.STA);
+                _ui = ui;
                 ui.Start();
                 ready.WaitOne();
+                if (_form != null) AppDomain.CurrentDomain.ProcessExit += (s, e) => Quit();
             }
-        }
-
-        // the status bar's panes as labels of the window's status strip
-        internal void ShowPanes()
-        {
-            OnForm(f =>
-            {
-                _strip.Items.Clear();
-                foreach (Pane p in StatusBar.Panes.Cast<Pane>().Where(p => p.Visible))
-                    _strip.Items.Add(new WinForms.ToolStripStatusLabel(p.Text) { ToolTipText = p.ToolTipText, Enabled = p.Enabled });
-            });
         }
     }
 
@@ -155,12 +164,12 @@ namespace Autodesk.AutoCAD.Windows
         public IEnumerator GetEnumerator() { return _panes.ToList().GetEnumerator(); }
     }
 
-    /// <summary>The application's status bar: its panes show once Update is called.</summary>
+    /// <summary>The application's status bar: its panes (shown in AutoCAD once Update is called; the stand-in keeps them).</summary>
     public class StatusBar
     {
         readonly Window _window;
         internal StatusBar(Window window) { _window = window; }
         public PaneCollection Panes { get; } = new PaneCollection();
-        public void Update() { _window.ShowPanes(); }
+        public void Update() { }
     }
 }

@@ -1,5 +1,4 @@
 using System;
-using System.Threading;
 using System.Windows.Forms;
 using Autodesk.AutoCAD.ApplicationServices;
 
@@ -10,15 +9,15 @@ namespace braraVia.AutoCAD
   /// Schlüsselwort geht an die Befehlszeile, als hätte der Benutzer es eingegeben. Es gibt eines zur Zeit, das aktuelle.
   /// </summary>
   /// <remarks>
-  /// Das Menü lebt in einem eigenen Thread mit Nachrichtenschleife, damit es bedienbar ist, während die Befehlszeile
-  /// auf eine Eingabe wartet. Es bleibt für alle Aufrufe dasselbe Menü (neue Einträge, ein Fenster), so wird kein
-  /// Fenster zerstört, während andere Threads noch Nachrichten dafür bekommen.
+  /// Das Menü läuft im Thread des AutoCAD-Hauptfensters (dessen Nachrichtenschleife es bedienbar hält, auch während die
+  /// Befehlszeile auf eine Eingabe wartet); gehört das Hauptfenster nicht zu WinForms, im aufrufenden Thread. Ein
+  /// geschlossenes Menü wird freigegeben; endet AutoCAD, schließt das offene.
   /// </remarks>
   public static class KeywordContextMenu
   {
     private static ContextMenuStrip _oMenu;
     private static volatile bool _bVisible;
-    private static readonly object _oLock = new object();
+    private static bool _bQuitHandler;
 
     /// <summary>Ist das aktuelle Kontextmenü zu sehen?</summary>
     public static bool IsCurrentVisible
@@ -32,17 +31,31 @@ namespace braraVia.AutoCAD
     {
       CloseCurrent();
       if (arrKeywords == null || arrKeywords.Length == 0) return;
+      if (!_bQuitHandler)
+      {
+        _bQuitHandler = true;
+        Autodesk.AutoCAD.ApplicationServices.Application.QuitWillStart += (s, e) => CloseCurrent();
+      }
 
       Document oDoc = Docs.CurrentDoc;
       string[] arrItems = (string[])arrKeywords.Clone();
-      OnMenu(oMenu =>
+      OnUiThread(() =>
       {
-        oMenu.Items.Clear();
+        ContextMenuStrip oMenu = new ContextMenuStrip();
         foreach (string strKeyword in arrItems)
         {
           ToolStripItem oItem = oMenu.Items.Add(strKeyword);
           oItem.Click += (s, e) => SendKeyword(oDoc, strKeyword);
         }
+        oMenu.Opened += (s, e) => { if (_oMenu == oMenu) _bVisible = true; };
+        // geschlossen (gewählt, daneben geklickt, CloseCurrent): freigeben, sobald das Schließen durch ist
+        oMenu.Closed += (s, e) =>
+        {
+          if (_oMenu == oMenu) { _oMenu = null; _bVisible = false; }
+          if (e.CloseReason != ToolStripDropDownCloseReason.CloseCalled)
+            oMenu.BeginInvoke((MethodInvoker)(() => { if (!oMenu.IsDisposed) oMenu.Dispose(); }));
+        };
+        _oMenu = oMenu;
         oMenu.Show(Cursor.Position);
         _bVisible = oMenu.Visible;
       });
@@ -52,55 +65,38 @@ namespace braraVia.AutoCAD
     public static void CloseCurrent()
     {
       if (_oMenu == null) return;
-      OnMenu(oMenu =>
+      OnUiThread(() =>
       {
-        if (oMenu.Visible) oMenu.Close(ToolStripDropDownCloseReason.CloseCalled);
+        ContextMenuStrip oMenu = _oMenu;
+        _oMenu = null;
         _bVisible = false;
+        if (oMenu != null && !oMenu.IsDisposed)
+        {
+          if (oMenu.Visible) oMenu.Close(ToolStripDropDownCloseReason.CloseCalled);
+          oMenu.Dispose();
+        }
       });
     }
 
-    // führt die Aktion im Thread des Menüs aus und wartet darauf; das Menü entsteht beim ersten Mal
-    private static void OnMenu(Action<ContextMenuStrip> oAction)
+    // führt die Aktion im Thread des AutoCAD-Hauptfensters aus und wartet auf sie
+    private static void OnUiThread(MethodInvoker oAction)
     {
-      ContextMenuStrip oMenu = GetMenu();
-      if (oMenu == null) return;
+      Control oMain = null;
       try
       {
-        oMenu.Invoke((MethodInvoker)(() => oAction(oMenu)));
+        IntPtr hMain = AcadApp.AcadIntPtr;
+        if (hMain != IntPtr.Zero) oMain = Control.FromHandle(hMain);
       }
-      catch (InvalidOperationException) { }
-    }
-
-    private static ContextMenuStrip GetMenu()
-    {
-      lock (_oLock)
+      catch (Exception) { oMain = null; }
+      try
       {
-        if (_oMenu != null) return _oMenu;
-        ManualResetEvent oReady = new ManualResetEvent(false);
-        Thread oThread = new Thread(() =>
-        {
-          ContextMenuStrip oMenu = null;
-          try
-          {
-            oMenu = new ContextMenuStrip();
-            oMenu.Opened += (s, e) => _bVisible = true;
-            oMenu.Closed += (s, e) => _bVisible = false;
-            IntPtr hWnd = oMenu.Handle;
-            _oMenu = oMenu;
-          }
-          catch (Exception)
-          {
-            _oMenu = null;
-          }
-          oReady.Set();
-          if (_oMenu != null)
-            System.Windows.Forms.Application.Run();
-        })
-        { IsBackground = true, Name = "StadtCAD Kontextmenü" };
-        oThread.SetApartmentState(ApartmentState.STA);
-        oThread.Start();
-        oReady.WaitOne();
-        return _oMenu;
+        if (oMain != null && oMain.InvokeRequired) oMain.Invoke(oAction);
+        else oAction();
+      }
+      catch (Exception)
+      {
+        // ohne Bildschirm kein Menü
+        _bVisible = false;
       }
     }
 

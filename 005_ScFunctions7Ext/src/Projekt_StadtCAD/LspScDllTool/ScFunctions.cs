@@ -555,7 +555,7 @@ namespace braraVia
 		{
 			WriteLog("stadtcad_survey_importpoints", rb);
 			if (rb == null) {
-				string sProg = ScProduct.ScProductPath+"DBK\\EG_Imppoints.exe";
+				string sProg = ScProduct.GetDir("DBK")+"EG_Imppoints.exe";
 				if (File.Exists(sProg)) {
 					Process.Start(sProg);
 					Windows.WindowToTop("Punktimport");
@@ -619,14 +619,14 @@ namespace braraVia
 		[CommandMethod("ScExplorerPrg")]
 		public static void CmdScExplorerPrg()
 		{
-			Process.Start("explorer.exe", ScStadtCAD.ScProduct.ScProductPath);
+			Windows.OpenFile(ScStadtCAD.ScProduct.ScProductPath);
 		}
 		
 		//Öffnet den Windows-Explorer im Daten-Ordner
 		[CommandMethod("ScExplorerData")]
 		public static void CmdScExplorerData()
 		{
-			Process.Start("explorer.exe", ScStadtCAD.ScProduct.ScProductDataPath);
+			Windows.OpenFile(ScStadtCAD.ScProduct.ScProductDataPath);
 		}
 		#endregion Ordner öffnen
 		

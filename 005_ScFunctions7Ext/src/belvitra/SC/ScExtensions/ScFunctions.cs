@@ -130,7 +130,7 @@ namespace braraVia
 
             // aktiver Schlüssel
             if (rb == null)
-                return ScProduct.ScProductDataPath + "GFK\\" + ObjectProfiles.ActiveProfile.Number.ToString() + "\\";
+                return ScProduct.ScProductDataPath + "GFK" + System.IO.Path.DirectorySeparatorChar + ObjectProfiles.ActiveProfile.Number.ToString() + System.IO.Path.DirectorySeparatorChar;
             
             // via ID
             if (rb.Count() != 1)
@@ -138,7 +138,7 @@ namespace braraVia
 
             oObjProf = ObjectProfiles.Installed[rb.Nth(0, LispDataType.Text).ToString()];
             if (oObjProf != null)
-                return ScProduct.ScProductDataPath + "GFK\\" + oObjProf.Number.ToString() + "\\";
+                return ScProduct.ScProductDataPath + "GFK" + System.IO.Path.DirectorySeparatorChar + oObjProf.Number.ToString() + System.IO.Path.DirectorySeparatorChar;
             
             return null;
         }
