@@ -1,6 +1,7 @@
 using System;
 using System.Diagnostics;
 using System.IO;
+using System.Linq;
 using Autodesk.AutoCAD.DatabaseServices;
 
 namespace StadtCAD.Tests
@@ -38,13 +39,11 @@ namespace StadtCAD.Tests
             }
         }
 
-        /// <summary>The results of Lisp calls, one line each, after what the start printed.</summary>
+        /// <summary>The result of each line: the last line it printed after AutoCAD's echo "Befehl: line"</summary>
         public string[] Results(string drawing, string output, params string[] lines)
         {
-            string[] all = Run(drawing, output, lines).Replace("\r", "").Split(new[] { '\n' }, StringSplitOptions.RemoveEmptyEntries);
-            string[] res = new string[lines.Length];
-            Array.Copy(all, all.Length - lines.Length, res, 0, lines.Length);
-            return res;
+            string[] parts = Run(drawing, output, lines).Replace("\r", "").Split(new[] { "\nBefehl: " }, StringSplitOptions.None);
+            return parts.Skip(1).Select(p => p.Split(new[] { '\n' }, StringSplitOptions.RemoveEmptyEntries).Skip(1).LastOrDefault()).ToArray();
         }
 
         public Database Open(string dxf)

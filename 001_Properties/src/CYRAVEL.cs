@@ -102,7 +102,7 @@ namespace CYRAVEL
                 lRetVal = 1;
             }
 
-            return new ResultBuffer(new TypedValue(lRetVal, 0));
+            return new ResultBuffer(new TypedValue(rbINT, lRetVal));
         }
 
         [LispFunction("SC_SHPAddVertex")]
@@ -137,7 +137,7 @@ namespace CYRAVEL
                 lRetVal = 1;
             }
 
-            return new ResultBuffer(new TypedValue(lRetVal, 0));
+            return new ResultBuffer(new TypedValue(rbINT, lRetVal));
         }
 
         [LispFunction("SC_SHPCreateNewObject")]
@@ -145,7 +145,7 @@ namespace CYRAVEL
         {
             _nVerticeCount += (short)1;
             ChkFieldDefPending();
-            return new ResultBuffer(new TypedValue(1, 0));
+            return new ResultBuffer(new TypedValue(rbINT, 1));
         }
 
         [LispFunction("SC_SHPCloseObject")]
@@ -153,7 +153,7 @@ namespace CYRAVEL
         {
             ChkFieldDefPending();
             _oSHPFiles.CreateShape();
-            return new ResultBuffer(new TypedValue(1, 0));
+            return new ResultBuffer(new TypedValue(rbINT, 1));
         }
 
         [LispFunction("SC_SHPClose")]
@@ -161,7 +161,7 @@ namespace CYRAVEL
         {
             ChkFieldDefPending();
             _oSHPFiles.Close();
-            return new ResultBuffer(new TypedValue(1, 0));
+            return new ResultBuffer(new TypedValue(rbINT, 1));
         }
 
         [LispFunction("SC_SHPWriteFieldDef")]
@@ -169,7 +169,7 @@ namespace CYRAVEL
         {
             _lFieldDefPending = false;
             _oSHPFiles.WriteFieldDefs();
-            return new ResultBuffer(new TypedValue(1, 0));
+            return new ResultBuffer(new TypedValue(rbINT, 1));
         }
 
         [LispFunction("SC_SHPCreateField")]
@@ -213,7 +213,7 @@ namespace CYRAVEL
                 }
             }
             finally { }
-            return new ResultBuffer(new TypedValue(1, 0));
+            return new ResultBuffer(new TypedValue(rbINT, 1));
         }
 
         [LispFunction("SC_SHPAddData")]
@@ -244,7 +244,7 @@ namespace CYRAVEL
                 }
             }
             finally { }
-            return new ResultBuffer(new TypedValue(lRetVal, 0));
+            return new ResultBuffer(new TypedValue(rbINT, lRetVal));
         }
 
         private void ChkFieldDefPending()

@@ -62,8 +62,8 @@ namespace braraVia.AutoCAD
       if (Path.GetDirectoryName(strName) == "")
       {
         string strDWGPREFIX = Application.GetSystemVariable("DWGPREFIX").ToString();
-        if (strDWGPREFIX.Substring(strDWGPREFIX.Length - 1) != "\\")
-          strDWGPREFIX += "\\";
+        if (strDWGPREFIX.Substring(strDWGPREFIX.Length - 1) != Path.DirectorySeparatorChar.ToString())
+          strDWGPREFIX += Path.DirectorySeparatorChar;
         strName = strDWGPREFIX + strName;
       }
       return strName;
@@ -99,8 +99,8 @@ namespace braraVia.AutoCAD
         string strCurDir = Path.GetDirectoryName(CurrentDoc.Name);
         if (strCurDir == "")
           strCurDir = Application.GetSystemVariable("DWGPREFIX").ToString();
-        if (strCurDir.Substring(strCurDir.Length - 1) != "\\")
-          strCurDir += "\\";
+        if (strCurDir.Substring(strCurDir.Length - 1) != Path.DirectorySeparatorChar.ToString())
+          strCurDir += Path.DirectorySeparatorChar;
         return strCurDir;
       }
     }

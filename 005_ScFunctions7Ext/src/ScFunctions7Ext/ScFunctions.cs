@@ -361,7 +361,7 @@ namespace braraVia
                     {
                         TypedValue oValue = arrArgs[ni];
                         if (oValue.TypeCode == 5006 && ((oid =(ObjectId)oValue.Value).ObjectClass.Name == "AcDbPolyline" ||
-                            oid.ObjectClass.Name != "AcDb2dPolyline") && oid.Erased() == false)
+                            oid.ObjectClass.Name == "AcDb2dPolyline") && oid.Erased() == false)
                         {
                             oids.Add(oid);
                         }
@@ -419,7 +419,7 @@ namespace braraVia
                     {
                         TypedValue oValue = arrArgs[ni];
                         if (oValue.TypeCode == 5006 && ((oid = (ObjectId)oValue.Value).ObjectClass.Name == "AcDbPolyline" ||
-                            oid.ObjectClass.Name != "AcDb2dPolyline") && oid.Erased() == false)
+                            oid.ObjectClass.Name == "AcDb2dPolyline") && oid.Erased() == false)
                         {
                             oids.Add(oid); 
                         }

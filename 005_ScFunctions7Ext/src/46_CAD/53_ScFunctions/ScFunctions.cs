@@ -391,7 +391,7 @@ namespace braraVia
             db.ObjectId[] ids = null;
             string file = Export.ReportSummaryDatabase(null, ids);
             if (file != null && File.Exists(file))
-                Process.Start(file);
+                braraVia.Common.Windows.OpenFile(file);
         }
 
         static bool IsBoolean(db.TypedValue oVal) { return (oVal.TypeCode == (short)rtm.LispDataType.T_atom) || (oVal.TypeCode == (short)rtm.LispDataType.Nil); }

@@ -144,7 +144,7 @@ namespace braraVia
                 if (iLen == 3)
 					iEnd = System.Convert.ToInt32(tvs[2].Value);
 
-                List<string> lstStrings = FileSystem.ReadTextFile(tvs[0].Value.ToString(), iStart, iEnd);
+                List<string> lstStrings = FileSystem.ReadTextFile(tvs[0].Value.ToString(), 0, iEnd).Skip(iStart).ToList();
 
                 rbl = new ResultBuffer();
 

@@ -476,13 +476,13 @@ namespace braraVia
             if (rb == null || (rb.AsArray().Length == 1 && rb.AsArray()[0].TypeCode == (int)LispDataType.Nil))
             {
                 ResultBuffer rbRes = new ResultBuffer();
-                AcadApp.AcadSupportPaths.ForEach(s => Convert.ListBegin(rbRes));
+                AcadApp.AcadSupportPaths.ForEach(s => rbRes.Add(Convert.GetTypedValue(s)));
                 return rbRes;
             }
             else if (rb.AsArray().Length == 1 && rb.AsArray()[0].TypeCode == (int)LispDataType.T_atom)
             {
                 ResultBuffer rbRes = new ResultBuffer();
-                AcadApp.AcadSearchPaths.ForEach(s => Convert.ListBegin(rbRes));
+                AcadApp.AcadSearchPaths.ForEach(s => rbRes.Add(Convert.GetTypedValue(s)));
                 return rbRes;
             }
 
@@ -498,7 +498,7 @@ namespace braraVia
             {
                 ResultBuffer rbRes = new ResultBuffer();
                 Convert.ListBegin(rbRes);
-                Hatches.HatchFiles.ForEach(s => Convert.ListBegin(rbRes));
+                Hatches.HatchFiles.ForEach(s => rbRes.Add(Convert.GetTypedValue(s)));
                 Convert.ListEnd(rbRes);
                 return rbRes;
             }
@@ -562,7 +562,7 @@ namespace braraVia
             {
                 ResultBuffer rbRes = new ResultBuffer();
                 Convert.ListBegin(rbRes);
-                Linetypes.LinetypeFiles.ForEach(s => Convert.ListBegin(rbRes));
+                Linetypes.LinetypeFiles.ForEach(s => rbRes.Add(Convert.GetTypedValue(s)));
                 Convert.ListEnd(rbRes);
                 return rbRes;
             }

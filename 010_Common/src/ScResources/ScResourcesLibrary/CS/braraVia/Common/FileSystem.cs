@@ -228,8 +228,8 @@ namespace braraVia.Common
         {
             if (string.IsNullOrEmpty(strText))
                 return strText;
-            StringBuilder sb = new StringBuilder(strText.Length);
-            if (OemToCharA(strText.ToCharArray(), sb)) return sb.ToString().Substring(0, strText.Length);
+            StringBuilder sb = new StringBuilder(strText.Length * 2 + 1);
+            if (OemToCharA((strText + "\0").ToCharArray(), sb)) return sb.ToString().Substring(0, strText.Length);
             return null;
         }
 
@@ -242,7 +242,7 @@ namespace braraVia.Common
         {
             if (string.IsNullOrEmpty(strText))
                 return strText;
-            StringBuilder sb = new StringBuilder(strText.Length);
+            StringBuilder sb = new StringBuilder(strText.Length * 2 + 1);
             if (CharToOem(strText, sb)) return sb.ToString();
             return null;
         }
