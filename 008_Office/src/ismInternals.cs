@@ -41,7 +41,7 @@ namespace braraVia.Office {
             oKey      = oRoot.OpenSubKey(strProgID + @"\CLSID");
 
             if (oKey != null) {
-              oRet = oKey.GetValue("").ToString();
+              oRet = oKey.GetValue("");
               oKey.Close();
 
               if (oRet != null) {
@@ -49,11 +49,11 @@ namespace braraVia.Office {
                 oKey     = oRoot.OpenSubKey(strProgID + @"\protocol\StdFileEditing\server");
 
                 if (oKey != null) {
-                  oRet = oKey.GetValue("").ToString();
+                  oRet = oKey.GetValue("");
                   oKey.Close();
 
                   if (oRet != null) {
-                    strTmp = oRet.ToString().Split('/')[0].Trim();
+                    strTmp = oRet.ToString().Split(new string[] { " /" }, StringSplitOptions.None)[0].Trim();
                     strPath = @strTmp.Trim('"');
 
                     if (System.IO.File.Exists(strPath)) {
@@ -67,7 +67,7 @@ namespace braraVia.Office {
                       _Class         = strCLSID;
                       _Exec          = strExec;
                       _ProgID        = strProgID;
-                      _ServiceManager= Type.GetTypeFromProgID(@"com.sun.star.ServiceManager");
+                      _ServiceManager= OS.GetTypeFromProgID(@"com.sun.star.ServiceManager");
                       _Release       = System.Convert.ToDouble(braraVia.Common.Convert.ToNumber(strKey));
                       _Name          = FileSystem.FileDescription(strPath);
 

@@ -2,6 +2,9 @@
 // The host example (host/) opens the drawing, loads the plug-in and feeds the editor's prompts from its input.
 // Strings sent with Document.SendStringToExecute go to that input ahead of what is still to be read, one line each.
 // The main window, its status bar and the support file search path stand in Windows.MainWindow.cs and below.
+// The loaded menu groups (Application.MenuGroups, MENUNAME) stand in Customization.MenuGroups.cs, the ribbon in Windows.Ribbon.cs.
+// The document events (opened, activated, closing, closed) are raised as AutoCAD raises them; the command events
+// (CommandWillStart, CommandEnded, ...) the host raises around each command it runs, and QUIT when its input ends.
 using System;
 using System.Collections;
 using System.Collections.Generic;
@@ -22,6 +25,8 @@ namespace Autodesk.AutoCAD.ApplicationServices
             { "PROGRAM", "acad" }, { "LOCALE", "DEU" }, { "SYSCODEPAGE", "ANSI_1252" }, { "CMDACTIVE", (short)0 }, { "LISPSYS", (short)1 },
             { "OSMODE", (short)4133 }, { "CVPORT", (short)2 }, { "TILEMODE", (short)1 }, { "CTAB", "Model" }, { "ORTHOMODE", (short)0 },
             { "PICKBOX", (short)3 }, { "PLINEWID", 0.0 }, { "ELEVATION", 0.0 }, { "PLINETYPE", (short)2 },
+            // the current workspace of the main customization file (Customization.MenuGroups.cs)
+            { "WSCURRENT", "Zeichnen und Beschriftung" },
         };
         public static DocumentCollection DocumentManager { get; } = new DocumentCollection();
 
@@ -40,6 +45,8 @@ namespace Autodesk.AutoCAD.ApplicationServices
         public static Windows.StatusBar StatusBar => MainWindow.StatusBar;
         /// <summary>The options of the OPTIONS dialog that StadtCAD reads: the support file search path.</summary>
         public static Preferences Preferences { get; } = new Preferences();
+        /// <summary>The loaded menu groups (customization files), as CUILOAD and CUIUNLOAD load and unload them.</summary>
+        public static Interop.AcadMenuGroups MenuGroups => Interop.AcadMenuGroups.Current;
 
         public static event EventHandler Idle;
         public static event EventHandler QuitWillStart;
@@ -73,6 +80,8 @@ namespace Autodesk.AutoCAD.ApplicationServices
                 case "LASTPOINT": return doc == null ? Point3d.Origin : doc.Editor.LastPoint;
                 case "EXTMIN": return doc == null ? Point3d.Origin : doc.Database.Extmin;
                 case "EXTMAX": return doc == null ? Point3d.Origin : doc.Database.Extmax;
+                // the main customization file, without extension (Customization.MenuGroups.cs)
+                case "MENUNAME": return Interop.AcadMenuGroups.MenuName;
             }
             object v;
             if (_sysvars.TryGetValue(name, out v)) return v;
@@ -118,6 +127,31 @@ namespace Autodesk.AutoCAD.ApplicationServices
         public DocumentLock LockDocument() { return new DocumentLock(this); }
         public DocumentLock LockDocument(DocumentLockMode mode, string globalCommandName, string localCommandName, bool promptIfFails) { return new DocumentLock(this); }
         public void Dispose() { }
+
+        /// <summary>Is this the active document (the one the user works in)?</summary>
+        public bool IsActive => Application.DocumentManager.MdiActiveDocument == this;
+        /// <summary>Raised when the document is about to close (Veto keeps it open).</summary>
+        public event DocumentBeginCloseEventHandler BeginDocumentClose;
+        /// <summary>Raised before each command and after it: ended, failed (an error) or cancelled.</summary>
+        public event CommandEventHandler CommandWillStart;
+        public event CommandEventHandler CommandEnded;
+        public event CommandEventHandler CommandFailed;
+        public event CommandEventHandler CommandCancelled;
+        /// <summary>As AutoCAD does before a command runs in this document: the host calls it for each command (and QUIT at its end).</summary>
+        public void RaiseCommandWillStart(string globalCommandName) { CommandWillStart?.Invoke(this, new CommandEventArgs(globalCommandName)); }
+        /// <summary>As AutoCAD does after a command has ended.</summary>
+        public void RaiseCommandEnded(string globalCommandName) { CommandEnded?.Invoke(this, new CommandEventArgs(globalCommandName)); }
+        /// <summary>As AutoCAD does after a command has failed (an error).</summary>
+        public void RaiseCommandFailed(string globalCommandName) { CommandFailed?.Invoke(this, new CommandEventArgs(globalCommandName)); }
+        /// <summary>As AutoCAD does after a command was cancelled.</summary>
+        public void RaiseCommandCancelled(string globalCommandName) { CommandCancelled?.Invoke(this, new CommandEventArgs(globalCommandName)); }
+        // BeginDocumentClose: false if a handler vetoed
+        internal bool RaiseBeginDocumentClose()
+        {
+            DocumentBeginCloseEventArgs e = new DocumentBeginCloseEventArgs();
+            BeginDocumentClose?.Invoke(this, e);
+            return !e.IsVetoed;
+        }
 
         /// <summary>Hands the text to the command line, as if typed: the host runs it as its next input line(s). A line ends at
         /// a line break or at a closing blank (AutoCAD's Enter); what follows the last one is a line as well.</summary>
@@ -263,13 +297,59 @@ namespace Autodesk.AutoCAD.ApplicationServices
         Document Activate(Document doc)
         {
             _docs.Add(doc);
+            DocumentCreated?.Invoke(this, new DocumentCollectionEventArgs(doc));
             MdiActiveDocument = doc;
+            DocumentActivated?.Invoke(this, new DocumentCollectionEventArgs(doc));
             return doc;
         }
         public void Close(Document doc)
         {
+            // as AutoCAD closes a drawing: the document may veto, then it is destroyed and the next one becomes active
+            if (!_docs.Contains(doc) || !doc.RaiseBeginDocumentClose()) return;
+            DocumentToBeDestroyed?.Invoke(this, new DocumentCollectionEventArgs(doc));
             _docs.Remove(doc);
             MdiActiveDocument = _docs.LastOrDefault();
+            DocumentDestroyed?.Invoke(this, new DocumentDestroyedEventArgs(doc.Name));
+            if (MdiActiveDocument != null) DocumentActivated?.Invoke(this, new DocumentCollectionEventArgs(MdiActiveDocument));
         }
+
+        /// <summary>Raised when a drawing has been opened or created.</summary>
+        public event DocumentCollectionEventHandler DocumentCreated;
+        /// <summary>Raised when a drawing has become the active one (opened, created, or the next after one was closed).</summary>
+        public event DocumentCollectionEventHandler DocumentActivated;
+        /// <summary>Raised when a drawing closes, after its BeginDocumentClose, while it is still open.</summary>
+        public event DocumentCollectionEventHandler DocumentToBeDestroyed;
+        /// <summary>Raised when a drawing has been closed.</summary>
+        public event DocumentDestroyedEventHandler DocumentDestroyed;
+    }
+
+    public delegate void DocumentCollectionEventHandler(object sender, DocumentCollectionEventArgs e);
+    public class DocumentCollectionEventArgs : EventArgs
+    {
+        public DocumentCollectionEventArgs(Document document) { Document = document; }
+        public Document Document { get; }
+    }
+
+    public delegate void DocumentDestroyedEventHandler(object sender, DocumentDestroyedEventArgs e);
+    public class DocumentDestroyedEventArgs : EventArgs
+    {
+        public DocumentDestroyedEventArgs(string fileName) { FileName = fileName; }
+        public string FileName { get; }
+    }
+
+    public delegate void DocumentBeginCloseEventHandler(object sender, DocumentBeginCloseEventArgs e);
+    public class DocumentBeginCloseEventArgs : EventArgs
+    {
+        internal bool IsVetoed;
+        /// <summary>Keeps the document open.</summary>
+        public void Veto() { IsVetoed = true; }
+    }
+
+    public delegate void CommandEventHandler(object sender, CommandEventArgs e);
+    public class CommandEventArgs : EventArgs
+    {
+        public CommandEventArgs(string globalCommandName) { GlobalCommandName = globalCommandName; }
+        /// <summary>The command's global name, in capitals (e.g. "QUIT").</summary>
+        public string GlobalCommandName { get; }
     }
 }

@@ -18,6 +18,7 @@ namespace Autodesk.AutoCAD.DatabaseServices
     {
         public Handle(long value) { Value = value; }
         public long Value { get; }
+        public bool IsNull => Value == 0;
         public override string ToString() { return Value.ToString("X"); }
     }
 

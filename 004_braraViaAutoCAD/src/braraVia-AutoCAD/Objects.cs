@@ -11,5 +11,14 @@ namespace braraVia.AutoCAD
     {
       return nObj.IsNull || !nObj.IsValid || nObj.IsErased || nObj.IsEffectivelyErased;
     }
+
+    /// <summary>Löscht das Objekt aus der Zeichnung (in der Transaktion); true, wenn es gelöscht wurde</summary>
+    public static bool Erase(Transaction oTrans, ObjectId nObj)
+    {
+      if (nObj.Erased()) return false;
+      DBObject oObj = oTrans.GetObject(nObj, OpenMode.ForWrite);
+      oObj.Erase();
+      return true;
+    }
   }
 }

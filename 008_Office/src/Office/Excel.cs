@@ -51,11 +51,11 @@ namespace braraVia.Office
                                         root.Close();
                                         if (obj != null)
                                         {   string s = obj.ToString();
-                                            s = s.Split(new char[] { '/' })[0].Trim();
+                                            s = s.Split(new string[] { " /" }, StringSplitOptions.None)[0].Trim();
                                             sExec = s.Trim(new char[] { '"' });
                                             if (File.Exists(sExec))
                                             {   _Exec = sExec;
-                                                _Excel = Type.GetTypeFromProgID(sProgID);
+                                                _Excel = braraVia.Common.OS.GetTypeFromProgID(sProgID);
                                                 _ProgID = sProgID;
                                                 _Class = sClass;
                                                 _IsInstalled = true;

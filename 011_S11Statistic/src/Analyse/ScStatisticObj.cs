@@ -1,7 +1,6 @@
 using System;
 using Autodesk.AutoCAD.DatabaseServices;
 using braraVia.StadtCAD;
-using braraVia.StadtCAD.Rights;
 
 namespace braraVia.Analyse
 {

@@ -2,7 +2,6 @@ using System;
 using System.Windows.Forms;
 using Autodesk.AutoCAD.DatabaseServices;
 using Autodesk.AutoCAD.EditorInput;
-using NetDbObjBrowser = braraVia.AutoCAD.NetDbObjBrowser;
 using braraVia.StadtCAD;
 
 namespace braraVia.Analyse

@@ -14,6 +14,7 @@ using braraVia.Properties;
 using braraVia.StadtCAD;
 
 using Version = braraVia.Properties.Version;
+using Convert = System.Convert;
 
 
 namespace braraVia.Forms

@@ -151,7 +151,7 @@ namespace braraVia.Analyse
           _Objects.Sort(iSortBy, iSortBy >= 0);
           _Used.Sort(0, true);
 
-          Docs.CurrentEd.WriteMessage("\nDauer der Analyse: " + DateTime.Now.Subtract(time0).ToString().Substring(0, 11) + "\n");
+          Docs.CurrentEd.WriteMessage("\nDauer der Analyse: " + DateTime.Now.Subtract(time0).ToString(@"hh\:mm\:ss\.ff") + "\n");
         }
 
         oSelSet = null;

@@ -88,6 +88,12 @@ namespace braraVia.StadtCAD
 		/// Objekt nicht gefunden
 		/// </summary>
 		ObjectNotFound = 0x020,
+		/// <summary>
+		/// Andere Namen für die Fehler der Profilkennung in anderen Teilen:
+		/// die Profilkennung ist ungültig (leer), das Profil ist nicht da
+		/// </summary>
+		InvalidHeader = EmptyProfString,
+		HeaderNotFound = ProfileNotFound,
 	}
 	#endregion
 }

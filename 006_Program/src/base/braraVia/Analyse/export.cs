@@ -165,7 +165,9 @@ namespace braraVia.Analyse
 			{
 				objProgress.MeterProgress();
 				ScCode objCode = ScObj.GetScCode(objId);
-				if (objCode!=null) lstCodes.Add(objCode);
+				ScCode objUsed = objCode!=null ? lstCodes.Find(objCode.Comb) : null;
+				if (objUsed!=null) objUsed.Increase();
+				else if (objCode!=null) lstCodes.Add(objCode);
 			}
 			objProgress.Stop();
 			objProgress.Dispose();
@@ -263,7 +265,7 @@ namespace braraVia.Analyse
 				bool blnAvoidDestroy = DBServer.AvoidDestroy;
 				if (!blnAvoidDestroy) DBServer.AvoidDestroy=true;
 				List<ScObj> lstObj = new List<ScObj>();
-				lstCodes.ForEach(delegate(ScCode oCode){lstObj.Add(new ScObj(oCode));});
+				lstCodes.ForEach(delegate(ScCode oCode){ScObj oObj = new ScObj(oCode); while (oObj.ScData.Count<oCode.Count) oObj.ScData.Increase(); lstObj.Add(oObj);});
 				strRet = ReportSummaryDatabase(strDestFile,lstObj);
 				if (!blnAvoidDestroy) DBServer.AvoidDestroy=false;
 			}

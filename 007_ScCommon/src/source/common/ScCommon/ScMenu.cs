@@ -16,6 +16,7 @@ using System.IO;
 
 // braraVia Namespaces
 using braraVia.Properties;
+using Version = braraVia.Properties.Version;
 
 
 

@@ -12,6 +12,7 @@ using System.Windows.Forms;
 
 using braraVia.StadtCAD;
 using braraVia.Properties;
+using Version = braraVia.Properties.Version;
 
 
 

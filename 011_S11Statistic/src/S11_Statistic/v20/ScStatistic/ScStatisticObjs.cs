@@ -351,7 +351,7 @@ namespace braraVia.Analyse
                         oProgress = null;
                     }
                     else
-                        MsgBox.ShowHint("Ich habe keine Polygone gefunden, die ich prüfen könnte, " + braraVia.Properties.Version.Name + "!\n" +
+                        MsgBox.ShowHint("Ich habe keine Polygone gefunden, die ich prüfen könnte, " + braraVia.StadtCAD.ScProduct.ScUserName + "!\n" +
                                         "Haben Sie zwischenzeitlich neue Polygone gezeichnet, aktualisieren Sie zunächst die Statistik!", "");
                 }
             }

@@ -67,6 +67,7 @@ namespace braraVia.Forms
         /// </summary>
         public void Rebuild()
         {
+            if (Current == null) return;
             txtInfo.Text = Current.Objects.Count.ToString() + " " + Version.Name + "-Objekt" + (Current.Objects.Count == 1 ? "" : "e") + "; " + Current.UsedDefinitions.Count.ToString() + " Objektdefinition" + (Current.UsedDefinitions.Count == 1 ? "" : "en");
 
             lstOverview.Items.Clear();
@@ -99,6 +100,7 @@ namespace braraVia.Forms
                         case GeometryType.Line:
                             icon = "Polyline";
                             break;
+                        case GeometryType.Block:
                         case GeometryType.Point:
                             icon = "Point";
                             break;
@@ -128,7 +130,7 @@ namespace braraVia.Forms
 		/// </summary>
 		protected override bool ProcessCmdKey(ref Message msgWin, Keys keyData)
 		{
-			if (keyData == Keys.F5) Rebuild();
+			if (keyData == Keys.F5) pbRebuild_Click(this, EventArgs.Empty);
 			return base.ProcessCmdKey(ref msgWin, keyData);
 		}
 
@@ -235,6 +237,7 @@ namespace braraVia.Forms
 			}
 
 			// jetzt in der passenden Reihenfolge sortieren
+            if (Current == null) return;
             Current.UsedDefinitions.Sort(column, _Ascending);
             Rebuild();
 		}
@@ -263,7 +266,7 @@ namespace braraVia.Forms
 
             if (!Current.HasScObjects)
             {
-                MsgBox.ShowHint("In dieser Zeichnung sind keine " + Version.Name + "-Objekte enthalten, " + ScProduct.ScUserName + "!", "Übersicht nach " + Excel.ProductName + " exportieren");
+                MsgBox.ShowHint("In dieser Zeichnung sind keine " + Version.Name + "-Objekte enthalten, " + ScProduct.ScUserName + "!", "Übersicht in eine Textdatei exportieren");
                 AcadApp.SetFocusToAutoCAD();
             }
             else
@@ -505,6 +508,7 @@ namespace braraVia.Forms
 		/// </summary>
 		private void pbdBase_Click(object sender, System.EventArgs e)
 		{
+            if (Current == null) return;
             string fileName = Export.ReportSummaryDatabase(Current.AcadDoc.Name, (ObjectId[])null);
 			if (fileName != null)
 			{
