@@ -74,7 +74,7 @@ namespace braraVia
 
                 return null;
             }
-            else if (args.Length == 1 && IsNumberOrText(args[0]) && args[0].TypeCode == (int)LispDataType.SelectionSet)
+            else if (args.Length == 1 && args[0].TypeCode == (int)LispDataType.SelectionSet)
             {
                 SelectionSet ss = (SelectionSet)args[0].Value;
                 QuantityReport report = QuantityReports.GetOrCreate(Docs.CurrentDoc);
@@ -262,6 +262,7 @@ namespace braraVia
             {
                 filename = args[0].Value.ToString();
                 i = 1;
+                if (args.Length == 1) return Export.ReportSummaryDatabase(filename, (ObjectId[])null);
             }
             else if (IsNumberOrText(args[0]))
             {
