@@ -11,8 +11,6 @@ using System.Collections.Generic;
 using System.Globalization;
 using System.Linq;
 using System.Text;
-using System.Threading;
-using WinForms = System.Windows.Forms;
 
 namespace Calc
 {
@@ -81,12 +79,16 @@ namespace Calc
 
     public class SpreadsheetDocument
     {
-        bool _visible, _pending;
-        WinForms.Control _window;
-        Thread _windowThread;
+        bool _visible;
+        readonly SheetDisplay _display;
 
         internal SpreadsheetDocument(string title, bool visible)
         {
+            _display = new SheetDisplay(() => _visible, () =>
+            {
+                foreach (Spreadsheet sheet in Sheets.All.Where(s => s.HasContent))
+                    Console.Out.Write(sheet.Print(Title + " - LibreOffice Calc"));
+            });
             Title = title;
             _visible = visible;
             Sheets = new Spreadsheets(this);
@@ -119,35 +121,7 @@ namespace Calc
         internal void Changed()
         {
             IsModified = true;
-            if (!_visible || _pending) return;
-            _pending = true;
-            try
-            {
-                // the window belongs to the thread that changes the document (the caller's UI thread)
-                if (_window == null || _windowThread != Thread.CurrentThread)
-                {
-                    if (_window == null) AppDomain.CurrentDomain.ProcessExit += (s, e) => Paint();      // unless the loop runs before
-                    _window = new WinForms.Control();
-                    IntPtr h = _window.Handle;
-                    _windowThread = Thread.CurrentThread;
-                }
-                _window.BeginInvoke((Action)Paint);
-            }
-            catch (Exception)
-            {
-                // no window here (no display): it shows when the process ends
-                AppDomain.CurrentDomain.ProcessExit += (s, e) => Paint();
-            }
-        }
-
-        void Paint()
-        {
-            if (!_pending) return;
-            _pending = false;
-            if (!_visible) return;
-            foreach (Spreadsheet sheet in Sheets.All.Where(s => s.HasContent))
-                Console.Out.Write(sheet.Print(Title + " - LibreOffice Calc"));
-            Console.Out.Flush();
+            _display.Changed();
         }
     }
 

@@ -10,8 +10,6 @@ using System.Globalization;
 using System.Linq;
 using System.Runtime.CompilerServices;
 using System.Text;
-using System.Threading;
-using WinForms = System.Windows.Forms;
 
 namespace Excel
 {
@@ -71,12 +69,15 @@ namespace Excel
 
     public class Workbook
     {
-        bool _pending;
-        WinForms.Control _window;
-        Thread _windowThread;
+        readonly SheetDisplay _display;
 
         internal Workbook(Application app, string name)
         {
+            _display = new SheetDisplay(() => Application.Visible, () =>
+            {
+                foreach (Worksheet ws in Worksheets.All.Where(w => w.HasContent))
+                    Console.Out.Write(ws.Print("Microsoft Excel - " + Name));
+            });
             Application = app;
             Name = name;
             Worksheets = new Sheets(this);
@@ -95,35 +96,7 @@ namespace Excel
         internal void Changed()
         {
             Saved = false;
-            if (!Application.Visible || _pending) return;
-            _pending = true;
-            try
-            {
-                // the window belongs to the thread that changes the document (the caller's UI thread)
-                if (_window == null || _windowThread != Thread.CurrentThread)
-                {
-                    if (_window == null) AppDomain.CurrentDomain.ProcessExit += (s, e) => Paint();      // unless the loop runs before
-                    _window = new WinForms.Control();
-                    IntPtr h = _window.Handle;
-                    _windowThread = Thread.CurrentThread;
-                }
-                _window.BeginInvoke((Action)Paint);
-            }
-            catch (Exception)
-            {
-                // no window here (no display): it shows when the process ends
-                AppDomain.CurrentDomain.ProcessExit += (s, e) => Paint();
-            }
-        }
-
-        void Paint()
-        {
-            if (!_pending) return;
-            _pending = false;
-            if (!Application.Visible) return;
-            foreach (Worksheet ws in Worksheets.All.Where(w => w.HasContent))
-                Console.Out.Write(ws.Print("Microsoft Excel - " + Name));
-            Console.Out.Flush();
+            _display.Changed();
         }
     }
 
