@@ -24,15 +24,10 @@ namespace braraVia.AutoCAD
     /// <summary>Punkt beim Anteil nPart (0..1) des Segments</summary>
     public Point3d PointAt(double nPart)
     {
-      Vector3d vChord = EndPoint - StartPoint;
-      if (Bulge == 0 || vChord.Length == 0) return StartPoint + vChord * nPart;
-      double nLen = vChord.Length;
-      double nSagitta = Bulge * nLen / 2;
-      double nRadius = (nLen * nLen / 4 + nSagitta * nSagitta) / (2 * nSagitta);
-      Vector3d vLeft = new Vector3d(-vChord.Y / nLen, vChord.X / nLen, 0);
-      Point3d ptCenter = StartPoint + vChord * 0.5 + vLeft * (nRadius - nSagitta);
-      double nAngle = Math.Atan2(StartPoint.Y - ptCenter.Y, StartPoint.X - ptCenter.X) + 4 * Math.Atan(Bulge) * nPart;
-      return new Point3d(ptCenter.X + Math.Abs(nRadius) * Math.Cos(nAngle), ptCenter.Y + Math.Abs(nRadius) * Math.Sin(nAngle), StartPoint.Z);
+      if (!IsArc) return StartPoint + (EndPoint - StartPoint) * nPart;
+      Point3d ptCenter = Center;
+      double nAngle = Math.Atan2(StartPoint.Y - ptCenter.Y, StartPoint.X - ptCenter.X) + Sweep * nPart;
+      return new Point3d(ptCenter.X + Radius * Math.Cos(nAngle), ptCenter.Y + Radius * Math.Sin(nAngle), StartPoint.Z);
     }
 
     /// <summary>Länge der Sehne (Abstand von Anfang und Ende in der XY-Ebene)</summary>
