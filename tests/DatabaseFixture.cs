@@ -117,6 +117,8 @@ namespace StadtCAD.Tests
                         finally { busy.Remove(top); }
                     }));
                 };
+                // the thread's message queue first: else the timer waits until a window of the thread is activated
+                Application.DoEvents();
                 timer.Start();
                 try { res = show(); }
                 catch (Exception ex) { if (err == null) err = ex; }
@@ -133,6 +135,14 @@ namespace StadtCAD.Tests
             if (err != null) throw new Exception("Dialog-Schritt " + nStep, err);
             Assert.Equal(steps.Length, nStep);
             return res;
+        }
+
+        /// <summary>The host's input while the user works in a window: no line comes until End, then the input ends.</summary>
+        public sealed class InputKeptOpen : TextReader
+        {
+            readonly ManualResetEvent _end = new ManualResetEvent(false);
+            public override string ReadLine() { _end.WaitOne(); return null; }
+            public void End() { _end.Set(); }
         }
 
         static void CloseAll()

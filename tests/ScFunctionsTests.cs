@@ -186,9 +186,16 @@ namespace StadtCAD.Tests
                 var oDoc = Autodesk.AutoCAD.ApplicationServices.Application.DocumentManager.Add("acad.dwt");
                 Run(() => { ScFunctions.CmdScDbReindex(); return 0; }, Answer(DialogResult.OK, t => Assert.Equal("Datenreorganisation", t)));
                 Assert.True(File.Exists(d.Db + "SCBP.cdx") && File.Exists(d.Db + "Objprof.cdx"));
-                // the comparison window is modeless: it runs until it is closed
-                Run(() => { ScFunctions.CmdScObjCompare(); Application.Run(Application.OpenForms.OfType<ScObjCompare>().First()); return 0; },
-                    On<ScObjCompare>(f => { Assert.Equal("StadtCAD-Objektvergleich", f.Text); f.Close(); }));
+                // the comparison window is modeless: it works while the command line waits for input, kept open until it is closed
+                InputKeptOpen oInput = new InputKeptOpen();
+                Autodesk.AutoCAD.ApplicationServices.Application.Input = oInput;
+                try
+                {
+                    Assert.Null(Run(() => { ScFunctions.CmdScObjCompare(); return Autodesk.AutoCAD.ApplicationServices.Application.Input.ReadLine(); },
+                        On<ScObjCompare>(f => { Assert.Equal("StadtCAD-Objektvergleich", f.Text); f.Close(); oInput.End(); })));
+                }
+                finally { Autodesk.AutoCAD.ApplicationServices.Application.Input = Console.In; }
+                Assert.Empty(Application.OpenForms.OfType<ScObjCompare>());
                 Autodesk.AutoCAD.ApplicationServices.Application.DocumentManager.Close(oDoc);
             }
         }

@@ -14,6 +14,7 @@ using System.Threading;
 using Autodesk.AutoCAD.DatabaseServices;
 using Autodesk.AutoCAD.EditorInput;
 using Autodesk.AutoCAD.Geometry;
+using WinForms = System.Windows.Forms;
 
 namespace Autodesk.AutoCAD.ApplicationServices
 {
@@ -164,14 +165,14 @@ namespace Autodesk.AutoCAD.ApplicationServices
 
     /// <summary>The host's input as the command line reads it: first the lines sent by SendStringToExecute, then those of the
     /// reader. The reader is read ahead on a thread of its own, so that a line sent while the command line waits (a keyword
-    /// clicked in a context menu) is taken at once.</summary>
+    /// clicked in a context menu) is taken at once; while it waits, the window messages of its thread are processed.</summary>
     internal sealed class InputQueue : TextReader
     {
         readonly TextReader _source;
         readonly Queue<string> _sent = new Queue<string>(), _read = new Queue<string>();
         readonly object _lock = new object();
         Thread _reader;
-        bool _end;
+        bool _end, _windows;
 
         internal InputQueue(TextReader source) { _source = source ?? TextReader.Null; }
 
@@ -194,9 +195,9 @@ namespace Autodesk.AutoCAD.ApplicationServices
 
         public override string ReadLine()
         {
-            lock (_lock)
+            while (true)
             {
-                while (true)
+                lock (_lock)
                 {
                     if (_sent.Count > 0) return _sent.Dequeue();
                     if (_read.Count > 0) return _read.Dequeue();
@@ -206,8 +207,11 @@ namespace Autodesk.AutoCAD.ApplicationServices
                         _reader = new Thread(ReadAhead) { IsBackground = true, Name = "AutoCAD command line" };
                         _reader.Start();
                     }
-                    Monitor.Wait(_lock);
+                    if (Monitor.Wait(_lock, 10)) continue;
                 }
+                // as AutoCAD's main thread, it processes the window messages while it waits: its modeless windows (palettes) work,
+                // and a window closed is taken from the screen; from the first window on (without one there may be no display)
+                if (_windows || (_windows = WinForms.Application.OpenForms.Count > 0)) WinForms.Application.DoEvents();
             }
         }
 
