@@ -3,6 +3,7 @@ using System.Linq;
 using Autodesk.AutoCAD.ApplicationServices;
 using Autodesk.AutoCAD.DatabaseServices;
 using Autodesk.AutoCAD.EditorInput;
+using Autodesk.AutoCAD.Runtime;
 using braraVia.Analyse;
 using braraVia.AutoCAD;
 using braraVia.StadtCAD;
@@ -55,6 +56,11 @@ namespace StadtCAD.Tests
                 // only some objects: the island is found among them alone
                 oReport.Analyse(new[] { Id(oDoc, "100"), Id(oDoc, "103") });
                 Assert.Equal(new[] { "103" }, Handles(oReport.GetObject(Id(oDoc, "100")).Islands));
+
+                // the report's summary table, the report named by its id as report_getorcreate hands it out: alone, or after a file name
+                TypedValue oId = new TypedValue((int)LispDataType.Text, braraVia.ScFunctions.LispScAnalyseReportGetOrCreate(null));
+                Assert.Equal(Path.Combine(oData.Dir, "analysis_stat_ov.dbf"), braraVia.ScFunctions.LispScAnalyseReportSummary(new ResultBuffer(oId)));
+                Assert.Equal(Path.Combine(oData.Dir, "s_stat_ov.dbf"), braraVia.ScFunctions.LispScAnalyseReportSummary(new ResultBuffer(new TypedValue((int)LispDataType.Text, Path.Combine(oData.Dir, "s.dbf")), oId)));
                 Application.DocumentManager.Close(oDoc);
             }
         }

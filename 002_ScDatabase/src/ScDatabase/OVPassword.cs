@@ -54,11 +54,11 @@ namespace braraVia.StadtCAD
             return strNew;
         }
 
-        /// <summary>Fragt das Passwort ab und meldet mit ihm an</summary>
+        /// <summary>Fragt das Passwort ab und meldet mit ihm an (ein leeres meldet niemanden an)</summary>
         public static bool Login()
         {
             using (OVLogin oDialog = new OVLogin())
-                return oDialog.ShowDialog() == DialogResult.OK && Set(oDialog.Password);
+                return oDialog.ShowDialog() == DialogResult.OK && oDialog.Password != "" && Set(oDialog.Password);
         }
 
         private static string Hash(string strPassword)

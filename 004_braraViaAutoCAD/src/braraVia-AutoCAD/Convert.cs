@@ -178,6 +178,7 @@ namespace braraVia.AutoCAD
     /// <summary>Lisp-Liste der Werte</summary>
     public static ResultBuffer GetList(object[] arrValues)
     {
+      if (arrValues == null) return null;
       ResultBuffer rb = new ResultBuffer();
       ListBegin(rb);
       foreach (object oValue in arrValues) rb.Add(GetTypedValue(oValue));

@@ -265,7 +265,7 @@ namespace braraVia
                     {
                         GeometryType eType = oScObj.Topology;
 
-                        if (eType == GeometryType.Point && bPoint || eType == GeometryType.Line && bLine || eType == GeometryType.Area && bArea)
+                        if ((eType == GeometryType.Point || eType == GeometryType.Block) && bPoint || eType == GeometryType.Line && bLine || eType == GeometryType.Area && bArea)
                             oRB.Add(Convert.GetTypedValue(oScObj.ObjectId));
                     }
                     Convert.ListEnd(oRB);

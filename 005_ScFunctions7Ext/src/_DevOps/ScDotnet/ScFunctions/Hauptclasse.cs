@@ -258,7 +258,7 @@ namespace braraVia
 
             TypedValue[] args = rb.AsArray();
 
-            if (args[0].TypeCode == (int)LispDataType.Text)
+            if (args[0].TypeCode == (int)LispDataType.Text && !QuantityReports.Has(GetInt(args[0])))
             {
                 filename = args[0].Value.ToString();
                 i = 1;
@@ -271,7 +271,7 @@ namespace braraVia
                 else return null;
             }
 
-            if (args[i].TypeCode == (int)LispDataType.Int16 || args[i].TypeCode == (int)LispDataType.Int32)
+            if (args[i].TypeCode == (int)LispDataType.Int16 || args[i].TypeCode == (int)LispDataType.Int32 || args[i].TypeCode == (int)LispDataType.Text && QuantityReports.Has(GetInt(args[i])))
             {
                 if (QuantityReports.Has(GetInt(args[i])))
                     return QuantityReports.Get(GetInt(args[i])).CreateReportSummaryDatabase(filename);
