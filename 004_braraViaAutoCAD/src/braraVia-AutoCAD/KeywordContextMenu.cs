@@ -11,7 +11,8 @@ namespace braraVia.AutoCAD
   /// <remarks>
   /// Das Menü läuft im Thread des AutoCAD-Hauptfensters (dessen Nachrichtenschleife es bedienbar hält, auch während die
   /// Befehlszeile auf eine Eingabe wartet); gehört das Hauptfenster nicht zu WinForms, im aufrufenden Thread. Ein
-  /// geschlossenes Menü wird freigegeben; endet AutoCAD, schließt das offene.
+  /// geschlossenes Menü wird freigegeben (eines, das CloseCurrent schließt, erst vom Garbage Collector); endet AutoCAD,
+  /// schließt das offene.
   /// </remarks>
   public static class KeywordContextMenu
   {
@@ -72,8 +73,9 @@ namespace braraVia.AutoCAD
         _bVisible = false;
         if (oMenu != null && !oMenu.IsDisposed)
         {
+          // ein gezeigtes nicht freigeben: Mono hält es als Tastaturfokus der Menüs, bis zum nächsten Mausklick
           if (oMenu.Visible) oMenu.Close(ToolStripDropDownCloseReason.CloseCalled);
-          oMenu.Dispose();
+          else oMenu.Dispose();
         }
       });
     }

@@ -563,7 +563,7 @@ namespace braraVia
             {
                 TypedValue[] rbValues = rb.AsArray();
 
-                if (rbValues.Length == 1)
+                if (rbValues.Length > 0)
                 {
                     TypedValue tv = rbValues[0];
                     if (tv.TypeCode == (int)LispDataType.Point2d)
