@@ -92,7 +92,7 @@ namespace braraVia.StadtCAD
         {
             bool bRet = false;
             object oDb = null;
-            File.Delete(Path.ChangeExtension(ProjectsTable, ".cdx"));
+            if (File.Exists(ProjectsTable)) File.Delete(Path.ChangeExtension(ProjectsTable, ".cdx"));
             if (File.Exists(ProjectsTable) && DBServer.CreateInstance() && (oDb = DBServer.OpenDbEx(ProjectsTable)) != null)
             {
                 bRet = DBServer.IsTrue(DBServer.Do(oDb, "CreateOrder", "NAME", "", "UPPER(NAME)"));
