@@ -101,7 +101,7 @@ namespace StadtCAD.Tests
                 Assert.False(ObjectProfiles.HasIndex(BP));
                 ObjectProfiles.Installed.Reindex();
                 Assert.True(ObjectProfiles.HasIndex(BP));
-                Assert.False(ObjectProfiles.HasIndex(Sonst));              // its table is missing
+                Assert.True(ObjectProfiles.HasIndex(Sonst));
                 object oDb = Open(d.Db + "SCBP.dbf");
                 Assert.Equal(new[] { true, true, true, false }, new[] { "CODE_NR", "TYPUS", "PARENTID", "PNAME" }.Select(t => DBServer.SetOrder(oDb, t)));
                 DBServer.Close(oDb);
@@ -254,7 +254,7 @@ namespace StadtCAD.Tests
         [Fact]
         public void ObjectDataOfACodeAndTheErrorPathsOfAnUnknownCodeAndAMissingTable()
         {
-            using (new ProductData())
+            using (ProductData d = new ProductData())
             {
                 ScObjData o = new ScObjData(BP, "31100");
                 Assert.True(o.IsValid);
@@ -270,6 +270,7 @@ namespace StadtCAD.Tests
                 Assert.Equal(ScDataState.ObjectNotFound | ScDataState.ProfileNotFound, new ScObjData("7D0", "10100").ValidationState);
 
                 // "Sonstiges" names the table SONST.dbf, which is not there
+                File.Delete(d.Db + "SONST.dbf");
                 Assert.Null(ObjectManager.List(Sonst));
                 Assert.Null(ObjectManager.FieldInfo(Sonst));
                 Assert.Null(ObjectManager.Query(Sonst, "CODE_NR", "*", "CODE_NR"));

@@ -90,13 +90,14 @@ namespace StadtCAD.Tests
                     "(stadtcad_objmanager_rename \"10300\" \"Gewerbegebiet (GE)\")", "(stadtcad_objmanager_name \"10300\")", "(stadtcad_objmanager_name (handent \"109\"))",
                     "(stadtcad_objmanager_next \"10000\")", "(stadtcad_objmanager_delete \"10300\")", "(stadtcad_objmanager_exists \"10300\")",
                     "(stadtcad_objmanager_deletecategory \"31000\")", "(stadtcad_objmanager_rootitem \"31100\")", "(stadtcad_objmanager_usedotnet T)",
-                    "(stadtcad_objmanager_usedotnet)", "(stadtcad_dbserver_open)", "(stadtcad_dbserver_close)", "(stadtcad_objmanager_exists)", "(stadtcad_objmanager_query \"FLAECHE\" 9 \"TYPUS\")");
+                    "(stadtcad_objmanager_usedotnet)", "(stadtcad_dbserver_open)", "(stadtcad_dbserver_close)", "(stadtcad_objmanager_exists)", "(stadtcad_objmanager_query \"FLAECHE\" 9 \"TYPUS\")",
+                    "(stadtcad_objmanager_list \"" + SO + "\")");
                 Assert.Equal(new[] {
                     "(\"Allgemeines Wohngebiet\" \"Mischgebiet\")", "(((\"CODE_NR\" . \"20100\") (\"TYPUS\" . \"Straßenbegrenzungslinie\")))",
                     "((\"" + BP + "|20100\" (\"CODE_NR\" . \"20100\") (\"PROF_ID\" . \"" + BP + "\") (\"TYPUS\" . \"Straßenbegrenzungslinie\")))",
                     "(\"10000\" \"10100\" \"10200\" \"20000\" \"20100\" \"30000\" \"31000\" \"31100\" \"40000\" \"40100\")", "T",
                     "((\"TYPUS\" . \"Allgemeines Wohngebiet\") (\"WERT1\" . 0.4))", "2.0", "((\"WERT1\" . \"0.4\"))",
-                    "T", "T", "\"Gewerbegebiet (GE)\"", "\"Allgemeines Wohngebiet\"", "\"10001\"", "T", "nil", "T", "\"30000\"", "T", "T", "T", "T", "nil", "nil" }, res);
+                    "T", "T", "\"Gewerbegebiet (GE)\"", "\"Allgemeines Wohngebiet\"", "\"10001\"", "T", "nil", "T", "\"30000\"", "T", "T", "T", "T", "nil", "nil", "nil" }, res);
                 Assert.Equal(14, Lisp(d, "(stadtcad_objmanager_fieldlist)")[0].Split(new[] { "((\"DEC\"" }, StringSplitOptions.None).Length - 1);
                 Assert.StartsWith("((\"CODE_NR\" . \"\") (\"FLAECHE\" . 0.0)", Lisp(d, "(stadtcad_objmanager_template)")[0]);
             }
@@ -187,7 +188,7 @@ namespace StadtCAD.Tests
                 string strProjects = Path.ChangeExtension(Projects.ProjectsTable, ".cdx");
                 File.WriteAllText(strProjects, "ALT\tUPPER(NAME)\t\n");          // a stale order of the stand-in's bag
                 Run(() => { ScFunctions.CmdScDbReindex(); return 0; }, Answer(DialogResult.OK, t => Assert.Equal("Datenreorganisation", t)));
-                Assert.True(File.Exists(d.Db + "SCBP.cdx") && File.Exists(d.Db + "Objprof.cdx"));
+                Assert.True(File.Exists(d.Db + "SCBP.cdx") && File.Exists(d.Db + "SONST.cdx") && File.Exists(d.Db + "Objprof.cdx"));
                 Assert.Equal(new[] { "NAME" }, File.ReadAllLines(strProjects).Select(l => l.Split('\t')[0]));
                 // the comparison window is modeless: it works while the command line waits for input, kept open until it is closed
                 InputKeptOpen oInput = new InputKeptOpen();

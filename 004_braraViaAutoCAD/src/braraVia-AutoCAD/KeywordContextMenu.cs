@@ -11,12 +11,11 @@ namespace braraVia.AutoCAD
   /// <remarks>
   /// Das Menü läuft im Thread des AutoCAD-Hauptfensters (dessen Nachrichtenschleife es bedienbar hält, auch während die
   /// Befehlszeile auf eine Eingabe wartet); gehört das Hauptfenster nicht zu WinForms, im aufrufenden Thread. Ein
-  /// geschlossenes Menü wird freigegeben (eines, das CloseCurrent schließt, erst vom Garbage Collector); endet AutoCAD,
-  /// schließt das offene.
+  /// geschlossenes Menü wird freigegeben; endet AutoCAD, schließt das offene.
   /// </remarks>
   public static class KeywordContextMenu
   {
-    private static ContextMenuStrip _oMenu;
+    private static KeywordMenu _oMenu;
     private static volatile bool _bVisible;
     private static bool _bQuitHandler;
 
@@ -42,7 +41,7 @@ namespace braraVia.AutoCAD
       string[] arrItems = (string[])arrKeywords.Clone();
       OnUiThread(() =>
       {
-        ContextMenuStrip oMenu = new ContextMenuStrip();
+        KeywordMenu oMenu = new KeywordMenu();
         foreach (string strKeyword in arrItems)
         {
           ToolStripItem oItem = oMenu.Items.Add(strKeyword);
@@ -68,16 +67,25 @@ namespace braraVia.AutoCAD
       if (_oMenu == null) return;
       OnUiThread(() =>
       {
-        ContextMenuStrip oMenu = _oMenu;
+        KeywordMenu oMenu = _oMenu;
         _oMenu = null;
         _bVisible = false;
         if (oMenu != null && !oMenu.IsDisposed)
         {
-          // ein gezeigtes nicht freigeben: Mono hält es als Tastaturfokus der Menüs, bis zum nächsten Mausklick
-          if (oMenu.Visible) oMenu.Close(ToolStripDropDownCloseReason.CloseCalled);
+          // ein gezeigtes schließt wie mit Esc, das gibt auch die Tastatur frei (Closed gibt es dann frei)
+          if (oMenu.Visible) oMenu.CloseAsByEscape();
           else oMenu.Dispose();
         }
       });
+    }
+
+    // das Menü, das sich auch wie mit Esc schließen lässt
+    private sealed class KeywordMenu : ContextMenuStrip
+    {
+      public void CloseAsByEscape()
+      {
+        if (!ProcessDialogKey(Keys.Escape)) Close(ToolStripDropDownCloseReason.CloseCalled);
+      }
     }
 
     // führt die Aktion im Thread des AutoCAD-Hauptfensters aus und wartet auf sie
