@@ -269,7 +269,7 @@ namespace StadtCAD.Tests
                 Assert.Null(ObjectManager.FieldsGet(BP, "99999"));
                 Assert.Equal(ScDataState.ObjectNotFound | ScDataState.ProfileNotFound, new ScObjData("7D0", "10100").ValidationState);
 
-                // "Sonstiges" names the table SONST.dbf, which is not there
+                // "Sonstiges" names the table SONST.dbf: the error paths where it is missing
                 File.Delete(d.Db + "SONST.dbf");
                 Assert.Null(ObjectManager.List(Sonst));
                 Assert.Null(ObjectManager.FieldInfo(Sonst));
