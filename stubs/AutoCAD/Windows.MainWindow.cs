@@ -2,7 +2,9 @@
 // The main window keeps its caption; once its handle is asked for, it is a real window where a display is at hand (an empty
 // WinForms form with the caption, on a thread of its own with a message loop: AutoCAD's UI thread, on which WinForms
 // controls of the plug-in can run through Control.FromHandle(handle).Invoke), else the handle is zero. The form draws no
-// text: GDI+ (libgdiplus, pango) must not draw on two threads at once. The status bar keeps its panes; it draws nothing.
+// text: GDI+ (libgdiplus, pango) must not draw on two threads at once. It takes no input (it is disabled): Mono's modal
+// dialogs disable and enable every enabled form, also those of other threads, from their own thread, which races with
+// this window's loop. The status bar keeps its panes; it draws nothing.
 // When the process ends, AutoCAD quits (Application.QuitWillStart, so that the plug-in closes its windows on this thread),
 // then the thread leaves its loop and frees the window: Mono would otherwise abort it in the middle of a message.
 using System;
@@ -101,7 +103,7 @@ namespace Autodesk.AutoCAD.Windows
                     WinForms.Form f = null;
                     try
                     {
-                        f = new WinForms.Form { Text = _text, Width = 800, Height = 500, ShowInTaskbar = true };
+                        f = new WinForms.Form { Text = _text, Width = 800, Height = 500, ShowInTaskbar = true, Enabled = false };
                         // closing AutoCAD's main window would end AutoCAD: the host ends it
                         f.FormClosing += (s, e) => { if (e.CloseReason == WinForms.CloseReason.UserClosing) e.Cancel = true; };
                         IntPtr h = f.Handle;
