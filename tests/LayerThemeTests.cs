@@ -36,6 +36,9 @@ namespace StadtCAD.Tests
             Assert.Equal(new[] { "nil", "nil" }, res.Skip(2));
 
             Database db = h.Open("out.dxf");
+            // the manager of a drawing without a transaction commits and ends the one it starts
+            Assert.False(LayerThemesManager.Get(db).Themes.IsNull);
+            Assert.Equal(0, db.TransactionManager.NumberOfActiveTransactions);
             DBDictionary themes = Dict(Dict(db.LayerTableId.GetObject(OpenMode.ForRead), "ScDbLayerthemes"), "Themes");
             DBDictionary neu = Dict(themes, "Neu");
             Assert.Equal(res[0], "<Entity name: " + neu.Handle + ">");

@@ -60,21 +60,22 @@ namespace braraVia.ScLTM.XML
                 try
                 {
                     // Create the FileHandler
-                    FileStream tWriter = new FileStream(strFileName, System.IO.FileMode.Create, FileAccess.Write, FileShare.Write);
-                    TextWriter writer = new StreamWriter(tWriter);
+                    using (FileStream tWriter = new FileStream(strFileName, System.IO.FileMode.Create, FileAccess.Write, FileShare.Write))
+                    using (TextWriter writer = new StreamWriter(tWriter))
+                    {
+                        // Creates a serializer
+                        XmlSerializer oSerializer = new XmlSerializer(typeof(ScLTMExportFile));
 
-                    // Creates a serializer
-                    XmlSerializer oSerializer = new XmlSerializer(typeof(ScLTMExportFile));
+                        // Serialize the list
+                        oSerializer.Serialize(writer, loXml);
 
-                    // Serialize the list
-                    oSerializer.Serialize(writer, loXml);
+                        // Release object
+                        writer.Close();
+                        writer.Dispose();
 
-                    // Release object
-                    writer.Close();
-                    writer.Dispose();
-
-                    tWriter.Close();
-                    tWriter.Dispose();
+                        tWriter.Close();
+                        tWriter.Dispose();
+                    }
 
                     res = File.Exists(strFileName);
                 }

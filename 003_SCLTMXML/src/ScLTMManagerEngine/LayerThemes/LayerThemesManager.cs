@@ -71,7 +71,12 @@ namespace braraVia.ScLTM {
 				if( _db == null ) _db = Docs.CurrentDb;
 				return new LayerThemesManager( _db, _tr );
 			} else if( _db != null ) {
-				return new LayerThemesManager( _db, Docs.NewTransactionIn( _db ) );
+				LayerThemesManager oRet;
+				using( Transaction _tr_new = Docs.NewTransactionIn( _db ) ) {
+					oRet = new LayerThemesManager( _db, _tr_new );
+					_tr_new.Commit();
+				}
+				return oRet;
 			} else {
 				if( Docs.TransactionStarted ) {
 					return new LayerThemesManager( Docs.CurrentDb, Docs.TopTransaction );
