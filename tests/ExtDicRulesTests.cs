@@ -28,6 +28,9 @@ namespace StadtCAD.Tests
                 Assert.Equal(new[] { 70, 90, 40, 1, 330, 0 }, codes);
                 // a key taken by a dictionary is no Xrecord
                 Assert.Null(ExtDic.GetOrCreateXrecord(tr, Nod, "ScDbGlobals"));
+                Assert.Equal((short)3, ExtDic.GetFirstValue(tr, Nod, "ScDbGlobals", (short)3));
+                ExtDic.SetFirstValue(tr, Nod, "ScDbGlobals", (short)5);
+                Assert.Same(dic, ExtDic.GetDictionary(tr, Nod, "ScDbGlobals"));
                 Assert.Null(ExtDic.GetDictionary(tr, dic, "V0"));
                 Assert.Equal("ScDbGlobals", ExtDic.GetName(dic));
             }

@@ -247,11 +247,13 @@ namespace braraVia.AutoCAD
     /// <param name="oDic">DBDictionary, in dem das Xrecord gespeichert ist/wird.</param>
     /// <param name="strKey">Schlüssel des Xrecord, im DBDictionary</param>
     /// <param name="oDefault">Optionaler Vorgabewert. Falls dieser mit bool, int, double, string oder ObjectId explizit benannt ist, wird der Vorgabewert nur zurückgegeben, wenn das Xrecord leer ist.</param>
-    /// <returns>Wert des ersten Eintrags des Xrecord.</returns>
+    /// <returns>Wert des ersten Eintrags des Xrecord; der Vorgabewert, wenn der Schlüssel mit etwas anderem belegt ist.</returns>
     public static object GetFirstValue(Transaction _tr, DBDictionary oDic, string strKey, object oDefault = null)
     {
       object oResult = null;
       Xrecord oRecord = GetOrCreateXrecord(_tr, oDic, strKey);
+      if (oRecord == null)
+        return oDefault;
       if (oRecord.Data != null)
         oResult = oRecord.Data.AsArray()[0].Value;
       if (oDefault != null && oResult != null)
@@ -272,7 +274,7 @@ namespace braraVia.AutoCAD
       }
     }
 
-    /// <summary>Einträge in ein Xrecord schreiben.</summary>
+    /// <summary>Einträge in ein Xrecord schreiben. Ist der Schlüssel mit etwas anderem belegt, bleibt dieser Eintrag unverändert.</summary>
     /// <param name="_tr">Transaktion</param>
     /// <param name="oDic">DBDictionary, in dem das Xrecord gespeichert ist/wird.</param>
     /// <param name="strKey">Schlüssel des Xrecord, im DBDictionary</param>
@@ -280,6 +282,8 @@ namespace braraVia.AutoCAD
     public static void SetFirstValue(Transaction _tr, DBDictionary oDic, string strKey, object oVal)
     {
       Xrecord oRec = GetOrCreateXrecord(_tr, oDic, strKey);
+      if (oRec == null)
+        return;
       try
       {
         if (!oRec.IsWriteEnabled)
