@@ -93,8 +93,8 @@ namespace AcadHost
                 case "quote": return Quoted(args[0]);
                 case "list": return new List { Items = args.Select(Eval).ToList() };
                 case "handent":
-                    ObjectId id = db.GetObjectId(false, new Handle(long.Parse((string)Eval(args[0]), NumberStyles.HexNumber)), 0);
-                    return id.IsNull ? null : (object)id;
+                    try { return db.GetObjectId(false, new Handle(long.Parse((string)Eval(args[0]), NumberStyles.HexNumber)), 0); }
+                    catch (Autodesk.AutoCAD.Runtime.Exception) { return null; }     // AutoLISP's handent gives nil for an unknown handle
                 case "entlast":
                     BlockTableRecord ms = (BlockTableRecord)db.CurrentSpaceId.GetObject(OpenMode.ForRead);
                     return ms.Cast<ObjectId>().Select(x => (object)x).LastOrDefault();

@@ -73,7 +73,8 @@ namespace Autodesk.AutoCAD.DatabaseServices
 
         public ObjectId GetObjectId(bool createIfNotFound, Handle handle, int reserved)
         {
-            return Lookup(handle.Value) != null ? new ObjectId(this, handle.Value) : ObjectId.Null;
+            if (Lookup(handle.Value) == null) throw new Autodesk.AutoCAD.Runtime.Exception(ErrorStatus.UnknownHandle);
+            return new ObjectId(this, handle.Value);
         }
 
         public void ReadDxfFile(string fileName)

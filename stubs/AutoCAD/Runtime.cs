@@ -45,7 +45,8 @@ namespace Autodesk.AutoCAD.Runtime
     {
         OK = 0, NotApplicable = 3, NotImplementedYet = 4, InvalidInput = 5, NullObjectId = 6, KeyNotFound = 25, DuplicateKey = 53,
         WrongObjectType = 56, NotOpenForWrite = 81, WasErased = 84, InvalidIndex = 87, InvalidDxfCode = 90, BadDxfSequence = 93,
-        NotInDatabase = 102, NoDatabase = 103, RegappIdNotFound = 106, InvalidExtents = 110, DegenerateGeometry = 115
+        NotInDatabase = 102, NoDatabase = 103, RegappIdNotFound = 106, InvalidExtents = 110, DegenerateGeometry = 115,
+        UnknownHandle
     }
 
     public class Exception : System.Exception

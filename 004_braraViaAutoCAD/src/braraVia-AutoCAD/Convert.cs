@@ -226,7 +226,8 @@ namespace braraVia.AutoCAD
       long nHandle;
       if (strHandle == null || !long.TryParse(strHandle.Trim(), NumberStyles.HexNumber, CultureInfo.InvariantCulture, out nHandle))
         return ObjectId.Null;
-      return Docs.CurrentDb.GetObjectId(false, new Handle(nHandle), 0);
+      try { return Docs.CurrentDb.GetObjectId(false, new Handle(nHandle), 0); }
+      catch (Autodesk.AutoCAD.Runtime.Exception) { return ObjectId.Null; }
     }
 
     #region Hilfen
