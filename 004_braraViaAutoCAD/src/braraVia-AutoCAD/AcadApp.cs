@@ -84,7 +84,7 @@ namespace braraVia.AutoCAD
     {
       if (string.IsNullOrEmpty(strPath) || !Directory.Exists(strPath)) return;
       string strFull = Path.GetFullPath(strPath).TrimEnd(Path.DirectorySeparatorChar, Path.AltDirectorySeparatorChar);
-      if (strFull.Length == 0) strFull = Path.GetPathRoot(strPath);
+      if (strFull.Length == 0 || strFull[strFull.Length - 1] == Path.VolumeSeparatorChar) strFull = Path.GetPathRoot(strPath);
       if (!lstPaths.Contains(strFull, StringComparer.OrdinalIgnoreCase))
         lstPaths.Add(strFull);
     }
@@ -122,7 +122,10 @@ namespace braraVia.AutoCAD
           string strPath = Path.Combine(strDir, strCandidate);
           if (File.Exists(strPath)) return strPath;
           // Windows unterscheidet Groß- und Kleinschreibung nicht
-          string strMatch = Directory.GetFiles(strDir).FirstOrDefault(f => string.Equals(Path.GetFileName(f), strCandidate, StringComparison.OrdinalIgnoreCase));
+          string strMatch;
+          try { strMatch = Directory.GetFiles(strDir).FirstOrDefault(f => string.Equals(Path.GetFileName(f), strCandidate, StringComparison.OrdinalIgnoreCase)); }
+          catch (IOException) { continue; }
+          catch (UnauthorizedAccessException) { continue; }
           if (strMatch != null) return strMatch;
         }
       return null;
