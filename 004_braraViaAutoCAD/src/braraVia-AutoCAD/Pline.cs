@@ -139,9 +139,10 @@ namespace braraVia.AutoCAD
         }
         oTrans.Commit();
       }
-      if (nFaulty == 0) return null;
+      if (nFaulty == 0) { rb.Dispose(); return null; }
       ResultBuffer rbRet = new ResultBuffer(new TypedValue((int)LispDataType.ListBegin));
       foreach (TypedValue tv in rb) rbRet.Add(tv);
+      rb.Dispose();
       rbRet.Add(new TypedValue((int)LispDataType.ListEnd));
       return rbRet;
     }
