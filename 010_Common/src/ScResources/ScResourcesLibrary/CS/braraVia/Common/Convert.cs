@@ -13,7 +13,7 @@ namespace braraVia.Common
         {
             if (oVal == null || oVal is DBNull) return 0;
             if (oVal is bool) return (bool)oVal ? 1 : 0;
-            if (oVal is string) return (int)Math.Round(ToNumber((string)oVal));
+            if (oVal is string) oVal = Math.Round(ToNumber((string)oVal));
             try { return System.Convert.ToInt32(oVal, CultureInfo.InvariantCulture); }
             catch { return 0; }
         }

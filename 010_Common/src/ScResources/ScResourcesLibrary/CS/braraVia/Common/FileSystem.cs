@@ -275,20 +275,18 @@ namespace braraVia.Common
 
                 try
                 {
-                    Bitmap bm = new Bitmap(strImageFile);
+                    using (Bitmap bm = new Bitmap(strImageFile))
+                    {
+                        int nBMWidth = bm.Width;
+                        int nBMHeight = bm.Height;
 
-                    int nBMWidth = bm.Width;
-                    int nBMHeight = bm.Height;
+                        //Faktor der Schrumpfung
+                        int nHeight = System.Convert.ToInt32(((double)nBMHeight / (double)nBMWidth) * nWidth);
 
-                    //Faktor der Schrumpfung
-                    int nHeight = System.Convert.ToInt32(((double)nBMHeight / (double)nBMWidth) * nWidth);
-
-                    System.Drawing.Image img = bm.GetThumbnailImage(nWidth, nHeight, null, IntPtr.Zero);
-                    Bitmap bmAfter = new Bitmap(img);
-                    bmAfter.Save(strThumbnailFile);
-                    bmAfter.Dispose();
-                    img.Dispose();
-                    bm.Dispose();
+                        using (System.Drawing.Image img = bm.GetThumbnailImage(nWidth, nHeight, null, IntPtr.Zero))
+                        using (Bitmap bmAfter = new Bitmap(img))
+                            bmAfter.Save(strThumbnailFile);
+                    }
                 }
                 catch (Exception ex)
                 {
