@@ -49,6 +49,7 @@ namespace StadtCAD.Tests
                 // records of the valid objects, map data and the definitions used, with their counts
                 Assert.Equal(9, oReport.AsRecords().Count);
                 Assert.Equal(100.0, oReport.AsRecords().First(r => ((ObjectId)r["OBJ"]).Handle.ToString() == "104")["LEN"]);
+                Assert.Equal(0.0, oReport.AsRecords(oReport.InvalidObjects).Single()["ARE"]);      // 107, a polyline of an unknown code
                 DataRecordAssert(oReport.ValidPolygons.AsMapData().First(r => (string)r["OBJID"] == "100"));
                 Assert.Equal(new[] { "10100:3", "10200:3", "20100:1", "31100:1", "40100:1", "99999:1" },
                     oReport.UsedDefinitions.Select(d => d.ScData.Code + ":" + d.ScData.Count).OrderBy(s => s));
@@ -73,7 +74,7 @@ namespace StadtCAD.Tests
         }
 
         [Fact]
-        public void ReportWritesSummaryTableIslandClonesAndInvalidObjectsAsDxf()
+        public void ReportWritesSummaryTableIslandClonesAndObjectsAsDxf()
         {
             using (ProductData oData = new ProductData())
             {
@@ -99,11 +100,12 @@ namespace StadtCAD.Tests
                 }
                 Assert.Equal(3, oReport.GetIslands().Count);
 
+                // the DXF holds all analysed objects, the valid ones as well as 107
                 string strDxf = oReport.WriteDXF();
                 Database oOut = new Database(false, true);
                 oOut.ReadDxfFile(strDxf);
                 using (Transaction oTrans = oOut.TransactionManager.StartTransaction())
-                    Assert.Single((BlockTableRecord)oTrans.GetObject(oOut.CurrentSpaceId, OpenMode.ForRead));
+                    Assert.Equal(10, ((BlockTableRecord)oTrans.GetObject(oOut.CurrentSpaceId, OpenMode.ForRead)).Cast<ObjectId>().Count());
                 Application.DocumentManager.Close(oDoc);
             }
         }

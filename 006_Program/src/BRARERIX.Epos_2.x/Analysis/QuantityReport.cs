@@ -24,7 +24,7 @@ namespace braraVia.Analyse
     public List<ScObj> AnalyzedObjects { get { return _AnalyzedObjects; } }
     public Document Document { get { return Docs.Get(_Id); } }
     public QuantityReportGeometries GeometryData { get { return _GeometryData; } }
-    public QuantityReportGeometries GraphicObjects { get { return HasResult ? new QuantityReportGeometries(GeometryData.FindAll(oObj => !oObj.IsValid)) : new QuantityReportGeometries(); } }
+    public QuantityReportGeometries GraphicObjects { get { return HasResult ? new QuantityReportGeometries(GeometryData) : new QuantityReportGeometries(); } }
     public int Id { get { return _Id; } }
     public QuantityReportGeometries InvalidObjects { get { return HasResult ? new QuantityReportGeometries(GeometryData.FindAll(oObj => !oObj.IsValid)) : new QuantityReportGeometries(); } }
     public string Name { get { return _Name; } set { _Name = System.IO.Path.GetFileNameWithoutExtension(value); } }
@@ -319,8 +319,8 @@ namespace braraVia.Analyse
           try
           {
             if (File.Exists(strFileName)) File.Delete(strFileName);
-            var oNewDb = Document.Database.Wblock(oIDs, Point3d.Origin);
-            oNewDb.DxfOut(strFileName, 8, DwgVersion.AC1009);
+            using (var oNewDb = Document.Database.Wblock(oIDs, Point3d.Origin))
+              oNewDb.DxfOut(strFileName, 8, DwgVersion.AC1009);
           }
           catch (Autodesk.AutoCAD.Runtime.Exception ex)
           {

@@ -37,14 +37,14 @@ namespace braraVia.Analyse
       }
       #endregion
       #region properties
-      public double AreaByGeometry { get { return _ScObj.IsPolyline ? _Geometry.Area : 0.0; } }
+      public double AreaByGeometry { get { return _Geometry != null ? _Geometry.Area : 0.0; } }
       public double AreaByIslands { get { return AreaByGeometry - AreaOfIslands; } }
       public double AreaOfIslands {
         get {
              return HasIslands ? _Islands.Sum(oItem => oItem.AreaByGeometry) : 0.0;
         }
       }
-      public bool Closed { get { return _Geometry.Closed; } }
+      public bool Closed { get { return _Geometry != null && _Geometry.Closed; } }
 
       public override bool Equals(object obj)
       {
@@ -53,7 +53,7 @@ namespace braraVia.Analyse
 
       public override int GetHashCode()
       {
-          return base.GetHashCode();
+          return _ScObj.ObjectId.GetHashCode();
       }
 
       public QuantityReportGeometries Exclude { get => _Exclude; }
@@ -67,8 +67,8 @@ namespace braraVia.Analyse
       public bool IsSubtractFromOverlay { get => IsValidPolygon && _ScObj.OvlSubtractFromOverlay; }
       public bool IsValid { get => ScObj.ValidationState == ScDataState.OK && (IsValidPolygon || IsValidPolyline || _ScObj.IsValidSymbolOrPPO) ; }
       public bool IsValidPolygon { get => _Geometry != null && _Geometry.Length > 0 && _Geometry.Area > 0 && _Geometry.Closed && _ScObj.Topology == GeometryType.Polygon; }
-      public bool IsValidPolyline { get => _ScObj.Topology == GeometryType.Line && _ScObj.IsPolyline && _Geometry.Segments.NumberOfVertices > 1;}
-      public double Length { get => _ScObj.IsPolyline ? _Geometry.Length : 0;  }
+      public bool IsValidPolyline { get => _ScObj.Topology == GeometryType.Line && _ScObj.IsPolyline && _Geometry != null && _Geometry.Segments.NumberOfVertices > 1;}
+      public double Length { get => _Geometry != null ? _Geometry.Length : 0;  }
       public ScObj ScObj { get { return _ScObj;} }
       #endregion
       #region methods
