@@ -115,6 +115,8 @@ namespace braraVia.StadtCAD
                 }
                 string strCode = braraVia.AutoCAD.EED.FirstGC1000(oXData);
                 string strProf = braraVia.AutoCAD.EED.FirstGC1000(oXData2);
+                if (oXData != null) oXData.Dispose();
+                if (oXData2 != null) oXData2.Dispose();
                 if (strProf == null) strProf = ObjectProfiles.ActiveProfileID;
                 return new ScCode(strProf, strCode == null ? "" : strCode);
             }
@@ -197,19 +199,25 @@ namespace braraVia.StadtCAD
             UseList = true;
             bool bDestroy = DBServer.AvoidDestroy;
             DBServer.AvoidDestroy = true;
-            using (ProgressMeter oPM = new ProgressMeter())
+            try
             {
-                oPM.SetLimit(lstObjects.Count());
-                oPM.Start("Ich lese die Daten aus der Datenbank...");
-                foreach (ObjectId nObject in lstObjects)
+                using (ProgressMeter oPM = new ProgressMeter())
                 {
-                    oPM.MeterProgress();
-                    lstData.Add(new ScObj(nObject));
+                    oPM.SetLimit(lstObjects.Count());
+                    oPM.Start("Ich lese die Daten aus der Datenbank...");
+                    foreach (ObjectId nObject in lstObjects)
+                    {
+                        oPM.MeterProgress();
+                        lstData.Add(new ScObj(nObject));
+                    }
+                    oPM.Stop();
                 }
-                oPM.Stop();
             }
-            DBServer.AvoidDestroy = bDestroy;
-            DBServer.DestroyInstance();
+            finally
+            {
+                DBServer.AvoidDestroy = bDestroy;
+                DBServer.DestroyInstance();
+            }
             lstScCodes = new ScObjDatas(ReadedData.Values);
             UseList = false;
             lstScCodes.Sort(delegate (ScObjData o1, ScObjData o2) { return o1.ScData.Comb.CompareTo(o2.ScData.Comb); });
@@ -261,6 +269,10 @@ namespace braraVia.StadtCAD
                 _Number = braraVia.AutoCAD.EED.FirstGC1000(oXData3);
                 if (_Number == null)
                     _Number = "";
+                if (oXData != null) oXData.Dispose();
+                if (oXData2 != null) oXData2.Dispose();
+                if (oXData3 != null) oXData3.Dispose();
+                if (oXData4 != null) oXData4.Dispose();
             }
         }
     }

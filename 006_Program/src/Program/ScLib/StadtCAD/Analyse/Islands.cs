@@ -310,10 +310,11 @@ namespace braraVia.Analyse
                            {
                               DBObjectCollection oCloneParts = oCurve.GetOffsetCurves(Pline.IsClockwise(oCurve) ? -0.05 : 0.05 );
                               if (oCloneParts.Count > 0) oTemp = oCloneParts[0];
+                              for (int i = 1; i < oCloneParts.Count; i++) oCloneParts[i].Dispose();
                               oCloneParts.Dispose();
                               oCloneParts = null;
                            }
-                           catch (Exception e) { string _msg = e.Message; }
+                           catch (Exception e) { string _msg = e.Message; _ValidData = false; }
 
                            if (oTemp != null && oTemp.IsReadEnabled)
                            {
