@@ -85,6 +85,7 @@ namespace CYRAVEL
                     break;
             }
 
+            if (_oSHPFiles != null) _oSHPFiles.Close();
             _oSHPFiles = new ShapeFile();
             try
             {
@@ -92,7 +93,8 @@ namespace CYRAVEL
             }
             catch (IOException e)
             {
-                MessageBox.Show("Ich konnte die Datei " + sFileName + " nicht anlegen!\\n" + "(" + e.Message + ")", "Fehler beim Erzeugen der SHP-Datei");
+                MessageBox.Show("Ich konnte die Datei " + sFileName + " nicht anlegen!\n" + "(" + e.Message + ")", "Fehler beim Erzeugen der SHP-Datei");
+                return new ResultBuffer(new TypedValue(rbINT, lRetVal));
             }
 
             if (File.Exists(sFileName))
@@ -198,7 +200,7 @@ namespace CYRAVEL
                 sFieldName = tvFieldName.Value.ToString();
                 sFieldTypes = "CNDLM";
                 string sFieldJoinedType = tvFieldType.Value.ToString().ToUpper();
-                nFieldTypeIndex = sFieldTypes.IndexOf(sFieldJoinedType);
+                nFieldTypeIndex = sFieldJoinedType.Length == 1 ? sFieldTypes.IndexOf(sFieldJoinedType) : -1;
                 if (nFieldTypeIndex == -1)
                 {
                     MessageBox.Show("Parameter für Feldtyp falsch!");
