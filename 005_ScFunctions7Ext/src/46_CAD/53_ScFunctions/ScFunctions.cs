@@ -461,6 +461,7 @@ namespace braraVia
                                 geo.Point3d Loc = p;
                                 lstPoints.Add(Loc);
                             }
+                            break;
                         }
                         else
                             return null;
@@ -689,7 +690,7 @@ namespace braraVia
             {
                 return ObjectProfiles.ActiveProfile.Desc;
             }
-            else if (Convert.Count(rb) == 1)
+            else if (Convert.Count(rb) == 1 && Convert.Nth(rb, 0, rtm.LispDataType.Text) != null)
             {
                 var profile = ObjectProfiles.Installed[Convert.Nth(rb, 0, rtm.LispDataType.Text).ToString()];
                 if (profile != null)

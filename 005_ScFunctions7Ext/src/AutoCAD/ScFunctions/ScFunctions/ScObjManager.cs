@@ -244,9 +244,9 @@ namespace braraVia
                     // (stadtcad_objmanager_getfields '("profile" "code_nr" "fieldname"))
                     string[] textvalues = ScConv.GetArrayOfStrings(values, 0);
                     object ret_val = null;
-                    if (textvalues.Length == 2)
+                    if (textvalues != null && textvalues.Length == 2)
                         ret_val = ObjectManager.FieldGet(null, textvalues[0], textvalues[1]);
-                    else if (textvalues.Length == 3)
+                    else if (textvalues != null && textvalues.Length == 3)
                         ret_val = ObjectManager.FieldGet(textvalues[0], textvalues[1], textvalues[2]);
 
                     ProtocolPrint(rb);
