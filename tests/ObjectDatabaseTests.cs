@@ -387,6 +387,15 @@ namespace StadtCAD.Tests
                 Assert.Equal(1.5, DBServer.ValueGet(oDb, "WERT2"));
                 Assert.Equal("CODE_NR", DBServer.FieldName(oDb, 1));
                 DBServer.Close(oDb);
+
+                // whole numbers above 32767
+                Assert.Equal(40000, DBServer.ToInt(40000));
+                oDb = Open(d.Db + "statistic_overview.dbf");
+                Assert.True(DBServer.Append(oDb, new DataRecord { { "NUMBOFENT", 40000 } }));
+                Assert.Equal(40000, DBServer.ToInt(oDb, "NUMBOFENT"));
+                for (int i = 1; i < 40000; i++) DBServer.Append(oDb);
+                Assert.Equal(40000, DBServer.Count(oDb));
+                DBServer.Close(oDb);
             }
         }
 

@@ -190,7 +190,7 @@ namespace braraVia.StadtCAD
         public static Int32 ToInt(Object oRes)
         {
             if (oRes.GetType() == typeof(Int32))
-                return System.Convert.ToInt16(oRes);
+                return System.Convert.ToInt32(oRes);
             else
                 return 0;
         }
@@ -221,7 +221,7 @@ namespace braraVia.StadtCAD
         {
             Object oVal = DBServer.ValueGet(oDb, strField);
             if (oVal.GetType() == typeof(Int32))
-                return System.Convert.ToInt16(oVal);
+                return System.Convert.ToInt32(oVal);
             else
                 return 0;
         }
@@ -328,7 +328,7 @@ namespace braraVia.StadtCAD
         {
             Object oVal = DBServer.Do(oDb, "Count");
             if (oVal.GetType() == typeof(Int32))
-                return System.Convert.ToInt16(oVal);
+                return System.Convert.ToInt32(oVal);
             else
                 return 0;
         }
