@@ -79,7 +79,8 @@ namespace braraVia.StadtCAD
                 // if above fails, try create new instance
                 try
                 {
-                    Instance = Activator.CreateInstance(ScInstanceType);
+                    if (!Available)
+                        Instance = Activator.CreateInstance(ScInstanceType);
                 }
                 catch
                 {
