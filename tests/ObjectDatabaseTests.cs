@@ -241,6 +241,7 @@ namespace StadtCAD.Tests
                 Assert.Equal(new[] { "10001", "31001", "20001" }, new[] { ObjectManager.GetNewCode(BP, "10000"), ObjectManager.GetNewCode(BP, "31000"), ObjectManager.GetNewCode(null, "20000") });
                 Assert.True(ObjectManager.AppendOrUpdate(BP, new DataRecord { { "CODE_NR", "10001" }, { "PARENT_ID", "10000" } }));
                 Assert.Equal("10002", ObjectManager.GetNewCode(BP, "10000"));
+                Assert.Equal("10001", ObjectManager.GetNewCode(Sonst, "10000"));     // the profile without codes: the first below the parent
 
                 Assert.False(ObjectManager.UseDotNetForQuery);
                 ObjectManager.UseDotNetForQuery = true;
@@ -334,6 +335,7 @@ namespace StadtCAD.Tests
             Assert.Equal(new[] { "10001", "10101", "31001", "20001" }, new[] { "10000", "10100", "31000", "2" }.Select(objs.GetNext));
             objs.Add(new ScDbObj("10001", "", "10000", 1));
             Assert.Equal("10002", objs.GetNext("10000"));
+            Assert.Equal("10101011", objs.GetNext("1010101"));      // longer than any code and like none
             Assert.Equal(new[] { "10000", "10000", "31000" }, new[] { objs.GetCategory(""), objs.GetCategory("1"), objs.GetCategory("31") });
             Assert.Equal(new[] { "31000", "31100" }, objs.GetSimilar("31000").Select(o => o.Code));
             Assert.Equal(new[] { "10000", "20000", "30000", "40000" }, objs.ItemsAtRoot.Select(o => o.Code));
@@ -475,6 +477,12 @@ namespace StadtCAD.Tests
                 }));
                 Assert.Equal(new[] { BP, "20001", "20000" }, res);
                 Assert.False(ObjectManager.Exists(BP, "20001"));       // nothing written
+                // the profile without codes: no level to propose
+                Assert.Null(Run(() => ObjectManager.SelectNewCode(Sonst, "", false), On<ScNewCode>(f =>
+                {
+                    Assert.Equal("", Field<ScCodeInput>(f, "edtCode").Text);
+                    Field<Button>(f, "pbCancel").PerformClick();
+                })));
             }
         }
 

@@ -92,9 +92,9 @@ namespace braraVia.StadtCAD
 		public string			GetNext(string strPartOfCode)
 		{
 			string			strCode;
-			string			strCat	= GetCategory(strPartOfCode);
-			string			strPref	= strPartOfCode.TrimEnd(new char[] { '0' });
-			int				nLen	= strCat.Length - strPref.Length;
+			string			strCat	= GetCategory(strPartOfCode) ?? strPartOfCode ?? "";
+			string			strPref	= (strPartOfCode ?? "").TrimEnd(new char[] { '0' });
+			int				nLen	= Math.Max(strCat.Length - strPref.Length, 0);
 			int				nIndex	= 1;
 
 			do
