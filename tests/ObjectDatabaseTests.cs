@@ -323,6 +323,23 @@ namespace StadtCAD.Tests
                     Assert.False(tree.Contains("4010"));
                     Assert.True(tree.SelectObject("20100"));
                     Assert.Equal("20100", ((ScDbObj)tree.SelectedNode.Tag).Code);
+
+                    // assigning a profile loads it
+                    tree.Profile = ObjectProfiles.Installed[Sonst];
+                    Assert.Equal(new object[] { ObjectProfiles.Installed[Sonst], 0 }, new object[] { tree.Profile, tree.Nodes.Count });
+                    // an orphan that comes after its child in code order takes it along
+                    Assert.True(ObjectManager.AppendOrUpdate(BP, new DataRecord { { "CODE_NR", "51000" }, { "TYPUS", "Waise" }, { "PARENT_ID", "50000" }, { "FLAECHE", 0 } }));
+                    Assert.True(ObjectManager.AppendOrUpdate(BP, new DataRecord { { "CODE_NR", "50900" }, { "TYPUS", "Kind" }, { "PARENT_ID", "51000" }, { "FLAECHE", 2 } }));
+                    tree.LoadObjectProfile(ObjectProfiles.Installed[BP]);
+                    Assert.EndsWith(",40000:0(40100:4),51000:0(50900:3),50100:3", show(tree.Nodes));
+                }
+                // the selector loads the chosen profile without a handler for its change
+                using (ScObjSelector sel = new ScObjSelector())
+                {
+                    sel.Initialize(BP, "10100");
+                    Assert.Equal("10100", sel.Code);
+                    sel.ObjectProfile = ObjectProfiles.Installed[Sonst];
+                    Assert.Equal(new object[] { ObjectProfiles.Installed[Sonst], 0 }, new object[] { sel.ScCodeTree.Profile, sel.ScCodeTree.Nodes.Count });
                 }
             }
         }

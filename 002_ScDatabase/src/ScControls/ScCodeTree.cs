@@ -22,7 +22,7 @@ namespace braraVia.Controls
                 }
                 set
                 {
-                    if(!_IsInit) LoadObjectProfile(value);
+                    if(_IsInit) LoadObjectProfile(value);
                 }
             }
             
@@ -118,8 +118,8 @@ namespace braraVia.Controls
             
                 if(_Objects.Count > 0)
                 {
-                    for(var i = _Objects.Count; i > 0; i--)
-                        this.AddItem(Nodes, _Objects[i - 1]);
+                    while(_Objects.Count > 0)
+                        this.AddItem(Nodes, _Objects[_Objects.Count - 1]);
                 }
 
                 _Objects.CopyFrom(objs);

@@ -170,11 +170,12 @@ namespace braraVia.Controls
 		#region Ereignisroutinen
 		private void cbbProfile_SelectedIndexChanged(object sender, System.EventArgs e)
 		{
-			if	(_IsInit && _SelectedProfileChanged!=null)
+			if	(_IsInit)
 			{
 				txtProgress.Visible=true;
 				tree.LoadObjectProfile(cbbProfile.SelectedProfile);
-				_SelectedProfileChanged(cbbProfile,new ScObjSelectorEventArgs(cbbProfile.SelectedProfile,Object));
+				if(_SelectedProfileChanged!=null)
+					_SelectedProfileChanged(cbbProfile,new ScObjSelectorEventArgs(cbbProfile.SelectedProfile,Object));
 				txtProgress.Visible=false;
 			}
 		}
