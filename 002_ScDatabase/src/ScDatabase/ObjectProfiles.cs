@@ -73,7 +73,7 @@ namespace braraVia.StadtCAD
         {
             get
             {
-                return ActiveProfile.Name;
+                return ActiveProfile?.Name;
             }
             set
             {
@@ -87,7 +87,7 @@ namespace braraVia.StadtCAD
         {
             get
             {
-                return ActiveProfile.Table;
+                return ActiveProfile?.Table;
             }
         }
 
@@ -294,7 +294,7 @@ namespace braraVia.StadtCAD
 
         public ObjectProfile ItemById(string ProfID)
         {
-            return this.Where(Profile => (Profile.ID.ToUpper() == ProfID.ToUpper())).FirstOrDefault();
+            return this.Where(Profile => (Profile.ID.ToUpper() == ProfID?.ToUpper())).FirstOrDefault();
         }
 
         public ObjectProfile ItemByName(string ProfName)

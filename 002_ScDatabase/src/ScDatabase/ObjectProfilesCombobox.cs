@@ -11,7 +11,8 @@ namespace braraVia.Controls
     {
         private static SolidBrush _GrayedText = new SolidBrush(Color.FromKnownColor(KnownColor.GrayText));
         private static Color _ControlColor = Color.FromKnownColor(KnownColor.ControlText);
-        private static System.Drawing.Image _ProfileImage = Common.Convert.RessourceImage(Properties.Resources.icoProfile);
+        private static Icon _ProfileIcon = Properties.Resources.icoProfile;
+        private static System.Drawing.Image _ProfileImage = Common.Convert.RessourceImage(_ProfileIcon);
         private SolidBrush _ForeColor = null;
 
         [Description("Ruft das ausgewählte Objektprofil ab")]
@@ -115,7 +116,7 @@ namespace braraVia.Controls
 
             var thisObj = this.Items[idx]; 
             if (this.Enabled)
-                e.Graphics.DrawIcon(Properties.Resources.icoProfile, e.Bounds.Left, e.Bounds.Top - 2);
+                e.Graphics.DrawIcon(_ProfileIcon, e.Bounds.Left, e.Bounds.Top - 2);
             else
                 ControlPaint.DrawImageDisabled(e.Graphics, _ProfileImage, e.Bounds.Left, e.Bounds.Top - 2, _ControlColor);
 
@@ -131,7 +132,7 @@ namespace braraVia.Controls
                         profText,   // text
                         this.Font,        // font
                         _ForeColor,     // color of text
-                        e.Bounds.Left + Properties.Resources.icoProfile.Width,   // left border
+                        e.Bounds.Left + _ProfileIcon.Width,   // left border
                         e.Bounds.Top      // upper border
                         );
             else
@@ -140,7 +141,7 @@ namespace braraVia.Controls
                     profText,   // text
                     this.Font,        // font
                     _GrayedText,     // color of text
-                    e.Bounds.Left + Properties.Resources.icoProfile.Width,   // left border
+                    e.Bounds.Left + _ProfileIcon.Width,   // left border
                     e.Bounds.Top      // upper border
                     );
 

@@ -921,6 +921,7 @@ namespace braraVia.StadtCAD
             frmCode.Profile = strProfile;
             frmCode.AllowChangeProfile = doAllowProfileSelection;
             if (frmCode.ShowDialog() == System.Windows.Forms.DialogResult.OK) strRet = frmCode.SelectedObject;
+            frmCode.Dispose();
             return strRet;
         }
         /// <summary>

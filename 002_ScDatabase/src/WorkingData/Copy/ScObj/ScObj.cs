@@ -143,6 +143,7 @@ namespace braraVia.StadtCAD
       _Value1 = oSource._Value1;
       _Value2 = oSource._Value2;
       _Value3 = oSource._Value3;
+      _ValidationState |= oSource._ValidationState & ScDataState.ObjectNotFound;
     }
     
     protected void ReadFromDatabase()
