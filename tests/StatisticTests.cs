@@ -324,6 +324,14 @@ namespace StadtCAD.Tests
                 Assert.Equal(new[] { "Model", "Nutzung", "AcDbPolyline", "ja", "" }, new[] { oGeom.Layout, oGeom.Layer, oGeom.ObjName, oGeom.TextVisible, oGeom.SpecialTypus });
                 LData.SetString("100", "SONDERTYPUS", "WA 1");
                 Assert.Equal("WA 1", Obj(Analyse(oDoc, bSonder: true), "100").Geometry.SpecialTypus);
+                // made from the entity alone: the same geometry as in the analysis
+                using (Transaction oTrans = oDoc.TransactionManager.StartTransaction())
+                {
+                    ScStatisticObj New(string h) { return new ScStatisticObj((Entity)oTrans.GetObject(braraVia.AutoCAD.Convert.HandleToObjectId(h), OpenMode.ForRead)); }
+                    Assert.Equal(10000, New("100").Area, 6);
+                    Assert.Equal(Obj(oStat, "104").Length, New("104").Length, 6);
+                    Assert.Equal("Baum", New("105").TextBlockName);
+                }
 
                 // the definitions: counted per profile and code; an old object's and an unknown profile's stand apart
                 ScStatisticObjDef oOld = oStat.UsedDefinitions.Single(o => o.IsOld);

@@ -482,8 +482,15 @@ namespace braraVia.Analyse
 
         public ScStatisticObj(Entity oEnt)
         {
-            _Geometry = new ScStatGeometry(oEnt);
             _ScInfo = new ScStatisticObjDef(oEnt);
+            if (oEnt is Polyline || oEnt is Polyline2d)
+                _Geometry = ((Curve)oEnt).Closed && _ScInfo.GeomDef == GeometryType.Polygon ? new ScStatPolygon(oEnt) : new ScStatPolyline(oEnt);
+            else if (oEnt is BlockReference)
+                _Geometry = new ScStatBlock(oEnt);
+            else if (oEnt is DBPoint)
+                _Geometry = new ScStatPoint(oEnt);
+            else
+                _Geometry = new ScStatGeometry(oEnt);
         }
 
         public ScStatisticObj(ScStatGeometry oGeom, ScStatisticObjDef oInfo)
