@@ -27,6 +27,7 @@ namespace braraVia.Office {
       string      strProgID = @"soffice.StarCalcDocument", strKey = null, strTmp = null, strPath = null, strCLSID = null, strExec = null;
       RegistryKey oKey  = oRoot.OpenSubKey(strProgID);
 
+      _IsInstalled = false;
       if (oKey != null) {
         RegistryKey oSub  = oKey.OpenSubKey("CurVer");
         oKey.Close();
@@ -280,16 +281,21 @@ namespace braraVia.Office {
     }
 
     /// <summary>
-    /// Creates a new cell format.
+    /// Creates a new cell format (or finds the one already registered).
     /// </summary>
-    /// <returns>The number format for the controller.</returns>
+    /// <returns>The number format's key for the controller.</returns>
     /// <param name="oController">Controller.</param>
     public static int CreateNumberFormat(object oController, string strFormat) {
       object oModel   = Get(oController, @"Model");
       object oFormats = Get(oModel, @"NumberFormats");
       object oGetObj  = Do(oFormats, @"GetByKey", 0);
       object oLocale  = Get(oGetObj, @"Locale");
-      int    nRetVal  = braraVia.Common.Convert.ToInt(Do(oFormats, @"AddNew", strFormat, oLocale));
+      object oKey     = Do(oFormats, @"AddNew", strFormat, oLocale);
+
+      if (oKey is bool)   // already registered: AddNew fails, QueryKey gives its key
+        oKey = Do(oFormats, @"QueryKey", strFormat, oLocale, false);
+
+      int    nRetVal  = braraVia.Common.Convert.ToInt(oKey);
 
       Release(oLocale);
       Release(oGetObj);
