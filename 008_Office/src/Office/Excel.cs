@@ -18,6 +18,7 @@ namespace braraVia.Office
 
         private static bool Init()
         {   RegistryKey rc = Registry.ClassesRoot;
+            _IsInstalled = false;
             Object obj;
             String dll = "Excel.Application";
 
@@ -192,7 +193,10 @@ namespace braraVia.Office
             {   int n = Convert.ToInt32(oCnt);
                 if (n > 0)
                 {   for (int i = 1; i < n; i++)
-                        Do(oSheets, "Delete", 1);
+                    {   object oDel = Get(oSheets, "Item", 2);
+                        Do(oDel, "Delete");
+                        Release(oDel);
+                    }
                 }
                 object oSheet;
                 if (n == 0) oSheet = Do(oSheets, "Add");
@@ -243,9 +247,9 @@ namespace braraVia.Office
             Set(oBorder, "LineStyle", nLine);
             Set(oBorder, "Weight", nWdt);
             Set(oBorder, "ColorIndex", nColorIndex);
-            oBorder = null;
-            oBorders = null;
-            oRange = null;
+            Release(oBorder);
+            Release(oBorders);
+            Release(oRange);
         }
 
         public static object SetCellContent(object oCells, int nRow, int nCol, object uValue, int nFlags = 1, Hashtable lstProps = null)
@@ -256,12 +260,12 @@ namespace braraVia.Office
             {   if (typ == typeof (int) || typ == typeof (short) || typ == typeof (byte) || typ == typeof (long)) 
                     Set(oRange, "NumberFormat", "0");
                 else if (typ == typeof (double) || typ == typeof (decimal) || typ == typeof (float)) 
-                    Set(oRange, "NumberFormat", "0,00");
+                    Set(oRange, "NumberFormat", "0.00");
                 else 
                     Set(oRange, "NumberFormat", "@");
             }
             else if ((nFlags & 4) == 4) 
-                Set(oRange, "NumberFormat", "#.##0,00 €");
+                Set(oRange, "NumberFormat", "#,##0.00 €");
             
             if (typ == typeof (string) && uValue.ToString().Length > 1 && uValue.ToString().Substring(0, 1) == "=") 
                 Set(oRange, "Value2", uValue);
@@ -276,10 +280,10 @@ namespace braraVia.Office
             {   object oFont = Get(oRange, "Font");
                 foreach (DictionaryEntry p in lstProps)
                     Set(oFont, p.Key.ToString(), p.Value);
-                oFont = null;
+                Release(oFont);
             }
             if ((nFlags & 1) == 1)
-            {   oRange = null;
+            {   Release(oRange);
                 return true;
             }
             return oRange;
@@ -288,13 +292,13 @@ namespace braraVia.Office
         public static void SetCellNumberFormat(object oCells, int nRow, int nCol, string strFormat)
         {   object oRange = Get(oCells, "Item", nRow, nCol);
             Set(oRange, "NumberFormat", strFormat);
-            oRange = null;
+            Release(oRange);
         }
 
         public static void SetColNumberFormat(object oCols, int nCol, string strFormat)
         {   object oCol = Get(oCols, "Item", nCol);
             Set(oCol, "NumberFormat", strFormat);
-            oCol = null;
+            Release(oCol);
         }
     }
 }
