@@ -104,7 +104,7 @@ namespace braraVia.Forms
     {
       set
       {
-        if (_Palette != null && !_Palette.KeepFocus)
+        if (_Palette != null && _Palette.KeepFocus != value)
         {
           _Palette.KeepFocus = value;
           _Palette.Visible = false;
@@ -187,6 +187,8 @@ namespace braraVia.Forms
       {
         oStat = new Statistic(oDoc);
         _Statistics.Add(oDoc, oStat);
+        oDoc.BeginDocumentClose -= new DocumentBeginCloseEventHandler(OnDocClose);    // von einer früheren Anzeige noch da
+        oDoc.CommandWillStart -= _OnQuitCommand;
         oDoc.BeginDocumentClose += new DocumentBeginCloseEventHandler(OnDocClose);
         oDoc.CommandWillStart += _OnQuitCommand;
       }

@@ -317,6 +317,7 @@ namespace braraVia.Forms
                     }
                     catch
                     {
+                        if (w != null) w.Dispose();
                         MsgBox.ShowError("Ich kann die Datei " + fileName + " nicht zum Schreiben öffnen, " + ScProduct.ScUserName + "!\nWahrscheinlich verfügen Sie nicht über genügend Schreibrechte!", "Übersicht in eine Textdatei exportieren");
                         AcadApp.SetFocusToAutoCAD();
                     }
