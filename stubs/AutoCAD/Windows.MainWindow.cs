@@ -11,6 +11,7 @@ using System;
 using System.Collections;
 using System.Collections.Generic;
 using System.Linq;
+using System.Reflection;
 using System.Threading;
 using WinForms = System.Windows.Forms;
 
@@ -92,6 +93,18 @@ namespace Autodesk.AutoCAD.Windows
             catch (InvalidOperationException) { }
         }
 
+        // whether the calling thread's message queue of Mono's X11 driver holds messages (always, where there is no such driver)
+        static Func<bool> PendingMessages()
+        {
+            const BindingFlags flags = BindingFlags.Instance | BindingFlags.Static | BindingFlags.NonPublic;
+            Type x11 = typeof(WinForms.Form).Assembly.GetType("System.Windows.Forms.XplatUIX11");
+            object driver = x11?.GetField("Instance", flags)?.GetValue(null);
+            object queue = driver == null ? null : x11.GetMethod("ThreadQueue", flags)?.Invoke(driver, new object[] { Thread.CurrentThread });
+            PropertyInfo count = queue?.GetType().GetProperty("Count", flags | BindingFlags.Public);
+            if (count == null) return () => true;
+            return () => (int)count.GetValue(queue) > 0;
+        }
+
         void EnsureForm()
         {
             lock (_lock)
@@ -116,10 +129,13 @@ namespace Autodesk.AutoCAD.Windows
                     }
                     ready.Set();
                     if (_form == null) return;
-                    // the message loop (Application.ExitThread does not end the right one under Mono where several threads have one)
+                    // the message loop (Application.ExitThread does not end the right one under Mono where several threads have one);
+                    // it reads the X connection only where this thread has messages (an Invoke, events of its window): else it
+                    // takes the GraphicsExpose that a dialog of another thread waits for after scrolling (ScrollWindow), which hangs
+                    Func<bool> pending = PendingMessages();
                     while (!_quit)
                     {
-                        WinForms.Application.DoEvents();
+                        if (pending()) WinForms.Application.DoEvents();
                         Thread.Sleep(10);
                     }
                     try { f.Dispose(); } catch (Exception) { }
