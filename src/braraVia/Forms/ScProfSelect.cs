@@ -34,7 +34,7 @@ namespace braraVia.Forms
 
         #region " Form Event Handlers "
 
-            private void ObjProfSelect_Load(object sender, EventArgs e)
+            private void ScProfSelect_Load(object sender, EventArgs e)
             {
                 lstProfiles.Columns.Add("Objektprofil", 100);
                 lstProfiles.Columns.Add("Beschreibung", 200);
@@ -60,7 +60,7 @@ namespace braraVia.Forms
                 }
             }
 
-            private void ObjProfSelect_Resize(object sender, EventArgs e)
+            private void ScProfSelect_Resize(object sender, EventArgs e)
             {
                 if (lstProfiles.Columns != null && lstProfiles.Columns.Count > 1)
                 {
@@ -178,7 +178,7 @@ namespace braraVia.Forms
                 this.imgList.ImageSize = new System.Drawing.Size(16, 16);
                 this.imgList.TransparentColor = System.Drawing.Color.Transparent;
                 // 
-                // ObjProfSelect
+                // ScProfSelect
                 // 
                 this.AutoScaleMode = System.Windows.Forms.AutoScaleMode.None;
                 this.ClientSize = new System.Drawing.Size(430, 204);
@@ -187,8 +187,8 @@ namespace braraVia.Forms
                 this.MinimumSize = new System.Drawing.Size(400, 200);
                 this.Name = "ScProfSelect";
                 this.Text = "Verfügbare Objektprofile";
-                this.Load += new System.EventHandler(this.ObjProfSelect_Load);
-                this.Resize += new System.EventHandler(this.ObjProfSelect_Resize);
+                this.Load += new System.EventHandler(this.ScProfSelect_Load);
+                this.Resize += new System.EventHandler(this.ScProfSelect_Resize);
                 this.Controls.SetChildIndex(this.pbHelp, 0);
                 this.Controls.SetChildIndex(this.pbAccept, 0);
                 this.Controls.SetChildIndex(this.pbCancel, 0);
