@@ -154,7 +154,7 @@ namespace braraVia.Forms
 		{
 			pbRetry.Image = braraVia.Common.Convert.RessourceImage(braraVia.Properties.Resources.icoRebuild);
 			// Init...
-			if(_Profile == null || _Profile=="") _Profile="7D4071A09101F1570003";
+			if(_Profile == null || _Profile=="") _Profile=ObjectProfile.IdSonstiges;
 			if(_ParentCode == null) _ParentCode="";
 
 			oScObjSelector.Initialize(_Profile,"");
