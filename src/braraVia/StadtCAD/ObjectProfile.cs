@@ -86,10 +86,10 @@ namespace braraVia.StadtCAD
             get
             {
                 string str = this.FullPath;
-                if ((str != null ? str != "" : false))
+                if (str != null && str != "")
                     str = Path.ChangeExtension(str, "cdx");
                 else
-                    str = (string) null;
+                    str = null;
                 return str;
             }
         }
@@ -163,8 +163,8 @@ namespace braraVia.StadtCAD
 
         public void Activate()
         {
-            ScProduct.ScSubKeyValueSet("", "CurrentProfileID", (object) ID);
-            ScProduct.ScSubKeyValueSet("", "CurrentProfile", (object) Name);
+            ScProduct.ScSubKeyValueSet("", "CurrentProfileID", ID);
+            ScProduct.ScSubKeyValueSet("", "CurrentProfile", Name);
         }
 
         public bool CreateIndex()
@@ -172,31 +172,16 @@ namespace braraVia.StadtCAD
             bool flag = this.IndexExists;
             if (!flag)
             {
-                object instance = (object) null;
+                object instance = null;
                 if (DBServer.CreateInstance())
                 {
                     try
                     {
                         instance = DBServer.OpenDbEx(this.FullPath);
-                        object obj1 = DBServer.Do(instance, "CreateOrder", new object[3]
-                        {
-                            (object) "CODE_NR",
-                            (object) this.Index,
-                            (object) "upper(code_nr)"
-                        });
-                        object obj2 = DBServer.Do(instance, "CreateOrder", new object[3]
-                        {
-                            (object) "TYPUS",
-                            (object) this.Index,
-                            (object) "UPPER(TYPUS)"
-                        });
-                        object obj3 = DBServer.Do(instance, "CreateOrder", new object[3]
-                        {
-                            (object) "PARENTID",
-                            (object) this.Index,
-                            (object) "upper(parent_id)+upper(code_nr)"
-                        });
-                        object obj4 = DBServer.Do(instance, "ClearIndex", new object[0]);
+                        DBServer.Do(instance, "CreateOrder", "CODE_NR", this.Index, "upper(code_nr)");
+                        DBServer.Do(instance, "CreateOrder", "TYPUS", this.Index, "UPPER(TYPUS)");
+                        DBServer.Do(instance, "CreateOrder", "PARENTID", this.Index, "upper(parent_id)+upper(code_nr)");
+                        DBServer.Do(instance, "ClearIndex");
                     }
                     catch (Exception ex)
                     {
