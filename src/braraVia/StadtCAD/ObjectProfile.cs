@@ -169,19 +169,19 @@ namespace braraVia.StadtCAD
 
         public bool CreateIndex()
         {
-            bool flag = this.IndexExists;
-            if (!flag)
+            bool bRes = this.IndexExists;
+            if (!bRes)
             {
-                object instance = null;
+                object oDb = null;
                 if (DBServer.CreateInstance())
                 {
                     try
                     {
-                        instance = DBServer.OpenDbEx(this.FullPath);
-                        DBServer.Do(instance, "CreateOrder", "CODE_NR", this.Index, "upper(code_nr)");
-                        DBServer.Do(instance, "CreateOrder", "TYPUS", this.Index, "UPPER(TYPUS)");
-                        DBServer.Do(instance, "CreateOrder", "PARENTID", this.Index, "upper(parent_id)+upper(code_nr)");
-                        DBServer.Do(instance, "ClearIndex");
+                        oDb = DBServer.OpenDbEx(this.FullPath);
+                        DBServer.Do(oDb, "CreateOrder", "CODE_NR", this.Index, "upper(code_nr)");
+                        DBServer.Do(oDb, "CreateOrder", "TYPUS", this.Index, "UPPER(TYPUS)");
+                        DBServer.Do(oDb, "CreateOrder", "PARENTID", this.Index, "upper(parent_id)+upper(code_nr)");
+                        DBServer.Do(oDb, "ClearIndex");
                     }
                     catch (Exception ex)
                     {
@@ -189,20 +189,20 @@ namespace braraVia.StadtCAD
                     }
                     finally
                     {
-                        if (instance != null)
-                            DBServer.Close(instance);
+                        if (oDb != null)
+                            DBServer.Close(oDb);
                         DBServer.DestroyInstance();
                     }
-                    flag = this.IndexExists;
+                    bRes = this.IndexExists;
                 }
             }
-            return flag;
+            return bRes;
         }
 
         public bool DeleteIndex()
         {
-            bool flag = !this.IndexExists;
-            if (!flag)
+            bool bRes = !this.IndexExists;
+            if (!bRes)
             {
                 try
                 {
@@ -212,17 +212,17 @@ namespace braraVia.StadtCAD
                 {
                     string message = ex.Message;
                 }
-                flag = !this.IndexExists;
+                bRes = !this.IndexExists;
             }
-            return flag;
+            return bRes;
         }
 
         public bool ForceCreateIndex()
         {
-            bool flag = false;
+            bool bRes = false;
             if (this.DeleteIndex())
-                flag = this.CreateIndex();
-            return flag;
+                bRes = this.CreateIndex();
+            return bRes;
         }
 	}
 }
