@@ -316,27 +316,27 @@ namespace braraVia.StadtCAD
                 {
                     lstRec = new DataRecord();
                     if (lstProps.Contains("NAME"))
-                        lstRec.Add("NAME", (object)oProfile.Name);
+                        lstRec.Add("NAME", oProfile.Name);
                     if (lstProps.Contains("ID"))
-                        lstRec.Add("ID", (object)oProfile.ID);
+                        lstRec.Add("ID", oProfile.ID);
                     if (lstProps.Contains("TABLE"))
-                        lstRec.Add("TABLE", (object)oProfile.Table);
+                        lstRec.Add("TABLE", oProfile.Table);
                     if (lstProps.Contains("FILE"))
-                        lstRec.Add("FILE", (object)oProfile.FullPath);
+                        lstRec.Add("FILE", oProfile.FullPath);
                     if (lstProps.Contains("NUM"))
-                        lstRec.Add("NUM", (object)oProfile.Number);
+                        lstRec.Add("NUM", oProfile.Number);
                     if (lstProps.Contains("DESC"))
-                        lstRec.Add("DESC", (object)oProfile.Desc);
+                        lstRec.Add("DESC", oProfile.Desc);
                     if (lstProps.Contains("LEG1"))
-                        lstRec.Add("LEG1", (object)oProfile.Leg1);
+                        lstRec.Add("LEG1", oProfile.Leg1);
                     if (lstProps.Contains("LEG2"))
-                        lstRec.Add("LEG2", (object)oProfile.Leg2);
+                        lstRec.Add("LEG2", oProfile.Leg2);
                     if (lstProps.Contains("WERT1"))
-                        lstRec.Add("WERT1", (object)oProfile.Wert1);
+                        lstRec.Add("WERT1", oProfile.Wert1);
                     if (lstProps.Contains("WERT2"))
-                        lstRec.Add("WERT2", (object)oProfile.Wert2);
+                        lstRec.Add("WERT2", oProfile.Wert2);
                     if (lstProps.Contains("WERT3"))
-                        lstRec.Add("WERT3", (object)oProfile.Wert3);
+                        lstRec.Add("WERT3", oProfile.Wert3);
                     lstRecsRetVal.Add(lstRec);
                 }
                 return lstRecsRetVal;
