@@ -899,7 +899,7 @@ namespace braraVia.StadtCAD
         {
             if (UseIndex) return DBServer.Seek(oDb, strCode);
             else {
-                object oObj = DBServer.GoTop(oDb);
+                DBServer.GoTop(oDb);
                 bool bRet = DBServer.IsTrue(DBServer.Do(oDb, "Locate", new object[] { "CODE_NR='" + strCode + "' " }));
         	    return bRet;
             }

@@ -85,7 +85,7 @@ namespace braraVia.StadtCAD
 		{
 			ScDbObjs	lstObjs = new ScDbObjs();
 
-			if (Queryable) lstObjs.AddRange(this.Cast<ScDbObj>().Where(oObj => IsEqual(oObj.Parent, strParent)));
+			if (Queryable) lstObjs.AddRange(this.Where(oObj => IsEqual(oObj.Parent, strParent)));
 
 			return lstObjs;
 		}
@@ -115,7 +115,7 @@ namespace braraVia.StadtCAD
 			if (strPartOfCode != null && strPartOfCode != "" && Queryable)
 			{
 				strPartOfCode = strPartOfCode.TrimEnd(new char[] { '0' });
-				lstObjs.AddRange(this.Cast<ScDbObj>().Where(oObj => IsSimilar(oObj.Code, strPartOfCode)));
+				lstObjs.AddRange(this.Where(oObj => IsSimilar(oObj.Code, strPartOfCode)));
 				lstObjs.Sort((a, b) => SortItem(a, b));
 			}
 
