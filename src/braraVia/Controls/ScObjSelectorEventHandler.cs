@@ -8,7 +8,7 @@ namespace braraVia.Controls
 {
 	#region ScObjSelectorEventHandler
     /// <summary>
-    /// Die Klasse <see cref="!:braraVia.Controls.ScObjSelector"/> liefert einen Event an die aufrufende Anwendung 
+    /// Die Klasse <see cref="ScObjSelector"/> liefert einen Event an die aufrufende Anwendung 
     /// </summary>
 	public delegate void ScObjSelectorEventHandler(object sender, ScObjSelectorEventArgs e);
     

@@ -31,7 +31,7 @@ namespace braraVia.StadtCAD
 		/// Hängt einen neuen Datensatz an oder ändert einen vorhandenen Datensatz
 		/// </summary>
 		/// <param name="ProfID">ProfileID</param>
-		/// <param name="lstArgs"><see cref="!:DataRecord"/> mit den Werten des Datensatzes. Kann null sein</param>
+		/// <param name="lstArgs"><see cref="DataRecord"/> mit den Werten des Datensatzes. Kann null sein</param>
 		/// <returns>true wenn der Datensatz erstellt wurde</returns>
 		public static bool AppendOrUpdate(string ProfID, DataRecord lstArgs)
 		{
@@ -203,7 +203,7 @@ namespace braraVia.StadtCAD
 		/// Ermittelt Informationen über die einzelnen Felder
 		/// </summary>
 		/// <param name="ProfID">ProfileID</param>
-		/// <returns><see cref="!:DataRecords"/> mit den Infos</returns>
+		/// <returns><see cref="DataRecords"/> mit den Infos</returns>
 		public static DataRecords FieldInfo(string ProfID)
 		{
             DataRecords lstInfo = null;
@@ -315,7 +315,7 @@ namespace braraVia.StadtCAD
 		/// </summary>
 		/// <param name="ProfID">ProfileID</param>
 		/// <param name="CodeID">Code des Datensatzes (Index).</param>
-		/// <returns>Eine <see cref="!:DataRecord"/> mit allen Feldern des Datensatzes</returns>
+		/// <returns>Eine <see cref="DataRecord"/> mit allen Feldern des Datensatzes</returns>
 		public static DataRecord FieldsGet(string ProfID, string CodeID)
 		{
             DataRecord lstRes = null;
@@ -360,7 +360,7 @@ namespace braraVia.StadtCAD
 		/// <param name="ProfID">ProfileID</param>
 		/// <param name="CodeID">Code des Datensatzes (Index).</param>
 		/// <param name="Fields">Array von Feldnamen die zu bestimmen sind</param>
-		/// <returns>Eine <see cref="!:DataRecord"/> den Werten</returns>
+		/// <returns>Eine <see cref="DataRecord"/> den Werten</returns>
 		public static DataRecord FieldsGet(string ProfID, string CodeID, params string[] Fields)
 		{
             DataRecord lstRes = null;
@@ -398,7 +398,7 @@ namespace braraVia.StadtCAD
 		/// </summary>
 		/// <param name="ProfID">ProfileID</param>
 		/// <param name="CodeID">Code des Datensatzes (Index).</param>
-		/// <param name="lstArgs"><see cref="!:DataRecord"/> mit Feldnamen und den zugehörigen Werten</param>
+		/// <param name="lstArgs"><see cref="DataRecord"/> mit Feldnamen und den zugehörigen Werten</param>
 		/// <returns>true wenn die Werte geschrieben werden konnten</returns>
 		public static bool FieldPut(string ProfID, string CodeID, DataRecord lstArgs)
 		{
@@ -471,7 +471,7 @@ namespace braraVia.StadtCAD
 		}
 
 		/// <summary>
-		/// Erzeugt für die angegebene <see cref="T:braraVia.StadtCAD.VectWork.ObjectProfile"/> einen <see cref="!:braraVia.StadtCAD.VectWork.ScCodes"/>
+		/// Erzeugt für die angegebene <see cref="ObjectProfile"/> einen <see cref="ScCodes"/>
 		/// </summary>
 		/// <param name="strProfile"></param>
 		/// <param name="strParentCode"></param>
@@ -495,7 +495,7 @@ namespace braraVia.StadtCAD
 		/// <summary>
 		/// Liefert einen Datensatz mit den Standardwerten aller Felder der Codetabelle
 		/// </summary>
-		/// <returns><see cref="!:DataRecord"/> mit Feldnamen und Standardwerten</returns>
+		/// <returns><see cref="DataRecord"/> mit Feldnamen und Standardwerten</returns>
 		public static DataRecord GetTemplate()
 		{
             DataRecord lstRes = new DataRecord();
@@ -601,7 +601,7 @@ namespace braraVia.StadtCAD
 		/// Liefert alle Objekte eines Profils
 		/// </summary>
 		/// <param name="oProf">Das Profil</param>
-		/// <returns><see cref="!:ScDbObjs"/> mit den Objekten</returns>
+		/// <returns><see cref="ScDbObjs"/> mit den Objekten</returns>
 		public static ScDbObjs Query(ObjectProfile oProf)
 		{
 			ScDbObjs oColl = new ScDbObjs();
@@ -614,7 +614,7 @@ namespace braraVia.StadtCAD
 		/// </summary>
 		/// <param name="lstCodes">Die Codes, nach Profilen gruppiert</param>
 		/// <param name="lstFields">Die zu liefernden Felder. Bei null oder leer werden alle Felder geliefert</param>
-		/// <returns><see cref="!:DataRecords"/> mit den Datensätzen</returns>
+		/// <returns><see cref="DataRecords"/> mit den Datensätzen</returns>
 		public static DataRecords Query(ScCodes lstCodes, List<string> lstFields = null)
 		{
             DataRecords lstRet = new DataRecords();
@@ -725,7 +725,7 @@ namespace braraVia.StadtCAD
 		/// <param name="strSearchField">Feldname des zu suchenden Feldes</param>
 		/// <param name="oCondition">Liefert alle Datensätze bei denen das obige Feld diese Bedingung erfüllen</param>
 		/// <param name="arrFields">Liefert die angegebenen Felder</param>
-		/// <returns><see cref="!:DataRecords"/> mit den Datensätzen</returns>
+		/// <returns><see cref="DataRecords"/> mit den Datensätzen</returns>
 		public static DataRecords Query(string ProfID, string strSearchField, object oCondition, string[] arrFields)
 		{
             object oRet = null;
@@ -925,7 +925,7 @@ namespace braraVia.StadtCAD
             return strRet;
         }
         /// <summary>
-        /// Auswahl eines Codeobjektes in einer <see cref="!:braraVia.StadtCAD.VectWork.ScObjSelector"/> 
+        /// Auswahl eines Codeobjektes in einer <see cref="braraVia.Controls.ScObjSelector"/> 
         /// </summary>
         /// <param name="strProf">Profile der Auswahl</param>
         /// <param name="strCode">Der vorbelegte Code</param>
