@@ -32,14 +32,14 @@ namespace braraVia.StadtCAD
         {
             get
             {
-                Boolean nResult = false;
+                Boolean bResult = false;
 
                 if (Instance != null)
                 {
                     try
                     {
                         Object Result = Get(Instance, "FullNameDirectory");
-                        nResult = (Result is String);
+                        bResult = (Result is String);
                     }
                     catch(Exception ex)
                     {
@@ -49,7 +49,7 @@ namespace braraVia.StadtCAD
                             DestroyInstance();
                     }
                 }
-                return nResult;
+                return bResult;
             }
         }
 
@@ -102,10 +102,10 @@ namespace braraVia.StadtCAD
             {
                 if (System.IO.File.Exists(strFile))
                 {
-                    Object objType = DBServer.Do(DBServer.Instance, "OpenDB", strFile);
-                    if (objType != null && DBServer.Used(objType))
-                        return objType;
-                    DBServer.Close(objType);
+                    Object oDb = DBServer.Do(DBServer.Instance, "OpenDB", strFile);
+                    if (oDb != null && DBServer.Used(oDb))
+                        return oDb;
+                    DBServer.Close(oDb);
                     return null;
                 }
                 else
@@ -131,10 +131,10 @@ namespace braraVia.StadtCAD
                     //   Share; see modOpenDatabase.cs
                     //   Driver; only "DBFCDX" will work with StadtCAD's interface, 
                     //           because the INDEX options will be defined.
-                    Object objType = DBServer.Do(DBServer.Instance, "OpenDBEx", strFile, false, false, "DBFCDX");
-                    if (objType != null && DBServer.Used(objType))
-                        return objType;
-                    DBServer.Close(objType);
+                    Object oDb = DBServer.Do(DBServer.Instance, "OpenDBEx", strFile, false, false, "DBFCDX");
+                    if (oDb != null && DBServer.Used(oDb))
+                        return oDb;
+                    DBServer.Close(oDb);
                     return null;
                 }
                 else
