@@ -57,21 +57,21 @@ namespace braraVia.StadtCAD
         using (Transaction oTransaction = oDb.TransactionManager.StartTransaction())
         {
           DBDictionary oNamedObjDict = oTransaction.GetObject(oDb.NamedObjectsDictionaryId, OpenMode.ForRead) as DBDictionary;
-          DBDictionary oZcsDictonary = ExtDic.GetOrCreateDictionary(oTransaction, oNamedObjDict, "ScDbGlobals");
-          DBDictionary oZcsGlobals = ExtDic.GetOrCreateDictionary(oTransaction, oZcsDictonary, "Global");
+          DBDictionary oScDbGlobals = ExtDic.GetOrCreateDictionary(oTransaction, oNamedObjDict, "ScDbGlobals");
+          DBDictionary oGlobal = ExtDic.GetOrCreateDictionary(oTransaction, oScDbGlobals, "Global");
           
-          oResults._AngleOfArcSegments = (double)ExtDic.GetFirstValue(oTransaction, oZcsGlobals, "ENT_CLEAN_ARC", oResults._AngleOfArcSegments);
-          oResults._CleanUpDoubleSegments = (short)ExtDic.GetFirstValue(oTransaction, oZcsGlobals, "ENT_CLEAN_DBL", oResults._CleanUpDoubleSegments);
-          oResults._CleanUpPolylines = (short)ExtDic.GetFirstValue(oTransaction, oZcsGlobals, "ENT_CLEAN_ID", oResults._CleanUpPolylines);
-          oResults._CreateNewPolylines = (short)ExtDic.GetFirstValue(oTransaction, oZcsGlobals, "ENT_CLEAN_NEW", oResults._CreateNewPolylines);
-          oResults._ShowFinalResult = (short)ExtDic.GetFirstValue(oTransaction, oZcsGlobals, "ENT_CLEAN_PRT", oResults._ShowFinalResult);
-          oResults._ShowResultOfEach = (short)ExtDic.GetFirstValue(oTransaction, oZcsGlobals, "ENT_CLEAN_TXT", oResults._ShowResultOfEach);
-          oResults._TolaranceDeviation = (double)ExtDic.GetFirstValue(oTransaction, oZcsGlobals, "ENT_CLEAN_ABW", oResults._TolaranceDeviation);
-          oResults._ToleranceChordToSpline = (double)ExtDic.GetFirstValue(oTransaction, oZcsGlobals, "ENT_CLEAN_SPL", oResults._ToleranceChordToSpline);
-          oResults._ToleranceDoubled = (double)ExtDic.GetFirstValue(oTransaction, oZcsGlobals, "ENT_CLEAN_TOL", oResults._ToleranceDoubled);
+          oResults._AngleOfArcSegments = (double)ExtDic.GetFirstValue(oTransaction, oGlobal, "ENT_CLEAN_ARC", oResults._AngleOfArcSegments);
+          oResults._CleanUpDoubleSegments = (short)ExtDic.GetFirstValue(oTransaction, oGlobal, "ENT_CLEAN_DBL", oResults._CleanUpDoubleSegments);
+          oResults._CleanUpPolylines = (short)ExtDic.GetFirstValue(oTransaction, oGlobal, "ENT_CLEAN_ID", oResults._CleanUpPolylines);
+          oResults._CreateNewPolylines = (short)ExtDic.GetFirstValue(oTransaction, oGlobal, "ENT_CLEAN_NEW", oResults._CreateNewPolylines);
+          oResults._ShowFinalResult = (short)ExtDic.GetFirstValue(oTransaction, oGlobal, "ENT_CLEAN_PRT", oResults._ShowFinalResult);
+          oResults._ShowResultOfEach = (short)ExtDic.GetFirstValue(oTransaction, oGlobal, "ENT_CLEAN_TXT", oResults._ShowResultOfEach);
+          oResults._TolaranceDeviation = (double)ExtDic.GetFirstValue(oTransaction, oGlobal, "ENT_CLEAN_ABW", oResults._TolaranceDeviation);
+          oResults._ToleranceChordToSpline = (double)ExtDic.GetFirstValue(oTransaction, oGlobal, "ENT_CLEAN_SPL", oResults._ToleranceChordToSpline);
+          oResults._ToleranceDoubled = (double)ExtDic.GetFirstValue(oTransaction, oGlobal, "ENT_CLEAN_TOL", oResults._ToleranceDoubled);
           
-          oZcsGlobals.Dispose();
-          oZcsDictonary.Dispose();
+          oGlobal.Dispose();
+          oScDbGlobals.Dispose();
           oNamedObjDict.Dispose();
           oTransaction.Commit();
           oTransaction.Dispose();
@@ -90,18 +90,18 @@ namespace braraVia.StadtCAD
       {
 
         DBDictionary oNamedObjDict = oTransaction.GetObject(oDb.NamedObjectsDictionaryId, OpenMode.ForRead) as DBDictionary;
-        DBDictionary oZcsDictonary = ExtDic.GetOrCreateDictionary(oTransaction, oNamedObjDict, "ScDbGlobals");
-        DBDictionary oZcsGlobals = ExtDic.GetOrCreateDictionary(oTransaction, oZcsDictonary, "Global");
+        DBDictionary oScDbGlobals = ExtDic.GetOrCreateDictionary(oTransaction, oNamedObjDict, "ScDbGlobals");
+        DBDictionary oGlobal = ExtDic.GetOrCreateDictionary(oTransaction, oScDbGlobals, "Global");
 
-        ExtDic.SetFirstValue(oTransaction,  oZcsGlobals, "ENT_CLEAN_ARC", _AngleOfArcSegments);
-        ExtDic.SetFirstValue(oTransaction,  oZcsGlobals, "ENT_CLEAN_DBL", _CleanUpDoubleSegments);
-        ExtDic.SetFirstValue(oTransaction,  oZcsGlobals, "ENT_CLEAN_ID", _CleanUpPolylines);
-        ExtDic.SetFirstValue(oTransaction,  oZcsGlobals, "ENT_CLEAN_NEW", _CreateNewPolylines);
-        ExtDic.SetFirstValue(oTransaction,  oZcsGlobals, "ENT_CLEAN_PRT", _ShowFinalResult);
-        ExtDic.SetFirstValue(oTransaction,  oZcsGlobals, "ENT_CLEAN_TXT", _ShowResultOfEach);
-        ExtDic.SetFirstValue(oTransaction,  oZcsGlobals, "ENT_CLEAN_ABW", _TolaranceDeviation);
-        ExtDic.SetFirstValue(oTransaction,  oZcsGlobals, "ENT_CLEAN_SPL", _ToleranceChordToSpline);
-        ExtDic.SetFirstValue(oTransaction,  oZcsGlobals, "ENT_CLEAN_TOL", _ToleranceDoubled);
+        ExtDic.SetFirstValue(oTransaction,  oGlobal, "ENT_CLEAN_ARC", _AngleOfArcSegments);
+        ExtDic.SetFirstValue(oTransaction,  oGlobal, "ENT_CLEAN_DBL", _CleanUpDoubleSegments);
+        ExtDic.SetFirstValue(oTransaction,  oGlobal, "ENT_CLEAN_ID", _CleanUpPolylines);
+        ExtDic.SetFirstValue(oTransaction,  oGlobal, "ENT_CLEAN_NEW", _CreateNewPolylines);
+        ExtDic.SetFirstValue(oTransaction,  oGlobal, "ENT_CLEAN_PRT", _ShowFinalResult);
+        ExtDic.SetFirstValue(oTransaction,  oGlobal, "ENT_CLEAN_TXT", _ShowResultOfEach);
+        ExtDic.SetFirstValue(oTransaction,  oGlobal, "ENT_CLEAN_ABW", _TolaranceDeviation);
+        ExtDic.SetFirstValue(oTransaction,  oGlobal, "ENT_CLEAN_SPL", _ToleranceChordToSpline);
+        ExtDic.SetFirstValue(oTransaction,  oGlobal, "ENT_CLEAN_TOL", _ToleranceDoubled);
         
         oTransaction.Commit();
         oTransaction.Dispose();
