@@ -117,12 +117,12 @@ namespace braraVia.AutoCAD
     /// <returns>Name des DbDictionary oder null</returns>
     public static string GetName(DBDictionary oDic)
     {
-      string p_DictName = null;
+      string strName = null;
       DBObject oDBObject = oDic.OwnerId.GetObject(OpenMode.ForRead);
       try
       {
         if(oDBObject is DBDictionary)
-          p_DictName = (oDBObject as DBDictionary).NameAt(oDic.ObjectId);
+          strName = (oDBObject as DBDictionary).NameAt(oDic.ObjectId);
         oDBObject.Dispose();
       }
       finally
@@ -131,7 +131,7 @@ namespace braraVia.AutoCAD
           oDBObject.Dispose();
       }
       
-      return p_DictName;
+      return strName;
     }
     
     /// <summary>Ermittelt den Name eines Xrecord</summary>
@@ -139,12 +139,12 @@ namespace braraVia.AutoCAD
     /// <returns>Name des Xrecord</returns>
     public static string GetName(Xrecord oRec)
     {
-      string p_DictName = null;
+      string strName = null;
       DBObject oDBObject = oRec.OwnerId.GetObject(OpenMode.ForRead);
       try
       {
         if(oDBObject is DBDictionary)
-          p_DictName = (oDBObject as DBDictionary).NameAt(oRec.ObjectId);
+          strName = (oDBObject as DBDictionary).NameAt(oRec.ObjectId);
         oDBObject.Dispose();
       }
       finally
@@ -153,7 +153,7 @@ namespace braraVia.AutoCAD
           oDBObject.Dispose();
       }
       
-      return p_DictName;
+      return strName;
     }
     
     #endregion ------------------------------------------------------------------
