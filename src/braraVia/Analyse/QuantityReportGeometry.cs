@@ -26,7 +26,7 @@ namespace braraVia.Analyse
       public QuantityReportGeometry(Transaction _Trans, ScObj oScObj)
       {
          _ScObj = oScObj;
-         if (oScObj.ValidationState == ScDataState.OK && oScObj.IsPolyline)
+         if (oScObj.ValidationState == ScDataState.CorrectData && oScObj.IsPolyline)
          {
             using(DBObject oObject = _Trans.GetObject(oScObj.ObjectId,OpenMode.ForRead))
             {
@@ -65,9 +65,9 @@ namespace braraVia.Analyse
               HasIslands ? String.Join(" ", Islands.Select(oItem => oItem.ScObj.ObjectId.Handle.Value.ToString("X")).ToArray()) : ""; } 
       public bool IsSubtractFromIsland { get => IsValidPolygon && _ScObj.OvlSubtractFromIsland; }
       public bool IsSubtractFromOverlay { get => IsValidPolygon && _ScObj.OvlSubtractFromOverlay; }
-      public bool IsValid { get => ScObj.ValidationState == ScDataState.OK && (IsValidPolygon || IsValidPolyline || _ScObj.IsValidSymbolOrPPO) ; }
+      public bool IsValid { get => ScObj.ValidationState == ScDataState.CorrectData && (IsValidPolygon || IsValidPolyline || _ScObj.IsValidSymbolOrPPO) ; }
       public bool IsValidPolygon { get => _Geometry != null && _Geometry.Length > 0 && _Geometry.Area > 0 && _Geometry.Closed && _ScObj.Topology == GeometryType.Polygon; }
-      public bool IsValidPolyline { get => _ScObj.Topology == GeometryType.Line && _ScObj.IsPolyline && _Geometry != null && _Geometry.Segments.NumberOfVertices > 1;}
+      public bool IsValidPolyline { get => _ScObj.Topology == GeometryType.Polyline && _ScObj.IsPolyline && _Geometry != null && _Geometry.Segments.NumberOfVertices > 1;}
       public double Length { get => _Geometry != null ? _Geometry.Length : 0;  }
       public ScObj ScObj { get { return _ScObj;} }
       #endregion

@@ -31,7 +31,7 @@ namespace braraVia.StadtCAD
         }
         public bool IsForPresentation
         {
-            get { return IsBlock && Topology == GeometryType.Symbol && HasSymbol; }
+            get { return IsBlock && Topology == GeometryType.Polygon && HasSymbol; }
         }
         public bool IsPoint
         {
@@ -48,11 +48,11 @@ namespace braraVia.StadtCAD
         }
         public bool IsValidSymbolOrPPO
         {
-            get { return _Topology == GeometryType.ErrorFixSymbol && IsSymbol || IsForPresentation; }
+            get { return _Topology == GeometryType.Block && IsSymbol || IsForPresentation; }
         }
         public bool IsValidSymbol
         {
-            get { return _Topology == GeometryType.ErrorFixSymbol && IsSymbol; }
+            get { return _Topology == GeometryType.Block && IsSymbol; }
         }
         public string Number
         {
@@ -68,11 +68,11 @@ namespace braraVia.StadtCAD
         }
         public bool OvlSubtractFromIsland
         {
-            get { return _Topology == GeometryType.Symbol && (_OvlType == -1 || _OvlType == 0 || _OvlType == 2); }
+            get { return _Topology == GeometryType.Polygon && (_OvlType == -1 || _OvlType == 0 || _OvlType == 2); }
         }
         public bool OvlSubtractFromOverlay
         {
-            get { return _Topology == GeometryType.Symbol && _OvlType >= 1; }
+            get { return _Topology == GeometryType.Polygon && _OvlType >= 1; }
         }
         public int OvlType
         {
@@ -259,7 +259,7 @@ namespace braraVia.StadtCAD
                 base.CheckData(braraVia.AutoCAD.EED.FirstGC1000(oXData2), braraVia.AutoCAD.EED.FirstGC1000(oXData));
                 base.ReadFromDatabase();
                 string sOvl = braraVia.AutoCAD.EED.FirstGC1000(oXData4);
-                if (_Topology == GeometryType.Symbol)
+                if (_Topology == GeometryType.Polygon)
                 {
                     if (sOvl != null && _OvlAllowed.Contains(sOvl))
                         _OvlType = Common.Convert.ToInt(sOvl);
