@@ -89,7 +89,7 @@ namespace braraVia.Analyse
       public DataRecord AsMapData()
       {
          DataRecord oRecord = new DataRecord();
-         oRecord.Id = ((IntPtr)_ScObj.ObjectId.OldIdPtr).ToInt64();
+         oRecord.Id = _ScObj.ObjectId.OldIdPtr.ToInt64();
 
          if (IsValid)
          {

@@ -90,7 +90,7 @@ namespace braraVia.StadtCAD
         {
             get
             {
-                TypedValue[] oFilter = new TypedValue[]{ new TypedValue(410, "Model"),
+                TypedValue[] oFilter = new TypedValue[]{ new TypedValue((int)DxfCode.LayoutName, "Model"),
                     new TypedValue((int)DxfCode.Start, "POINT"),
                     new TypedValue((int)DxfCode.XDataStart),
                     new TypedValue((int)DxfCode.ExtendedDataRegAppName, "StadtCAD_NT"),
@@ -104,7 +104,7 @@ namespace braraVia.StadtCAD
         {
             get
             {
-                TypedValue[] oFilter = new TypedValue[]{ new TypedValue(410, "Model"),
+                TypedValue[] oFilter = new TypedValue[]{ new TypedValue((int)DxfCode.LayoutName, "Model"),
                 new TypedValue((int)DxfCode.Start, "LWPOLYLINE"),
                 new TypedValue((int)DxfCode.Operator, "&="),
                 new TypedValue((int)DxfCode.PolylineFlag, 1),
@@ -118,7 +118,7 @@ namespace braraVia.StadtCAD
         {
             get
             {
-                TypedValue[] oFilter = new TypedValue[]{ new TypedValue(410, "Model"),
+                TypedValue[] oFilter = new TypedValue[]{ new TypedValue((int)DxfCode.LayoutName, "Model"),
                 new TypedValue((int)DxfCode.XDataStart),
                 new TypedValue((int)DxfCode.ExtendedDataRegAppName, "StadtCAD_NT"),
                     new TypedValue((int)DxfCode.Operator, "<OR"),
@@ -171,7 +171,7 @@ namespace braraVia.StadtCAD
                     ResultBuffer oRB = oDBP.GetXDataForApplication("SC_KOOR");
 
                     lstPoints = oRB.AsArray().
-                        Where(oVal => oVal.TypeCode == 1011).
+                        Where(oVal => oVal.TypeCode == (int)DxfCode.ExtendedDataWorldXCoordinate).
                         Select(oVal => (Point3d)oVal.Value).ToList();
                 }
 
