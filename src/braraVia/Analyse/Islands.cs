@@ -192,8 +192,7 @@ namespace braraVia.Analyse
             while(oList.Count > 0)
             {
                Point3dCollection thisPts = Pline.GetPoints(oIsland, 1);
-               Curve[] loop_input = oList.ToArray();
-               foreach(Curve oSubIsland in loop_input)
+               foreach(Curve oSubIsland in oList.ToArray())
                {
                   if(Points.Contains(thisPts, Pline.GetPoints(oSubIsland, 1)))
                   {
@@ -314,7 +313,7 @@ namespace braraVia.Analyse
                               oCloneParts.Dispose();
                               oCloneParts = null;
                            }
-                           catch (Exception e) { string _msg = e.Message; _ValidData = false; }
+                           catch (Exception) { _ValidData = false; }
 
                            if (oTemp != null && oTemp.IsReadEnabled)
                            {

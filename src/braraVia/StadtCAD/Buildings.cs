@@ -357,9 +357,8 @@ namespace braraVia.StadtCAD
                         if ((oPRes.Status == PromptStatus.OK || oPRes.Status == PromptStatus.None) && !oCurrent.IsNull)
                             oID = oCurrent.Building.ObjectId;
                     }
-                    catch (Autodesk.AutoCAD.Runtime.Exception ex)
+                    catch (Autodesk.AutoCAD.Runtime.Exception)
                     {
-                        string sEr = ex.Message;
                     }
                     finally
                     {
