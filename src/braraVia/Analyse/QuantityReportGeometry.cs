@@ -23,12 +23,12 @@ namespace braraVia.Analyse
       private QuantityReportGeometries _Exclude = new QuantityReportGeometries();
       #endregion
       #region constructor
-      public QuantityReportGeometry(Transaction _Trans, ScObj oScObj)
+      public QuantityReportGeometry(Transaction oTrans, ScObj oScObj)
       {
          _ScObj = oScObj;
          if (oScObj.ValidationState == ScDataState.CorrectData && oScObj.IsPolyline)
          {
-            using(DBObject oObject = _Trans.GetObject(oScObj.ObjectId,OpenMode.ForRead))
+            using(DBObject oObject = oTrans.GetObject(oScObj.ObjectId,OpenMode.ForRead))
             {
                 Curve oCurve = oObject as Curve;
                 _Geometry = new PlineGeometryData(oCurve);

@@ -201,7 +201,7 @@ namespace braraVia.Analyse
 						}
 
 					string strProfile;
-					string strProfileName;
+					string strScName;
 
 					ProgressMeter objProgress = new ProgressMeter();
 					objProgress.Start("Ich exportiere " + lstObj.Count + " Datensätze in die Datenbank: ");
@@ -214,18 +214,18 @@ namespace braraVia.Analyse
 						if (objTmpProf!=null)
 						{
 							strProfile = objTmpProf.Name;
-							if (objSC.IsValid)	strProfileName=objSC.Name;
-							else strProfileName = "Unbekanntes Objekt: "+objSC.ScData.Code;
+							if (objSC.IsValid)	strScName=objSC.Name;
+							else strScName = "Unbekanntes Objekt: "+objSC.ScData.Code;
 						}
 						else
 						{
 							strProfile = "Unbekanntes Objektprofil: "+objSC.ScData.Prof;
-							strProfileName = "Unbekanntes Objekt: "+objSC.ScData.Code;
+							strScName = "Unbekanntes Objekt: "+objSC.ScData.Code;
 						}
 						objRecord.Add("PROF_ID",objSC.ScData.Prof);
 						objRecord.Add("PROF_NAME",strProfile);
 						objRecord.Add("SC_ID",objSC.ScData.Code);
-						objRecord.Add("SC_NAME",strProfileName);
+						objRecord.Add("SC_NAME",strScName);
 						objRecord.Add("CODE_SC7",objSC.ScData.Comb);
 						objRecord.Add("TOPOL",GeometryTypeReader.ToInt(objSC.Topology));
 						objRecord.Add("LEG1",objSC.Legend1);
@@ -342,15 +342,15 @@ namespace braraVia.Analyse
 						objRecord.Add("HANDLE_P1",strH1);
 						objRecord.Add("HANDLE_P2",strH2);
 						//Daten der ersten Hauptdatei
-						ScObj objSco = new ScObj(braraVia.AutoCAD.Convert.HandleToObjectId(strH1));
+						ScObj objSc0 = new ScObj(braraVia.AutoCAD.Convert.HandleToObjectId(strH1));
 						ScObj objSc1 = new ScObj(braraVia.AutoCAD.Convert.HandleToObjectId(strH2));
-						objRecord.Add("CODE_NR_P1",objSco.ScData.Code);
+						objRecord.Add("CODE_NR_P1",objSc0.ScData.Code);
 						objRecord.Add("CODE_NR_P2",objSc1.ScData.Code);
-						objRecord.Add("ID_P1",objSco.ScData.Prof);
+						objRecord.Add("ID_P1",objSc0.ScData.Prof);
 						objRecord.Add("ID_P2",objSc1.ScData.Prof);
-						objRecord.Add("PROFILE_P1",ObjectProfiles.NameOf(objSco.ScData.Prof));
+						objRecord.Add("PROFILE_P1",ObjectProfiles.NameOf(objSc0.ScData.Prof));
 						objRecord.Add("PROFILE_P2",ObjectProfiles.NameOf(objSc1.ScData.Prof));
-						objRecord.Add("TYPUS_P1",objSco.Name);
+						objRecord.Add("TYPUS_P1",objSc0.Name);
 						objRecord.Add("TYPUS_P2",objSc1.Name);
 					}
 					lstTmpData.Add(objRecord);

@@ -230,7 +230,7 @@ namespace braraVia.StadtCAD
                 PromptSelectionResult oRes = Docs.CurrentEd.SelectAll(new SelectionFilter(BuildingsFilter));
 
                 Database db = Docs.CurrentDb;
-                Transparency oTrans = new Transparency(255);
+                Transparency oTransparency = new Transparency(255);
 
                 if (oRes.Status == PromptStatus.OK && oRes.Value != null && oRes.Value.Count > 0)
                 {
@@ -247,7 +247,7 @@ namespace braraVia.StadtCAD
                                 oBase.ConstantWidth = 0;
                                 oBase.LineWeight = LineWeight.LineWeight000;
                                 oBase.LinetypeId = SymbolUtilityServices.GetLinetypeContinuousId(db);
-                                oBase.Transparency = oTrans;
+                                oBase.Transparency = oTransparency;
 
                                 lstBuildings.Add(new BuildingBase(oEnt, oBase));
                             }
