@@ -16,7 +16,6 @@ namespace braraVia.Analyse
    public static class Islands
    {
       #region Properties
-      #region required
 
         /// <summary>
         /// Gets or sets a value indicating whether [read islands].
@@ -29,11 +28,9 @@ namespace braraVia.Analyse
          get { return _ReadIslands == 1; }
          set { ReadIslandsSet(value); }
       }
-      #endregion
 
       #endregion
       #region Methods
-      #region required
 
         /// <summary>
         /// Reads the islands get.
@@ -223,7 +220,6 @@ namespace braraVia.Analyse
          else return lstIslands;
       }
       #endregion
-      #endregion
       #region Attributes
 
       private static int _ReadIslands = ReadIslandsGet();
@@ -247,7 +243,6 @@ namespace braraVia.Analyse
       #endregion
 
       #region Properties
-      #region required
       public double AreaIslands { get { return _AreaIslands; } }
       public double AreaGeometry { get { return _AreaGeometry; } }
       public double Area { get { return AreaGeometry - AreaIslands; } }
@@ -257,7 +252,6 @@ namespace braraVia.Analyse
       public ObjectIdCollection Exclude { get { return _Exclude; } }
       public bool ValidData { get { return _ValidData; } }
       public bool ValidTopology { get { return _ValidTopology; } }
-      #endregion
       #endregion
 
       #region Constructors
