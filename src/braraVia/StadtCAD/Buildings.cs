@@ -90,7 +90,7 @@ namespace braraVia.StadtCAD
         {
             get
             {
-                TypedValue[] oFilter = new TypedValue[]{ new TypedValue(410, "Model"),
+                TypedValue[] oFilter = new TypedValue[]{ new TypedValue((int)DxfCode.LayoutName, "Model"),
                     new TypedValue((int)DxfCode.Start, "POINT"),
                     new TypedValue((int)DxfCode.XDataStart),
                     new TypedValue((int)DxfCode.ExtendedDataRegAppName, "StadtCAD_NT"),
@@ -104,7 +104,7 @@ namespace braraVia.StadtCAD
         {
             get
             {
-                TypedValue[] oFilter = new TypedValue[]{ new TypedValue(410, "Model"),
+                TypedValue[] oFilter = new TypedValue[]{ new TypedValue((int)DxfCode.LayoutName, "Model"),
                 new TypedValue((int)DxfCode.Start, "LWPOLYLINE"),
                 new TypedValue((int)DxfCode.Operator, "&="),
                 new TypedValue((int)DxfCode.PolylineFlag, 1),
@@ -118,7 +118,7 @@ namespace braraVia.StadtCAD
         {
             get
             {
-                TypedValue[] oFilter = new TypedValue[]{ new TypedValue(410, "Model"),
+                TypedValue[] oFilter = new TypedValue[]{ new TypedValue((int)DxfCode.LayoutName, "Model"),
                 new TypedValue((int)DxfCode.XDataStart),
                 new TypedValue((int)DxfCode.ExtendedDataRegAppName, "StadtCAD_NT"),
                     new TypedValue((int)DxfCode.Operator, "<OR"),
@@ -171,7 +171,7 @@ namespace braraVia.StadtCAD
                     ResultBuffer oRB = oDBP.GetXDataForApplication("SC_KOOR");
 
                     lstPoints = oRB.AsArray().
-                        Where(oVal => oVal.TypeCode == 1011).
+                        Where(oVal => oVal.TypeCode == (int)DxfCode.ExtendedDataWorldXCoordinate).
                         Select(oVal => (Point3d)oVal.Value).ToList();
                 }
 
@@ -230,7 +230,7 @@ namespace braraVia.StadtCAD
                 PromptSelectionResult oRes = Docs.CurrentEd.SelectAll(new SelectionFilter(BuildingsFilter));
 
                 Database db = Docs.CurrentDb;
-                Transparency oTrans = new Transparency(255);
+                Transparency oTransparency = new Transparency(255);
 
                 if (oRes.Status == PromptStatus.OK && oRes.Value != null && oRes.Value.Count > 0)
                 {
@@ -247,7 +247,7 @@ namespace braraVia.StadtCAD
                                 oBase.ConstantWidth = 0;
                                 oBase.LineWeight = LineWeight.LineWeight000;
                                 oBase.LinetypeId = SymbolUtilityServices.GetLinetypeContinuousId(db);
-                                oBase.Transparency = oTrans;
+                                oBase.Transparency = oTransparency;
 
                                 lstBuildings.Add(new BuildingBase(oEnt, oBase));
                             }
@@ -357,9 +357,8 @@ namespace braraVia.StadtCAD
                         if ((oPRes.Status == PromptStatus.OK || oPRes.Status == PromptStatus.None) && !oCurrent.IsNull)
                             oID = oCurrent.Building.ObjectId;
                     }
-                    catch (Autodesk.AutoCAD.Runtime.Exception ex)
+                    catch (Autodesk.AutoCAD.Runtime.Exception)
                     {
-                        string sEr = ex.Message;
                     }
                     finally
                     {
