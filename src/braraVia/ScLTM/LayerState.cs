@@ -28,9 +28,9 @@ namespace braraVia.ScLTM
             // The layer state dictionary is a DBDictionary object - let's open it
             // to get the ObjectId of the layer state
             DBDictionary layerStateDict = _tr.GetObject(lsDictId, OpenMode.ForRead) as DBDictionary;
-            if (layerStateDict.Contains(strMyLayerStateName) && layerStateDict[strMyLayerStateName] is ObjectId)
+            if (layerStateDict.Contains(strMyLayerStateName))
             {
-                _idRet = (ObjectId)layerStateDict[strMyLayerStateName];
+                _idRet = layerStateDict[strMyLayerStateName];
             }
             layerStateDict.Dispose();
             lsMan.Dispose();

@@ -103,7 +103,7 @@ namespace braraVia.ScLTM {
 				if( _db == null ) _db = Docs.CurrentDb;
 				LayerThemesManager lManager = new LayerThemesManager( _db, _tr );
 				DBDictionary dbTheme = _tr.GetObject( lManager.Themes, OpenMode.ForRead ) as DBDictionary;
-				if( dbTheme.Contains( strName ) && dbTheme[strName] is ObjectId ) nRet = (ObjectId)dbTheme[strName];
+				if( dbTheme.Contains( strName ) ) nRet = dbTheme[strName];
 
 				return nRet;
 

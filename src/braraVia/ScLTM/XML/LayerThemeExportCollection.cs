@@ -94,7 +94,7 @@ namespace braraVia.ScLTM.XML
 					{
 						ScLTMExportFile oDoc = ScLTMExportFile.Open(strFile);
 						if (oDoc != null)
-							return oDoc.LayerThemes.Items.Cast<ScDbLayerTheme>().Select(oTheme => oTheme.Name).ToList();
+							return oDoc.LayerThemes.Items.Select(oTheme => oTheme.Name).ToList();
 						else
 							return null;
 					}
@@ -191,7 +191,7 @@ namespace braraVia.ScLTM.XML
                         {
                             string strNameToTest = strThemeName;
                             strNameToTest = strNameToTest.ToUpper();
-                            return _Items.Cast<ScDbLayerTheme>().Where(oTheme => oTheme.Name.ToUpper() == strNameToTest).FirstOrDefault();
+                            return _Items.Where(oTheme => oTheme.Name.ToUpper() == strNameToTest).FirstOrDefault();
                         }
                         else
                             return null;

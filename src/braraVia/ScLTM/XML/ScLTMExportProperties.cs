@@ -136,19 +136,19 @@ namespace braraVia.ScLTM.XML {
 		}
 
 		public List<ScLTMExportProperty> GetAllOfGC( int nGC ) {
-			return this.Cast<ScLTMExportProperty>( ).Where( ( oProp ) => oProp.GroupCode == nGC ).ToList( );
+			return this.Where( ( oProp ) => oProp.GroupCode == nGC ).ToList( );
 		}
 
 		public ScLTMExportProperty GetFirstOfGC( int nGC ) {
-			return this.Cast<ScLTMExportProperty>( ).Where( ( oProp ) => oProp.GroupCode == nGC ).FirstOrDefault( );
+			return this.Where( ( oProp ) => oProp.GroupCode == nGC ).FirstOrDefault( );
 		}
 
 		public List<ScLTMExportProperty> GetAllOfType( string strType ) {
-			return this.Cast<ScLTMExportProperty>( ).Where( ( oProp ) => oProp.Type == strType ).ToList( );
+			return this.Where( ( oProp ) => oProp.Type == strType ).ToList( );
 		}
 
 		public ScLTMExportProperty GetFirstOfType( string strType ) {
-			return this.Cast<ScLTMExportProperty>( ).Where( ( oProp ) => oProp.Type == strType ).FirstOrDefault( );
+			return this.Where( ( oProp ) => oProp.Type == strType ).FirstOrDefault( );
 		}
 
 		#endregion
