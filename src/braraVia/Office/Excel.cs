@@ -20,14 +20,14 @@ namespace braraVia.Office
         {   RegistryKey rc = Registry.ClassesRoot;
             _IsInstalled = false;
             Object obj;
-            String dll = "Excel.Application";
+            String sBaseProgID = "Excel.Application";
 
             String sRelease = null;
             String sProgID = null;
             String sClass = null;
             String sExec = null;
 
-            RegistryKey root = rc.OpenSubKey(dll);
+            RegistryKey root = rc.OpenSubKey(sBaseProgID);
             if (root != null)
             {   RegistryKey cv = root.OpenSubKey("CurVer");
                 root.Close();
@@ -36,7 +36,7 @@ namespace braraVia.Office
                     cv.Close();
                     if (obj != null)
                     {   sProgID = obj.ToString();
-                        sRelease = sProgID.Substring(dll.Length + 1);
+                        sRelease = sProgID.Substring(sBaseProgID.Length + 1);
                         root = rc.OpenSubKey(sProgID);
                         if (root != null)
                         {   cv = root.OpenSubKey("CLSID");

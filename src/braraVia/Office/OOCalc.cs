@@ -24,7 +24,7 @@ namespace braraVia.Office {
     private static bool Init() {
       RegistryKey oRoot = Registry.ClassesRoot;
       object      oRet  = null;
-      string      strProgID = @"soffice.StarCalcDocument", strKey = null, strTmp = null, strPath = null, strCLSID = null, strExec = null;
+      string      strProgID = @"soffice.StarCalcDocument", strRelease = null, strTmp = null, strPath = null, strCLSID = null, strExec = null;
       RegistryKey oKey  = oRoot.OpenSubKey(strProgID);
 
       _IsInstalled = false;
@@ -38,7 +38,7 @@ namespace braraVia.Office {
 
           if (oRet != null) {
             strProgID = oRet.ToString();
-            strKey    = strProgID.Substring(@"soffice.StarCalcDocument".Length + 1);
+            strRelease = strProgID.Substring(@"soffice.StarCalcDocument".Length + 1);
             oKey      = oRoot.OpenSubKey(strProgID + @"\CLSID");
 
             if (oKey != null) {
@@ -69,7 +69,7 @@ namespace braraVia.Office {
                       _Exec          = strExec;
                       _ProgID        = strProgID;
                       _ServiceManager= OS.GetTypeFromProgID(@"com.sun.star.ServiceManager");
-                      _Release       = System.Convert.ToDouble(braraVia.Common.Convert.ToNumber(strKey));
+                      _Release       = System.Convert.ToDouble(braraVia.Common.Convert.ToNumber(strRelease));
                       _Name          = FileSystem.FileDescription(strPath);
 
                       if (_Name == @"")
@@ -269,9 +269,9 @@ namespace braraVia.Office {
 
       if ((nStart >= 0) && (nEnd >= nStart)) {
         for (int nCol = nStart; nCol <= nEnd; nCol++) {
-          object nObj = Do(oCols, @"GetByIndex", nCol);
-          Set(nObj, @"OptimalWidth", true);
-          Release(nObj);
+          object oCol = Do(oCols, @"GetByIndex", nCol);
+          Set(oCol, @"OptimalWidth", true);
+          Release(oCol);
         }
       }
       else
@@ -545,17 +545,17 @@ namespace braraVia.Office {
     /// <param name="nCol">Column index to set the width on.</param>
     /// <param name="nWidth">Width of column.</param>
     public static void SetColumnWidth(object oCols, int nCol, double nWidth) {
-      object nRow = Do(oCols, @"GetByIndex", nCol);
+      object oCol = Do(oCols, @"GetByIndex", nCol);
 
       if (nWidth == 0) {
-        Set(nRow, @"Visible", false);
+        Set(oCol, @"Visible", false);
       }
       else {
-        Set(nRow, @"Visible", true);
-        Set(nRow, @"Width", 295 * nWidth);
+        Set(oCol, @"Visible", true);
+        Set(oCol, @"Width", 295 * nWidth);
       }
 
-      Release(nRow);
+      Release(oCol);
     }
 
     /// <summary>
