@@ -60,7 +60,7 @@ namespace braraVia.Office
                                                 _ProgID = sProgID;
                                                 _Class = sClass;
                                                 _IsInstalled = true;
-                                                _Release = Convert.ToDouble(braraVia.Common.Convert.ToNumber(sRelease));
+                                                _Release = braraVia.Common.Convert.ToNumber(sRelease);
                                                 _Name = "Excel ";
                                                 if (_Release < 8)  _Name += "95"; else
                                                 if (_Release < 9)  _Name += "97"; else
@@ -201,8 +201,7 @@ namespace braraVia.Office
                 object oSheet;
                 if (n == 0) oSheet = Do(oSheets, "Add");
                     else oSheet = Get(oSheets, "Item", 1);
-                String s = strName;
-                if(s != null) Set(oSheet, "Name", s);
+                if(strName != null) Set(oSheet, "Name", strName);
                 Release(oSheets);
                 Release(oBooks);
                 return oSheet;

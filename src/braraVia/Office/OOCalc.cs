@@ -55,7 +55,7 @@ namespace braraVia.Office {
 
                   if (oRet != null) {
                     strTmp = oRet.ToString().Split(new string[] { " /" }, StringSplitOptions.None)[0].Trim();
-                    strPath = @strTmp.Trim('"');
+                    strPath = strTmp.Trim('"');
 
                     if (System.IO.File.Exists(strPath)) {
                       strExec =  FileSystem.DirectoryOf(strPath) + @"scalc.exe";
@@ -69,7 +69,7 @@ namespace braraVia.Office {
                       _Exec          = strExec;
                       _ProgID        = strProgID;
                       _ServiceManager= OS.GetTypeFromProgID(@"com.sun.star.ServiceManager");
-                      _Release       = System.Convert.ToDouble(braraVia.Common.Convert.ToNumber(strRelease));
+                      _Release       = braraVia.Common.Convert.ToNumber(strRelease);
                       _Name          = FileSystem.FileDescription(strPath);
 
                       if (_Name == @"")
