@@ -110,7 +110,7 @@ namespace CYRAVEL
         [LispFunction("SC_SHPAddVertex")]
         public ResultBuffer SC_SHPAddVertex(ResultBuffer theArgs)
         {
-            double iArgCount;
+            int iArgCount;
             double dX = 0.0, dY = 0.0, dZ = 0.0;
             int lRetVal = 0;
             short nPartNum = 1;
@@ -145,7 +145,7 @@ namespace CYRAVEL
         [LispFunction("SC_SHPCreateNewObject")]
         public ResultBuffer SC_SHPCreateNewObject(ResultBuffer theArgs)
         {
-            _nVerticeCount += (short)1;
+            _nVerticeCount += 1;
             ChkFieldDefPending();
             return new ResultBuffer(new TypedValue(rbINT, 1));
         }
