@@ -199,8 +199,8 @@ namespace CYRAVEL
 
                 sFieldName = tvFieldName.Value.ToString();
                 sFieldTypes = "CNDLM";
-                string sFieldJoinedType = tvFieldType.Value.ToString().ToUpper();
-                nFieldTypeIndex = sFieldJoinedType.Length == 1 ? sFieldTypes.IndexOf(sFieldJoinedType) : -1;
+                string sFieldType = tvFieldType.Value.ToString().ToUpper();
+                nFieldTypeIndex = sFieldType.Length == 1 ? sFieldTypes.IndexOf(sFieldType) : -1;
                 if (nFieldTypeIndex == -1)
                 {
                     MessageBox.Show("Parameter für Feldtyp falsch!");
