@@ -322,9 +322,8 @@ namespace braraVia.StadtCAD
                     //------------------------------------------------
                     if (wrc.Count > 0)
                     {
-                        foreach (var item in wrc)
+                        foreach (var oItem in wrc)
                         {
-                            var oItem = (Autodesk.AutoCAD.Customization.WSRibbonTabSourceReference)item;
                             oWSRibbonTabCollection.Remove(oItem);
                         }
                     }
@@ -347,9 +346,8 @@ namespace braraVia.StadtCAD
                     //----------------------------------------------
                     if (wrc.Count > 0)
                     {
-                        foreach (var item in wrc)
+                        foreach (var oItem in wrc)
                         {
-                            var oItem = (Autodesk.AutoCAD.Customization.WSRibbonTabSourceReference)item;
                             // And the popup initialization requires a parent object of RibbonRoot
                             oItem.SetParent(oWSRibbonRoot);
                             oWSRibbonTabCollection.Add(oItem);
