@@ -374,8 +374,8 @@ namespace braraVia.Common
                 string str = sr.ReadToEnd();
                 sr.Close();
                 str = str.Replace('\0', 'ÿ');
-                for (int textcontent = 0; textcontent < 32; textcontent++)
-                    str = str.Replace(((char)textcontent).ToString(), "");
+                for (int i = 0; i < 32; i++)
+                    str = str.Replace(((char)i).ToString(), "");
                 return str;
             }
             return null;
