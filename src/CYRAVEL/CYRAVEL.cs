@@ -110,7 +110,7 @@ namespace CYRAVEL
         [LispFunction("SC_SHPAddVertex")]
         public ResultBuffer SC_SHPAddVertex(ResultBuffer theArgs)
         {
-            double iArgCount;
+            int iArgCount;
             double dX = 0.0, dY = 0.0, dZ = 0.0;
             int lRetVal = 0;
             short nPartNum = 1;
@@ -145,7 +145,7 @@ namespace CYRAVEL
         [LispFunction("SC_SHPCreateNewObject")]
         public ResultBuffer SC_SHPCreateNewObject(ResultBuffer theArgs)
         {
-            _nVerticeCount += (short)1;
+            _nVerticeCount += 1;
             ChkFieldDefPending();
             return new ResultBuffer(new TypedValue(rbINT, 1));
         }
@@ -199,8 +199,8 @@ namespace CYRAVEL
 
                 sFieldName = tvFieldName.Value.ToString();
                 sFieldTypes = "CNDLM";
-                string sFieldJoinedType = tvFieldType.Value.ToString().ToUpper();
-                nFieldTypeIndex = sFieldJoinedType.Length == 1 ? sFieldTypes.IndexOf(sFieldJoinedType) : -1;
+                string sFieldType = tvFieldType.Value.ToString().ToUpper();
+                nFieldTypeIndex = sFieldType.Length == 1 ? sFieldTypes.IndexOf(sFieldType) : -1;
                 if (nFieldTypeIndex == -1)
                 {
                     MessageBox.Show("Parameter für Feldtyp falsch!");
