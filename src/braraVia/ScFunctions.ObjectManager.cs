@@ -154,7 +154,7 @@ namespace braraVia
 
 
             // Old way
-            if (count > 1 && count <= 3 && lastItem.TypeCode == 5021)
+            if (count > 1 && count <= 3 && lastItem.TypeCode == (int)LispDataType.T_atom)
             {
                 string profile = null;
                 string objectname = null;
@@ -196,14 +196,14 @@ namespace braraVia
                     string profile = null;
                     string objectname = null;
 
-                    if (list_start == 1 && objname.TypeCode == 5005)
+                    if (list_start == 1 && objname.TypeCode == (int)LispDataType.Text)
                     {
                         objectname = "" + objname.Value;
                         profile = ObjectProfiles.ActiveProfileID;
 
                     }
                     // (stadtcad_objmanager_getfields '(profile code_nr "field1" "field2" ...))
-                    else if (list_start == 2 && objname.TypeCode == 5005 && field1.TypeCode == 5005)
+                    else if (list_start == 2 && objname.TypeCode == (int)LispDataType.Text && field1.TypeCode == (int)LispDataType.Text)
                     {
                         profile = "" + objname.Value;
                         objectname = "" + field1.Value;
@@ -270,14 +270,14 @@ namespace braraVia
             string code_nr = null;
             string profile = null;
 
-            if (ScConv.ContainsType(values, LispDataType.T_atom) || (values.Length == 1) && (values[0].TypeCode == 5005))
+            if (ScConv.ContainsType(values, LispDataType.T_atom) || (values.Length == 1) && (values[0].TypeCode == (int)LispDataType.Text))
             {
-                if (values.Length == 1 || (values.Length == 2 && values[0].TypeCode == 5005 && values[1].TypeCode == 5021))
+                if (values.Length == 1 || (values.Length == 2 && values[0].TypeCode == (int)LispDataType.Text && values[1].TypeCode == (int)LispDataType.T_atom))
                 {
                     profile = ObjectProfiles.ActiveProfileID;
                     code_nr = "" + values[0].Value;
                 }
-                else if (values.Length == 3 && values[0].TypeCode == 5005 && values[1].TypeCode == 5005 && values[2].TypeCode == 5021)
+                else if (values.Length == 3 && values[0].TypeCode == (int)LispDataType.Text && values[1].TypeCode == (int)LispDataType.Text && values[2].TypeCode == (int)LispDataType.T_atom)
                 {
                     profile = "" + values[0].Value;
                     code_nr = "" + values[1].Value;
@@ -503,24 +503,24 @@ namespace braraVia
                 TypedValue[] items = rb.AsArray();
                 int n = items.Length;
 
-                if (n == 1 && items[0].TypeCode == 5005)
+                if (n == 1 && items[0].TypeCode == (int)LispDataType.Text)
                 {
                     code = "" + items[0].Value;
                     flag = true;
                 }
-                else if (n == 2 && items[0].TypeCode == 5005 && (items[1].TypeCode == (int)LispDataType.T_atom || items[1].TypeCode == (int)LispDataType.Nil))
+                else if (n == 2 && items[0].TypeCode == (int)LispDataType.Text && (items[1].TypeCode == (int)LispDataType.T_atom || items[1].TypeCode == (int)LispDataType.Nil))
                 {
                     code = "" + items[0].Value;
                     with_parents = items[1].TypeCode == (int)LispDataType.T_atom;
                     flag = true;
                 }
-                else if (n == 2 && items[0].TypeCode == 5005 && items[1].TypeCode == 5005)
+                else if (n == 2 && items[0].TypeCode == (int)LispDataType.Text && items[1].TypeCode == (int)LispDataType.Text)
                 {
                     profile = "" + items[0].Value;
                     code = "" + items[1].Value;
                     flag = true;
                 }
-                else if (n == 3 && items[0].TypeCode == 5005 && items[1].TypeCode == 5005 && (items[2].TypeCode == (int)LispDataType.T_atom || items[2].TypeCode == (int)LispDataType.Nil))
+                else if (n == 3 && items[0].TypeCode == (int)LispDataType.Text && items[1].TypeCode == (int)LispDataType.Text && (items[2].TypeCode == (int)LispDataType.T_atom || items[2].TypeCode == (int)LispDataType.Nil))
                 {
                     profile = "" + items[0].Value;
                     code = "" + items[1].Value;
@@ -563,9 +563,9 @@ namespace braraVia
                 int n = items.Length;
                 string code = null;
 
-                if (n == 1 && items[0].TypeCode == 5005)
+                if (n == 1 && items[0].TypeCode == (int)LispDataType.Text)
                     code = ObjectManager.GetNewCode(ObjectProfiles.ActiveProfileID, "" + items[0].Value);
-                else if (n == 2 && items[0].TypeCode == 5005 && items[1].TypeCode == 5005)
+                else if (n == 2 && items[0].TypeCode == (int)LispDataType.Text && items[1].TypeCode == (int)LispDataType.Text)
                     code = ObjectManager.GetNewCode("" + items[0].Value, "" + items[1].Value);
 
                 ProtocolPrint(rb);

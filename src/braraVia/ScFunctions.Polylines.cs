@@ -53,7 +53,7 @@ namespace braraVia
             if (rb != null)
             {
                 arrArgs = rb.AsArray();
-                if (arrArgs.Length != 2 || arrArgs[0].TypeCode != 5006 ||(arrArgs[1].TypeCode != 5002 && arrArgs[1].TypeCode != 5009))
+                if (arrArgs.Length != 2 || arrArgs[0].TypeCode != (int)LispDataType.ObjectId ||(arrArgs[1].TypeCode != (int)LispDataType.Point2d && arrArgs[1].TypeCode != (int)LispDataType.Point3d))
                     return false;
             }
             else
@@ -62,7 +62,7 @@ namespace braraVia
             ObjectId oid =(ObjectId)arrArgs[0].Value;
 
             Point3d ptTest;
-            if (arrArgs[1].TypeCode == 5009)
+            if (arrArgs[1].TypeCode == (int)LispDataType.Point3d)
                 ptTest =(Point3d)arrArgs[1].Value;
             else
                 ptTest = ((Point2d)arrArgs[1].Value).To3d();
@@ -94,9 +94,9 @@ namespace braraVia
 
             TypedValue[] arrArgs = rb.AsArray();
             int nCount = arrArgs.Length;
-            if (nCount != 2 && nCount != 3 || arrArgs[0].TypeCode != 5006 || 
-                (arrArgs[1].TypeCode != 5001 && arrArgs[1].TypeCode != 5003)||
-                (nCount != 2 && arrArgs[2].TypeCode != 5021 && arrArgs[2].TypeCode != 5019))
+            if (nCount != 2 && nCount != 3 || arrArgs[0].TypeCode != (int)LispDataType.ObjectId || 
+                (arrArgs[1].TypeCode != (int)LispDataType.Double && arrArgs[1].TypeCode != (int)LispDataType.Int16)||
+                (nCount != 2 && arrArgs[2].TypeCode != (int)LispDataType.T_atom && arrArgs[2].TypeCode != (int)LispDataType.Nil))
                 return null;
 
             Point3dCollection lstPoints = null;
@@ -111,7 +111,7 @@ namespace braraVia
                         if (nCount == 2)
                             lstPoints = oCurve.GetPoints(System.Convert.ToDouble(arrArgs[1].Value));
                         else
-                            lstPoints = oCurve.GetPoints(System.Convert.ToDouble(arrArgs[1].Value), arrArgs[2].TypeCode == 5021);
+                            lstPoints = oCurve.GetPoints(System.Convert.ToDouble(arrArgs[1].Value), arrArgs[2].TypeCode == (int)LispDataType.T_atom);
                     }
                     catch(Autodesk.AutoCAD.Runtime.Exception oe)
                     {
@@ -130,7 +130,7 @@ namespace braraVia
                 ResultBuffer rbPoints = new ResultBuffer();
                 foreach (Point3d pt in lstPoints)
                 {
-                    rbPoints.Add(new TypedValue(5009, pt));
+                    rbPoints.Add(new TypedValue((int)LispDataType.Point3d, pt));
                 }
                 return rbPoints;
             }
@@ -155,7 +155,7 @@ namespace braraVia
                 PlineSegmentCollection oSegs;
                 Point3d ptTp1, ptTp2, ptPos;
 
-                if (nCount == 1 && arrArgs[0].TypeCode == 5006)
+                if (nCount == 1 && arrArgs[0].TypeCode == (int)LispDataType.ObjectId)
                 {
                     oid =(ObjectId)arrArgs[0].Value;
                     if (!oid.Erased())
@@ -171,8 +171,8 @@ namespace braraVia
                         }
                     }
                 }
-                else if (nCount == 3 && arrArgs[0].TypeCode == 5006 && 
-                    arrArgs[1].TypeCode == 5009 && arrArgs[2].TypeCode == 5009)
+                else if (nCount == 3 && arrArgs[0].TypeCode == (int)LispDataType.ObjectId && 
+                    arrArgs[1].TypeCode == (int)LispDataType.Point3d && arrArgs[2].TypeCode == (int)LispDataType.Point3d)
                 {
                     oid =(ObjectId)arrArgs[0].Value;
                     ptTp1 =(Point3d)arrArgs[1].Value;
@@ -191,8 +191,8 @@ namespace braraVia
                     }
                 }
 
-                else if (nCount == 4 && arrArgs[0].TypeCode == 5006 &&
-                    arrArgs[1].TypeCode == 5009 && arrArgs[2].TypeCode == 5009 && arrArgs[3].TypeCode == 5009)
+                else if (nCount == 4 && arrArgs[0].TypeCode == (int)LispDataType.ObjectId &&
+                    arrArgs[1].TypeCode == (int)LispDataType.Point3d && arrArgs[2].TypeCode == (int)LispDataType.Point3d && arrArgs[3].TypeCode == (int)LispDataType.Point3d)
                 {
                     oid =(ObjectId)arrArgs[0].Value;
                     ptTp1 =(Point3d)arrArgs[1].Value;
@@ -213,8 +213,8 @@ namespace braraVia
                     }
                 }
 
-                else if (nCount == 4 && arrArgs[0].TypeCode == 5006 &&
-                    arrArgs[1].TypeCode == 5009 && arrArgs[2].TypeCode == 5009 && arrArgs[3].TypeCode == 5003)
+                else if (nCount == 4 && arrArgs[0].TypeCode == (int)LispDataType.ObjectId &&
+                    arrArgs[1].TypeCode == (int)LispDataType.Point3d && arrArgs[2].TypeCode == (int)LispDataType.Point3d && arrArgs[3].TypeCode == (int)LispDataType.Int16)
                 {
                     oid =(ObjectId)arrArgs[0].Value;
                     ptTp1 =(Point3d)arrArgs[1].Value;
@@ -234,7 +234,7 @@ namespace braraVia
                         }
                     }
                 }
-                else if (nCount == 2 && arrArgs[0].TypeCode == 5006 && arrArgs[1].TypeCode == 5021)
+                else if (nCount == 2 && arrArgs[0].TypeCode == (int)LispDataType.ObjectId && arrArgs[1].TypeCode == (int)LispDataType.T_atom)
                 {
                     oid =(ObjectId)arrArgs[0].Value;
                     if (!oid.Erased())
@@ -269,7 +269,7 @@ namespace braraVia
                 TypedValue[] arrArgs = rb.AsArray();
                 int nLength = arrArgs.Length;
 
-                if (nLength == 1 && arrArgs[0].TypeCode == 5006)
+                if (nLength == 1 && arrArgs[0].TypeCode == (int)LispDataType.ObjectId)
                 {
                     using (Transaction oTrans = Acad.Docs.NewTransaction)
                     {
@@ -282,12 +282,12 @@ namespace braraVia
                         oTrans.Commit();
                     }
                 }
-                else if (nLength > 2 && arrArgs[0].TypeCode == 5016 && arrArgs[nLength - 1].TypeCode == 5017)
+                else if (nLength > 2 && arrArgs[0].TypeCode == (int)LispDataType.ListBegin && arrArgs[nLength - 1].TypeCode == (int)LispDataType.ListEnd)
                 {
                     bool bSuccess = true;
                     TypedValue oValue;
-                    Int16 nTypeCode2D = 5002;
-                    Int16 nTypeCode3D = 5009;
+                    Int16 nTypeCode2D = (Int16)LispDataType.Point2d;
+                    Int16 nTypeCode3D = (Int16)LispDataType.Point3d;
                     Point3dCollection lstPoints = new Point3dCollection();
 
                     for (int ni = 1; ni < nLength - 1; ni++)
@@ -352,7 +352,7 @@ namespace braraVia
             else if (rb != null && rb.Count() > 2)
             {
                 TypedValue[] arrArgs = rb.AsArray();
-                if (arrArgs[0].TypeCode == 5016 && arrArgs[arrArgs.Length - 1].TypeCode == 5017)
+                if (arrArgs[0].TypeCode == (int)LispDataType.ListBegin && arrArgs[arrArgs.Length - 1].TypeCode == (int)LispDataType.ListEnd)
                 {
                     // List of entity names
                     ObjectIdCollection oids = new ObjectIdCollection();
@@ -360,7 +360,7 @@ namespace braraVia
                     for (int ni = 1; ni < arrArgs.Length - 1; ni++)
                     {
                         TypedValue oValue = arrArgs[ni];
-                        if (oValue.TypeCode == 5006 && ((oid =(ObjectId)oValue.Value).ObjectClass.Name == "AcDbPolyline" ||
+                        if (oValue.TypeCode == (int)LispDataType.ObjectId && ((oid =(ObjectId)oValue.Value).ObjectClass.Name == "AcDbPolyline" ||
                             oid.ObjectClass.Name == "AcDb2dPolyline") && oid.Erased() == false)
                         {
                             oids.Add(oid);
@@ -410,7 +410,7 @@ namespace braraVia
             if (rb != null && rb.Count() > 2)
             {
                 TypedValue[] arrArgs = rb.AsArray();
-                if (arrArgs[0].TypeCode == 5016 && arrArgs[arrArgs.Length - 1].TypeCode == 5017)
+                if (arrArgs[0].TypeCode == (int)LispDataType.ListBegin && arrArgs[arrArgs.Length - 1].TypeCode == (int)LispDataType.ListEnd)
                 {
                     // List of entity names
                     ObjectIdCollection oids = new ObjectIdCollection();
@@ -418,7 +418,7 @@ namespace braraVia
                     for (int ni = 1; ni < arrArgs.Length - 1; ni++)
                     {
                         TypedValue oValue = arrArgs[ni];
-                        if (oValue.TypeCode == 5006 && ((oid = (ObjectId)oValue.Value).ObjectClass.Name == "AcDbPolyline" ||
+                        if (oValue.TypeCode == (int)LispDataType.ObjectId && ((oid = (ObjectId)oValue.Value).ObjectClass.Name == "AcDbPolyline" ||
                             oid.ObjectClass.Name == "AcDb2dPolyline") && oid.Erased() == false)
                         {
                             oids.Add(oid); 
@@ -456,7 +456,7 @@ namespace braraVia
                  if (nLength == 1)
                  {
                      oValue = arrArgs[0];
-                     if (oValue.TypeCode == 5005)
+                     if (oValue.TypeCode == (int)LispDataType.Text)
                          return Acad.Plot.DecompressPlotParam(oValue.Value .ToString ());
                      else
                          return null;
@@ -465,7 +465,7 @@ namespace braraVia
                  {
                      oValue = arrArgs[0];
                      TypedValue oValue2 = arrArgs[1];
-                     if (oValue.TypeCode == 5005 && oValue2.TypeCode == 5005)
+                     if (oValue.TypeCode == (int)LispDataType.Text && oValue2.TypeCode == (int)LispDataType.Text)
                      {
                          string strPath = oValue.Value .ToString ();
                          string strFnOut = oValue2.Value .ToString ();
@@ -499,7 +499,7 @@ namespace braraVia
                 {
                     TypedValue oValue = arrArgs[0];
                     TypedValue oValue2 = arrArgs[1];
-                    if (oValue.TypeCode == 5005 && oValue2.TypeCode == 5005 && System.IO.File.Exists(oValue.Value.ToString()))
+                    if (oValue.TypeCode == (int)LispDataType.Text && oValue2.TypeCode == (int)LispDataType.Text && System.IO.File.Exists(oValue.Value.ToString()))
                         return Acad.Plot.CompressPlotParam(oValue.Value.ToString(), oValue2.Value.ToString());
                     else
                         return false;
