@@ -436,9 +436,9 @@ namespace braraVia
                 // (stadtcad_objmanager_name profile_name pkeyval)
                 if (count == 2 && (values = ScConv.GetArrayOfStrings(rb, 0)) != null)
                 {
-                    code = values[0];
-                    profile = values[1];
-                    oCode = ObjectManager.FieldGet(code, profile, "TYPUS");
+                    profile = values[0];
+                    code = values[1];
+                    oCode = ObjectManager.FieldGet(profile, code, "TYPUS");
                     ProtocolPrint(rb);
                     return (oCode == null ? none : oCode.ToString());
                 }
@@ -446,9 +446,9 @@ namespace braraVia
                 // (stadtcad_objmanager_name pkeyval)
                 if (count == 1 && (oCode = ScConv.Nth(rb, 0, LispDataType.Text)) != null)
                 {
-                    code = ObjectProfiles.ActiveProfileID;
-                    profile = oCode.ToString();
-                    oCode = ObjectManager.FieldGet(code, profile, "TYPUS");
+                    profile = ObjectProfiles.ActiveProfileID;
+                    code = oCode.ToString();
+                    oCode = ObjectManager.FieldGet(profile, code, "TYPUS");
                     ProtocolPrint(rb);
                     return (oCode == null ? none : oCode.ToString());
                 }
@@ -469,13 +469,13 @@ namespace braraVia
                         t.Commit();
                     }
 
-                    if ((profile = braraVia.AutoCAD.EED.FirstGC1000(rbNT)) == null)
+                    if ((code = braraVia.AutoCAD.EED.FirstGC1000(rbNT)) == null)
                         return (null);
-                    if ((code = braraVia.AutoCAD.EED.FirstGC1000(rbOP)) == null)
-                        code = braraVia.StadtCAD.ObjectProfiles.ActiveProfileID;
+                    if ((profile = braraVia.AutoCAD.EED.FirstGC1000(rbOP)) == null)
+                        profile = braraVia.StadtCAD.ObjectProfiles.ActiveProfileID;
                     if (code != null && profile != null)
                     {
-                        oCode = ObjectManager.FieldGet(code, profile, "TYPUS");
+                        oCode = ObjectManager.FieldGet(profile, code, "TYPUS");
                         ProtocolPrint(rb);
                         return (oCode == null ? none : oCode.ToString());
                     }
@@ -497,43 +497,43 @@ namespace braraVia
             {
                 string profile = null;
                 string code = "";
-                bool with_parents = true;
+                bool allow_profile_change = true;
 
-                bool flag = false;
+                bool valid_args = false;
                 TypedValue[] items = rb.AsArray();
                 int n = items.Length;
 
                 if (n == 1 && items[0].TypeCode == (int)LispDataType.Text)
                 {
                     code = "" + items[0].Value;
-                    flag = true;
+                    valid_args = true;
                 }
                 else if (n == 2 && items[0].TypeCode == (int)LispDataType.Text && (items[1].TypeCode == (int)LispDataType.T_atom || items[1].TypeCode == (int)LispDataType.Nil))
                 {
                     code = "" + items[0].Value;
-                    with_parents = items[1].TypeCode == (int)LispDataType.T_atom;
-                    flag = true;
+                    allow_profile_change = items[1].TypeCode == (int)LispDataType.T_atom;
+                    valid_args = true;
                 }
                 else if (n == 2 && items[0].TypeCode == (int)LispDataType.Text && items[1].TypeCode == (int)LispDataType.Text)
                 {
                     profile = "" + items[0].Value;
                     code = "" + items[1].Value;
-                    flag = true;
+                    valid_args = true;
                 }
                 else if (n == 3 && items[0].TypeCode == (int)LispDataType.Text && items[1].TypeCode == (int)LispDataType.Text && (items[2].TypeCode == (int)LispDataType.T_atom || items[2].TypeCode == (int)LispDataType.Nil))
                 {
                     profile = "" + items[0].Value;
                     code = "" + items[1].Value;
-                    with_parents = items[2].TypeCode == (int)LispDataType.T_atom;
-                    flag = true;
+                    allow_profile_change = items[2].TypeCode == (int)LispDataType.T_atom;
+                    valid_args = true;
                 }
 
-                if (flag)
+                if (valid_args)
                 {
                     if (profile == null || profile == "")
                         profile = ObjectProfiles.ActiveProfileID;
 
-                    data = ObjectManager.SelectNewCode(profile, code, with_parents);
+                    data = ObjectManager.SelectNewCode(profile, code, allow_profile_change);
                 }
             }
             else
