@@ -200,7 +200,7 @@ namespace braraVia
             TypedValue[] arrArgs = null;
             ObjectId[] arrObjects = null;
 
-            ScFunctions.MethodInvoker1 EmptyAnalysis = delegate
+            ScFunctions.Invoker EmptyAnalysis = delegate
             {
                 Analyse.QuantityReport oReport = Analyse.QuantityReports.Get(Docs.CurrentDoc);
 
@@ -208,7 +208,7 @@ namespace braraVia
                     arrObjects = oReport.ValidObjects.Select(oItem => oItem.ScObj.ObjectId).ToArray();
             };
 
-            ScFunctions.MethodInvoker2 GetSelectionSet = delegate(int iArg)
+            ScFunctions.PosInvoker GetSelectionSet = delegate(int iArg)
             {
                 SelectionSet oSelectionSet = (SelectionSet)arrArgs[iArg].Value;
                 arrObjects = oSelectionSet.GetObjectIds();
@@ -285,7 +285,7 @@ namespace braraVia
 
                 if (oArrVal.Length == 1 && oArrVal[0].TypeCode == (int)LispDataType.ObjectId && !Objects.Erased((ObjectId)oArrVal[0].Value))
                 {
-                    bool bError = false;
+                    bool bSuccess = false;
                     ResultBuffer oRes = null;
                     Analyse.IslandData oIslData = null;
 
@@ -335,7 +335,7 @@ namespace braraVia
 
                                         Convert.ListEnd(oRes);
 
-                                        bError = true;
+                                        bSuccess = true;
                                         crv.Dispose();
                                     }
                                 }
@@ -348,7 +348,7 @@ namespace braraVia
                     {
                         string sMsg = ex.Message;
 
-                        if (!bError)
+                        if (!bSuccess)
                             oRes = null;
                     }
                     return oRes;
@@ -494,8 +494,8 @@ namespace braraVia
                 rb = new ResultBuffer();
 
                 Convert.ListBegin(rb);
-                foreach (Analyse.QuantityReportGeometry report in oReport.InvalidObjects)
-                    rb.Add(new TypedValue((int)LispDataType.ObjectId, report.ScObj.ObjectId));
+                foreach (Analyse.QuantityReportGeometry oGeometry in oReport.InvalidObjects)
+                    rb.Add(new TypedValue((int)LispDataType.ObjectId, oGeometry.ScObj.ObjectId));
                 Convert.ListEnd(rb);
 
                 return rb;

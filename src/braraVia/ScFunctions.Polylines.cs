@@ -32,9 +32,9 @@ namespace braraVia
         #region Delegates
 
         /// <summary />
-        private delegate void MethodInvoker1();
+        private delegate void Invoker();
         /// <summary />
-        private delegate void MethodInvoker2(int nPos);
+        private delegate void PosInvoker(int nPos);
 
         #endregion
 
