@@ -431,7 +431,7 @@ namespace braraVia
             object result = null;
             if (rb != null)
             {
-                int iMarkSymbol = 1;     //AutoCAD system color, red
+                int iMarkColor = 1;     //AutoCAD system color, red
                 double dMarkSize = 30;
                 string sPrompt = "\nWählen Sie den gewünschten Punkt: ";
 
@@ -443,9 +443,9 @@ namespace braraVia
                     if (aVals.Length > num)
                     {
                         if (aVals[num].TypeCode == (short)rtm.LispDataType.Int16)
-                            iMarkSymbol = braraVia.Common.Convert.ToInt(aVals[num].Value);
+                            iMarkColor = braraVia.Common.Convert.ToInt(aVals[num].Value);
                         else if (aVals[num].TypeCode == (short)rtm.LispDataType.Int32)
-                            iMarkSymbol = braraVia.Common.Convert.ToInt(aVals[num].Value);
+                            iMarkColor = braraVia.Common.Convert.ToInt(aVals[num].Value);
                         else if (aVals[num].TypeCode == (short)rtm.LispDataType.Double)
                             dMarkSize = braraVia.Common.Convert.ToDouble(aVals[num].Value);
                         else if (aVals[num].TypeCode == (short)rtm.LispDataType.Text)
@@ -493,7 +493,7 @@ namespace braraVia
                         var lstMarkers = new List<long>();
 
                         foreach (geo.Point3d Loc in lstPoints)
-                            lstMarkers.Add(TransientMarkers.Add(Loc, markID, dMarkSize, 0, iMarkSymbol, true, "PointFromList"));
+                            lstMarkers.Add(TransientMarkers.Add(Loc, markID, dMarkSize, 0, iMarkColor, true, "PointFromList"));
 
                         eds.PromptPointOptions ptOptions = new eds.PromptPointOptions(sPrompt);
                         ptOptions.AllowNone = true;
@@ -501,7 +501,7 @@ namespace braraVia
                         ptOptions.UseDashedLine = false;
 
                         db.Line oLine = new db.Line(geo.Point3d.Origin, geo.Point3d.Origin);
-                        oLine.ColorIndex = iMarkSymbol;
+                        oLine.ColorIndex = iMarkColor;
                         var arrViews = View.GetViewportNumbers();
                         tm.AddTransient(oLine, gi.TransientDrawingMode.Main, 128, arrViews);
                         eds.PointMonitorEventHandler handler = delegate(object sender, eds.PointMonitorEventArgs e)
