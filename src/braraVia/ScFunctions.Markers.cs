@@ -444,7 +444,7 @@ namespace braraVia
 		/// </summary>
 		/// <returns>ObjectId des ausgewählten Gebäudes</returns>
 		[LispFunction("stadtcad_building_select")]
-		public static object LispScBuilingSelect(ResultBuffer rb)
+		public static object LispScBuildingSelect(ResultBuffer rb)
 		{
 			WriteLog("stadtcad_building_select", rb);
 			//Parameter evtl. abfragen
@@ -525,7 +525,7 @@ namespace braraVia
 		}
 
 		[LispFunction("stadtcad_dbserver_open")]
-		public static bool LispScScDbServerOpen(ResultBuffer rb)
+		public static bool LispScDbServerOpen(ResultBuffer rb)
 		{
 			WriteLog("stadtcad_dbserver_open", rb);
 			if (rb == null) {
@@ -536,7 +536,7 @@ namespace braraVia
 		}
 
 		[LispFunction("stadtcad_dbserver_close")]
-		public static bool LispScScDbServerClose(ResultBuffer rb)
+		public static bool LispScDbServerClose(ResultBuffer rb)
 		{
 			WriteLog("stadtcad_dbserver_close", rb);
 			if (rb == null) {
