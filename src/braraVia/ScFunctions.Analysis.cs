@@ -344,10 +344,8 @@ namespace braraVia
                             }
                         }
                     }
-                    catch (Autodesk.AutoCAD.Runtime.Exception ex)
+                    catch (Autodesk.AutoCAD.Runtime.Exception)
                     {
-                        string sMsg = ex.Message;
-
                         if (!bSuccess)
                             oRes = null;
                     }
@@ -384,8 +382,8 @@ namespace braraVia
                                 oTransaction.Commit();      // Commit & Dispose
                             }
                         }
-                        catch (Autodesk.AutoCAD.Runtime.Exception ex)
-                            {   string sMsg = ex.Message;  }
+                        catch (Autodesk.AutoCAD.Runtime.Exception)
+                            {   }
 
                     }
                 }

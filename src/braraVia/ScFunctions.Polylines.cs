@@ -113,9 +113,8 @@ namespace braraVia
                         else
                             lstPoints = oCurve.GetPoints(System.Convert.ToDouble(arrArgs[1].Value), arrArgs[2].TypeCode == (int)LispDataType.T_atom);
                     }
-                    catch(Autodesk.AutoCAD.Runtime.Exception oe)
+                    catch(Autodesk.AutoCAD.Runtime.Exception)
                     {
-                        string strMessage = oe.Message;
                     }
                     finally
                     {
@@ -319,7 +318,7 @@ namespace braraVia
 
             if (rb != null && rb.Count() == 1)
             {
-                object objValue =(object)rb.Nth(0, LispDataType.ObjectId);
+                object objValue = rb.Nth(0, LispDataType.ObjectId);
                 if (objValue != null)
                 {
                     ResultBuffer rbRes = new ResultBuffer();

@@ -428,7 +428,6 @@ namespace braraVia
         public static object LispScAutoCADPointFromList(db.ResultBuffer rb)
         {
             WriteLog("autocad_point_fromlist", rb);
-            object result = null;
             if (rb != null)
             {
                 int iMarkColor = 1;     //AutoCAD system color, red
@@ -458,8 +457,7 @@ namespace braraVia
                         {
                             foreach (var p in Convert.GetArrayOfPoints(aVals, num))
                             {
-                                geo.Point3d Loc = p;
-                                lstPoints.Add(Loc);
+                                lstPoints.Add(p);
                             }
                             break;
                         }
@@ -473,8 +471,7 @@ namespace braraVia
                 {
                     foreach (var p in Convert.GetArrayOfPoints(aVals, 3))
                     {
-                        geo.Point3d Loc = p;
-                        lstPoints.Add(Loc);
+                        lstPoints.Add(p);
                     }
                 }
 
@@ -539,7 +536,7 @@ namespace braraVia
                     return null;
             }
             else
-                return result;
+                return null;
         }
 
         [rtm.LispFunction("stadtcad_contextmenu_show")]

@@ -616,9 +616,8 @@ namespace braraVia
                             pline.Dispose();
                         }
                     }
-                    catch (Autodesk.AutoCAD.Runtime.Exception ex)
+                    catch (Autodesk.AutoCAD.Runtime.Exception)
                     {
-                        string strMessage = ex.Message;
                     }
 
                     tr.Commit();
@@ -758,10 +757,10 @@ namespace braraVia
                 TypedValue[] tvs = rb.AsArray();
 
                 if (tvs.Length == 1 && tvs[0].TypeCode == (int)LispDataType.ObjectId &&
-                    !braraVia.AutoCAD.Objects.Erased((ObjectId)((TypedValue)tvs[0]).Value))
+                    !braraVia.AutoCAD.Objects.Erased((ObjectId)tvs[0].Value))
                 {
                     ObjectId _objIdReturnValue = ObjectId.Null;
-                    ObjectId _objIdPline = (ObjectId)((TypedValue)tvs[0]).Value;
+                    ObjectId _objIdPline = (ObjectId)tvs[0].Value;
 
                     using (Transaction _tr = braraVia.AutoCAD.Docs.NewTransaction)
                     {

@@ -622,7 +622,7 @@ namespace braraVia
                 rb = new ResultBuffer();
 
                 foreach (string module in AcadApp.AcadModules)
-                    rb.Add(Convert.GetTypedValue((object)module));
+                    rb.Add(Convert.GetTypedValue(module));
 
                 return rb;
             }
