@@ -398,14 +398,14 @@ namespace braraVia
 
         #region Private
 
-        private static void CreatePolygon(ShapeFile oFiles, QuantityReportGeometry oObj)
+        private static void CreatePolygon(ShapeFile oShapeFile, QuantityReportGeometry oObj)
         {
             Point3dCollection pnts = oObj.Geometry.Segments.GetVertices(5);
             if (pnts.Count > 2)
             {
                 foreach (Point3d p in pnts)
-                    oFiles.Vertices.Add(p.X, p.Y);
-                oFiles.Vertices.Add(pnts[0].X, pnts[0].Y);
+                    oShapeFile.Vertices.Add(p.X, p.Y);
+                oShapeFile.Vertices.Add(pnts[0].X, pnts[0].Y);
             }
         }
 
@@ -491,7 +491,7 @@ namespace braraVia
 
                                 polygons.WriteFieldDefs();
 
-                                string sLen;
+                                string sIslands;
 
                                 foreach (QuantityReportGeometry polygon in report.ValidPolygons)
                                 {
@@ -522,10 +522,10 @@ namespace braraVia
                                         fieldIsland.Value = Math.Round(polygon.AreaByIslands, 2);
                                         fieldArea.Value = Math.Round(polygon.AreaByIslands / 10000d, 4);
                                         fieldOvl.Value = polygon.ScObj.OvlType.ToString();
-                                        sLen = polygon.IslandsHandlesString;
-                                        if (sLen.Length > 250)
-                                            sLen = sLen.Substring(0, 250);
-                                        fieldIslands.Value = sLen;
+                                        sIslands = polygon.IslandsHandlesString;
+                                        if (sIslands.Length > 250)
+                                            sIslands = sIslands.Substring(0, 250);
+                                        fieldIslands.Value = sIslands;
                                         polygons.CreateShape();
                                     }
                                     catch (System.Exception exInner)
