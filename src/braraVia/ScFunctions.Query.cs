@@ -428,10 +428,9 @@ namespace braraVia
         public static object LispScAutoCADPointFromList(db.ResultBuffer rb)
         {
             WriteLog("autocad_point_fromlist", rb);
-            object result = null;
             if (rb != null)
             {
-                int iMarkSymbol = 1;     //AutoCAD system color, red
+                int iMarkColor = 1;     //AutoCAD system color, red
                 double dMarkSize = 30;
                 string sPrompt = "\nWählen Sie den gewünschten Punkt: ";
 
@@ -443,9 +442,9 @@ namespace braraVia
                     if (aVals.Length > num)
                     {
                         if (aVals[num].TypeCode == (short)rtm.LispDataType.Int16)
-                            iMarkSymbol = braraVia.Common.Convert.ToInt(aVals[num].Value);
+                            iMarkColor = braraVia.Common.Convert.ToInt(aVals[num].Value);
                         else if (aVals[num].TypeCode == (short)rtm.LispDataType.Int32)
-                            iMarkSymbol = braraVia.Common.Convert.ToInt(aVals[num].Value);
+                            iMarkColor = braraVia.Common.Convert.ToInt(aVals[num].Value);
                         else if (aVals[num].TypeCode == (short)rtm.LispDataType.Double)
                             dMarkSize = braraVia.Common.Convert.ToDouble(aVals[num].Value);
                         else if (aVals[num].TypeCode == (short)rtm.LispDataType.Text)
@@ -458,8 +457,7 @@ namespace braraVia
                         {
                             foreach (var p in Convert.GetArrayOfPoints(aVals, num))
                             {
-                                geo.Point3d Loc = p;
-                                lstPoints.Add(Loc);
+                                lstPoints.Add(p);
                             }
                             break;
                         }
@@ -473,8 +471,7 @@ namespace braraVia
                 {
                     foreach (var p in Convert.GetArrayOfPoints(aVals, 3))
                     {
-                        geo.Point3d Loc = p;
-                        lstPoints.Add(Loc);
+                        lstPoints.Add(p);
                     }
                 }
 
@@ -493,7 +490,7 @@ namespace braraVia
                         var lstMarkers = new List<long>();
 
                         foreach (geo.Point3d Loc in lstPoints)
-                            lstMarkers.Add(TransientMarkers.Add(Loc, markID, dMarkSize, 0, iMarkSymbol, true, "PointFromList"));
+                            lstMarkers.Add(TransientMarkers.Add(Loc, markID, dMarkSize, 0, iMarkColor, true, "PointFromList"));
 
                         eds.PromptPointOptions ptOptions = new eds.PromptPointOptions(sPrompt);
                         ptOptions.AllowNone = true;
@@ -501,7 +498,7 @@ namespace braraVia
                         ptOptions.UseDashedLine = false;
 
                         db.Line oLine = new db.Line(geo.Point3d.Origin, geo.Point3d.Origin);
-                        oLine.ColorIndex = iMarkSymbol;
+                        oLine.ColorIndex = iMarkColor;
                         var arrViews = View.GetViewportNumbers();
                         tm.AddTransient(oLine, gi.TransientDrawingMode.Main, 128, arrViews);
                         eds.PointMonitorEventHandler handler = delegate(object sender, eds.PointMonitorEventArgs e)
@@ -539,7 +536,7 @@ namespace braraVia
                     return null;
             }
             else
-                return result;
+                return null;
         }
 
         [rtm.LispFunction("stadtcad_contextmenu_show")]
