@@ -206,16 +206,14 @@ namespace braraVia.Analyse
 
                 // Hole alle Polygone, die von anderen abgezogen werden sollen.
                 // Mache das just for fun wegen der Performance der Auswertung ...
-                List<ScStatisticObj> lstSubtractIslands = ((from ScStatisticObj oObj in lstIslandAreas
+                List<ScStatisticObj> lstSubtractIslands = (from ScStatisticObj oObj in lstIslandAreas
                                                             where oObj.IsSubtractFromIsland
-                                                            select oObj) ?? (IEnumerable<ScStatisticObj>)new List<ScStatisticObj>()).ToList();
+                                                            select oObj).ToList();
 
                 List<ScStatisticObj> lstSubtractOverlay = (from ScStatisticObj oObj in lstIslandAreas
 
                                                            where oObj.IsSubtractFromOverlay
                                                            select oObj).ToList();
-                if (lstSubtractOverlay == null)
-                    lstSubtractOverlay = new List<ScStatisticObj>();
 
                 // Die Masterlisten mit den IDs abarbeiten ...
                 oProgress.Stop();
@@ -238,9 +236,9 @@ namespace braraVia.Analyse
                     //Liste der zu prüfenden Polygone holen ...
                     List<ScStatisticObj> lstTest;
                     if (oStObj.ScInfo.SearchForIslands)
-                        lstTest = ((IEnumerable<ScStatisticObj>)lstSubtractIslands).Cast<ScStatisticObj>().Where(oObj => ContainsCompetitor(oStObj, oObj)).ToList();
+                        lstTest = lstSubtractIslands.Where(oObj => ContainsCompetitor(oStObj, oObj)).ToList();
                     else
-                        lstTest = ((IEnumerable<ScStatisticObj>)lstSubtractOverlay).Cast<ScStatisticObj>().Where(oObj => ContainsOverlay(oStObj, oObj)).ToList();
+                        lstTest = lstSubtractOverlay.Where(oObj => ContainsOverlay(oStObj, oObj)).ToList();
 
                     // Gültige Polygonliste abfragen ...
                     if (lstTest.Count() > 0)
@@ -424,7 +422,7 @@ namespace braraVia.Analyse
         {
             get
             {
-                return ((IEnumerable<ScStatisticObj>)this).Cast<ScStatisticObj>().Where(oThis => oThis.Geometry.ObjectId == oObj).FirstOrDefault<ScStatisticObj>();
+                return this.Where(oThis => oThis.Geometry.ObjectId == oObj).FirstOrDefault();
             }
         }
     }

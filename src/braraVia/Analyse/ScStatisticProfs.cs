@@ -28,7 +28,7 @@ namespace braraVia.Analyse
         //--------------------------------------------------------------------------
         public ScStatisticProf Find(string ProfID)
         {
-           return ((IEnumerable<ScStatisticProf>)this).Cast<ScStatisticProf>().Where(oProf => oProf.Id == ProfID).FirstOrDefault<ScStatisticProf>();
+           return this.Where(oProf => oProf.Id == ProfID).FirstOrDefault();
         }
 
         //--------------------------------------------------------------------------
