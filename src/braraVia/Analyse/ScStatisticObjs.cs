@@ -245,9 +245,8 @@ namespace braraVia.Analyse
                     {
                         foreach (ScStatisticObj oObj in lstTest)
                         {
-                            ScStatisticObj item = oObj;
-                            if (_Geometries[id].SameSizeAs(_Geometries[item.Geometry.ObjectId]))    // Die Polygone sind deckungsgleich ...
-                                oIdsIdentical.Add(item.Geometry.ObjectId);
+                            if (_Geometries[id].SameSizeAs(_Geometries[oObj.Geometry.ObjectId]))    // Die Polygone sind deckungsgleich ...
+                                oIdsIdentical.Add(oObj.Geometry.ObjectId);
                             else
                                 lstObjNested.Add(oObj);
                         }
@@ -261,8 +260,7 @@ namespace braraVia.Analyse
                     {
                         foreach (ObjectId oIsId in oIdsIsland)
                         {
-                            id = oIsId;
-                            dAreaIslands += _Geometries[id].Area;
+                            dAreaIslands += _Geometries[oIsId].Area;
                         }
                     }
 

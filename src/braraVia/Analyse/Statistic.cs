@@ -135,7 +135,7 @@ namespace braraVia.Analyse
           {
             pmp.MeterProgress();
             Entity oEnt = CurrentTransaction.GetObject(oObj, OpenMode.ForRead) as Entity;
-            ScStatisticObj oStatObj = ObjectInfo(oEnt);
+            ObjectInfo(oEnt);
             oEnt.Dispose();
           }
 

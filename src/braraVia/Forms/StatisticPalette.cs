@@ -361,9 +361,8 @@ namespace braraVia.Forms
       bool doSkip = true;
       if (_Palette != null && _Palette.Visible && e != null)
       {
-        Document oAct = e.Document;
-        oDoc = oAct;
-        if (oAct != null && oDoc != _ActiveDocument && oDoc.IsActive)
+        oDoc = e.Document;
+        if (oDoc != null && oDoc != _ActiveDocument && oDoc.IsActive)
           doSkip = !Has(oDoc) && !Automatic;
       }
 
