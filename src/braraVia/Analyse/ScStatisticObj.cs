@@ -58,9 +58,9 @@ namespace braraVia.Analyse
         }
 
         /// <summary>
-        /// Gets HasIdenticWitouthOverlay.
+        /// Gets HasIdenticWithoutOverlay.
         /// </summary>
-        public bool HasIdenticWitouthOverlay
+        public bool HasIdenticWithoutOverlay
         {
             get
             {

@@ -223,7 +223,7 @@ namespace braraVia.Forms
 				lstErrors.Add("Polygon mit " + oObj.TextValidPolygon);
 			if (oObj.IsNegativeArea)
 				lstErrors.Add("Inseln größer als die Fläche");
-			if (oObj.HasIdenticWitouthOverlay)
+			if (oObj.HasIdenticWithoutOverlay)
 				lstErrors.Add("deckungsgleich mit " + oObj.TextIdentical.Trim());
 			return lstErrors;
 		}
