@@ -89,7 +89,7 @@ namespace StadtCAD.Tests
                 Document oDoc = Open(d);
                 Run(() =>
                 {
-                    braraVia.ScStatistic.CmdScScStatistic();
+                    braraVia.ScStatistic.CmdScStatistic();
                     PaletteSet oSet = Palette<PaletteSet>("_Palette");
                     Assert.True(oSet.Visible);
                     Assert.Equal(new[] { "Übersicht", "Details" }, new[] { oSet[0].Name, oSet[1].Name });
@@ -98,7 +98,7 @@ namespace StadtCAD.Tests
                     Assert.Equal("10100|" + BP + "|Allgemeines Wohngebiet|4", Row(oWA));
                     Assert.Equal("Polygon", oWA.ImageKey);
                     Assert.Equal(13, List(Details).Items.Count);
-                    braraVia.ScStatistic.CmdScScStatisticClose();
+                    braraVia.ScStatistic.CmdScStatisticClose();
                     Assert.False(StatisticPalette.Active);
                     return 0;
                 }, Settings());
@@ -115,14 +115,14 @@ namespace StadtCAD.Tests
                 Document oDoc = Open(d);
                 Run(() =>
                 {
-                    braraVia.ScStatistic.CmdScScStatistic();
+                    braraVia.ScStatistic.CmdScStatistic();
                     Invoke(Details, "OnColumnClick", List(Details), new ColumnClickEventArgs((int)StCols.Flaeche - 1));
                     Assert.Equal(10000.0.ToString("0.00"), Column(Details, (int)StCols.Flaeche - 1).Last());
                     Assert.Equal((int)StCols.Flaeche, StatisticPalette.DetailsLastSort);
                     Invoke(Details, "OnColumnClick", List(Details), new ColumnClickEventArgs((int)StCols.Flaeche - 1));
                     Assert.Equal("100", List(Details).Items[0].SubItems[(int)StCols.Handle - 1].Text);
                     Assert.Equal(-(int)StCols.Flaeche, StatisticPalette.DetailsLastSort);
-                    braraVia.ScStatistic.CmdScScStatisticClose();
+                    braraVia.ScStatistic.CmdScStatisticClose();
                     return 0;
                 }, Settings());
                 Application.DocumentManager.Close(oDoc);
@@ -137,9 +137,9 @@ namespace StadtCAD.Tests
                 Document oDoc = Open(d);
                 Run(() =>
                 {
-                    braraVia.ScStatistic.CmdScScStatistic();
+                    braraVia.ScStatistic.CmdScStatistic();
                     Invoke(Overview, "pbText_Click", null, EventArgs.Empty);
-                    braraVia.ScStatistic.CmdScScStatisticClose();
+                    braraVia.ScStatistic.CmdScStatisticClose();
                     return 0;
                 }, Settings(), Answer(DialogResult.No, c => Assert.Equal("StadtCAD-Statistik", c)));
                 string[] lines = File.ReadAllLines(Path.Combine(d.Dir, "statistic.txt"));
@@ -161,9 +161,9 @@ namespace StadtCAD.Tests
                 Document oDoc = Open(d);
                 Run(() =>
                 {
-                    braraVia.ScStatistic.CmdScScStatistic();
+                    braraVia.ScStatistic.CmdScStatistic();
                     Invoke(Overview, "pbdBase_Click", null, EventArgs.Empty);
-                    braraVia.ScStatistic.CmdScScStatisticClose();
+                    braraVia.ScStatistic.CmdScStatisticClose();
                     return 0;
                 }, Settings(), Answer(DialogResult.No, c => Assert.Equal("StadtCAD-Statistik", c)));
                 string strDbf = Path.Combine(d.Dir, "statistic_stat_ov.dbf");
@@ -188,7 +188,7 @@ namespace StadtCAD.Tests
                 Document oDoc = Open(d);
                 Run(() =>
                 {
-                    braraVia.ScStatistic.CmdScScStatistic();
+                    braraVia.ScStatistic.CmdScStatistic();
                     using (Transaction oTrans = oDoc.TransactionManager.StartTransaction())
                     {
                         oTrans.GetObject(braraVia.AutoCAD.Convert.HandleToObjectId("107"), OpenMode.ForWrite).Erase();
@@ -206,7 +206,7 @@ namespace StadtCAD.Tests
                     Invoke(Overview, "pbRebuild_Click", null, EventArgs.Empty);
                     Assert.Equal("11 StadtCAD-Objekte; 6 Objektdefinitionen", Field<ToolStripStatusLabel>(Overview, "txtInfo").Text);
                     Assert.DoesNotContain("20100", Column(Overview, 0));
-                    braraVia.ScStatistic.CmdScScStatisticClose();
+                    braraVia.ScStatistic.CmdScStatisticClose();
                     return 0;
                 }, Settings());
                 Application.DocumentManager.Close(oDoc);
@@ -221,14 +221,14 @@ namespace StadtCAD.Tests
                 Document oDoc = Open(d);
                 Run(() =>
                 {
-                    braraVia.ScStatistic.CmdScScStatistic();
+                    braraVia.ScStatistic.CmdScStatistic();
                     Palette<PaletteSet>("_Palette").Activate(1);                        // the Details tab
                     foreach (ListViewItem lvi in List(Details).Items)
                         lvi.Selected = lvi.ForeColor == System.Drawing.Color.Red;       // the faulty objects
                     string strOut = Printed(braraVia.ScStatistic.CmdScStatisticChangeLayer);
                     Assert.Contains("5 Objekte auf den Layer Fehler gelegt.", strOut);
                     Assert.Equal(5, Column(Details, (int)StCols.Ebene - 1).Count(l => l == "Fehler"));
-                    braraVia.ScStatistic.CmdScScStatisticClose();
+                    braraVia.ScStatistic.CmdScStatisticClose();
                     return 0;
                 }, Settings(), On<LayerManagerForm>(f =>
                 {
@@ -250,15 +250,15 @@ namespace StadtCAD.Tests
                 Document oDoc = Open(d);
                 Run(() =>
                 {
-                    braraVia.ScStatistic.CmdScScStatistic();
+                    braraVia.ScStatistic.CmdScStatistic();
                     oDoc.RaiseCommandWillStart("QUIT");
                     Assert.Null(StatisticPalette.CurrentStatistic);
                     Assert.Empty(List(Overview).Items);
                     Assert.Empty(List(Details).Items);
                     Invoke(Overview, "pbdBase_Click", null, EventArgs.Empty);        // nothing to export
-                    braraVia.ScStatistic.CmdScScStatisticClose();
+                    braraVia.ScStatistic.CmdScStatisticClose();
 
-                    braraVia.ScStatistic.CmdScScStatistic();
+                    braraVia.ScStatistic.CmdScStatistic();
                     Assert.True(StatisticPalette.Has(oDoc));
                     Application.DocumentManager.Close(oDoc);
                     Assert.False(StatisticPalette.Active);
@@ -276,14 +276,14 @@ namespace StadtCAD.Tests
                 Document oDoc = Open(d);
                 Run(() =>
                 {
-                    braraVia.ScStatistic.CmdScScStatistic();
+                    braraVia.ScStatistic.CmdScStatistic();
                     Document oOther = Application.DocumentManager.Open(Path.Combine(d.Dir, "analysis.dxf"));
                     Assert.Same(oOther, StatisticPalette.CurrentStatistic.AcadDoc);
                     Assert.Equal("10 StadtCAD-Objekte; 6 Objektdefinitionen", Field<ToolStripStatusLabel>(Overview, "txtInfo").Text);
                     Application.DocumentManager.Close(oOther);       // back to the first drawing
                     Assert.Same(oDoc, StatisticPalette.CurrentStatistic.AcadDoc);
                     Assert.True(StatisticPalette.Active);
-                    braraVia.ScStatistic.CmdScScStatisticClose();
+                    braraVia.ScStatistic.CmdScStatisticClose();
                     return 0;
                 }, Settings(bAutomatic: true));
                 Application.DocumentManager.Close(oDoc);
@@ -427,10 +427,10 @@ namespace StadtCAD.Tests
                 Document oDoc = Open(d);
                 string strOut = Printed(() => Run(() =>
                 {
-                    braraVia.ScStatistic.CmdScScStatistic();
+                    braraVia.ScStatistic.CmdScStatistic();
                     Assert.True(Field<ToolStripButton>(Overview, "pbExcel").Available, "Excel-Stand-in registriert? (README)");
                     Invoke(Overview, "pbExcel_Click", null, EventArgs.Empty);
-                    braraVia.ScStatistic.CmdScScStatisticClose();
+                    braraVia.ScStatistic.CmdScStatisticClose();
                     return 0;
                 }, Settings(), Answer(DialogResult.OK)));
                 AssertSheet(strOut, "Microsoft Excel - Mappe1", oDoc.Name);
@@ -446,10 +446,10 @@ namespace StadtCAD.Tests
                 Document oDoc = Open(d);
                 string strOut = Printed(() => Run(() =>
                 {
-                    braraVia.ScStatistic.CmdScScStatistic();
+                    braraVia.ScStatistic.CmdScStatistic();
                     Assert.True(Field<ToolStripButton>(Overview, "pbOCalc").Available, "Calc-Stand-in registriert? (README)");
                     Invoke(Overview, "pbOCalc_Click", null, EventArgs.Empty);
-                    braraVia.ScStatistic.CmdScScStatisticClose();
+                    braraVia.ScStatistic.CmdScStatisticClose();
                     return 0;
                 }, Settings(), Answer(DialogResult.OK)));
                 AssertSheet(strOut, "Unbenannt 1 - LibreOffice Calc", oDoc.Name);

@@ -92,7 +92,7 @@ namespace braraVia
 
 
         [CommandMethod("ScRibbonLayout")]
-        public static void CmdScScRibbonLayout()
+        public static void CmdScRibbonLayout()
         {
             LispScMenuRibbonLayout(null);
         }
@@ -100,7 +100,7 @@ namespace braraVia
         /// Befehl zum Test der Ribbon-Reiter im Addin
         /// </summary>
         [CommandMethod("ScRibbons")]
-        public static void CmdScScRibbons()
+        public static void CmdScRibbons()
         {
             if (_UseRibbons)
             {

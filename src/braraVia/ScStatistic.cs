@@ -36,7 +36,7 @@ namespace braraVia
 
         #region Commands
         [CommandMethod("ScStatistic")]
-        public static void CmdScScStatistic()
+        public static void CmdScStatistic()
         {
             braraVia.Forms.StatisticPalette.Show(null);
         }
@@ -50,7 +50,7 @@ namespace braraVia
         }
 
         [CommandMethod("ScStatisticClose")]
-        public static void CmdScScStatisticClose()
+        public static void CmdScStatisticClose()
         {
             braraVia.Forms.StatisticPalette.Close();
         }
