@@ -13,7 +13,7 @@ namespace CYRAVEL
         private const int rbDOUBLE = 5001;
         private const int rbINT = 5003;
         private const int rbSTRING = 5005;
-        private ShapeFile _oSHPFiles;
+        private ShapeFile _oSHPFile;
         private short _nVerticeCount;
         private bool _lFieldDefPending = false;
 
@@ -85,11 +85,11 @@ namespace CYRAVEL
                     break;
             }
 
-            if (_oSHPFiles != null) _oSHPFiles.Close();
-            _oSHPFiles = new ShapeFile();
+            if (_oSHPFile != null) _oSHPFile.Close();
+            _oSHPFile = new ShapeFile();
             try
             {
-                _oSHPFiles.Open(sFileName, shpShapeType, true);
+                _oSHPFile.Open(sFileName, shpShapeType, true);
             }
             catch (IOException e)
             {
@@ -133,9 +133,9 @@ namespace CYRAVEL
             if (iArgCount > 4)
                 sPartType = ((TypedValue)theArgs.AsArray().GetValue(4)).ToString().ToUpper();
 
-            if (_oSHPFiles != null)
+            if (_oSHPFile != null)
             {
-                _oSHPFiles.Vertices.Add(dX, dY, dZ);
+                _oSHPFile.Vertices.Add(dX, dY, dZ);
                 lRetVal = 1;
             }
 
@@ -154,7 +154,7 @@ namespace CYRAVEL
         public ResultBuffer SC_SHPCloseObject(ResultBuffer theArgs)
         {
             ChkFieldDefPending();
-            _oSHPFiles.CreateShape();
+            _oSHPFile.CreateShape();
             return new ResultBuffer(new TypedValue(rbINT, 1));
         }
 
@@ -162,7 +162,7 @@ namespace CYRAVEL
         public ResultBuffer SC_SHPClose(ResultBuffer theArgs)
         {
             ChkFieldDefPending();
-            _oSHPFiles.Close();
+            _oSHPFile.Close();
             return new ResultBuffer(new TypedValue(rbINT, 1));
         }
 
@@ -170,7 +170,7 @@ namespace CYRAVEL
         public ResultBuffer SC_SHPWriteFieldDef(ResultBuffer theArgs)
         {
             _lFieldDefPending = false;
-            _oSHPFiles.WriteFieldDefs();
+            _oSHPFile.WriteFieldDefs();
             return new ResultBuffer(new TypedValue(rbINT, 1));
         }
 
@@ -207,10 +207,10 @@ namespace CYRAVEL
                     nFieldTypeIndex = 1; //Default wenn der Feldtyp nicht gefunden wurde
                 }
                 nFieldLength = System.Convert.ToInt16(tvFieldLength.Value.ToString());
-                if (_oSHPFiles != null)
+                if (_oSHPFile != null)
                 {
 
-                    _oSHPFiles.Fields.Add(sFieldName, FieldTypesTable[nFieldTypeIndex], nFieldLength, nFieldPrecession);
+                    _oSHPFile.Fields.Add(sFieldName, FieldTypesTable[nFieldTypeIndex], nFieldLength, nFieldPrecession);
                     _lFieldDefPending = true;
                 }
             }
@@ -232,14 +232,14 @@ namespace CYRAVEL
                 tvArg2 = (TypedValue)theArgs.AsArray().GetValue(1);  //--> Feld-Wert
                 sFieldName = tvArg1.Value.ToString();
                 vFieldValue = tvArg2.Value;
-                if (_oSHPFiles != null)
+                if (_oSHPFile != null)
                 {
                     ChkFieldDefPending();
-                    if (_oSHPFiles.Fields != null)
+                    if (_oSHPFile.Fields != null)
                     {
-                        if (_oSHPFiles.Fields[sFieldName] != null)
+                        if (_oSHPFile.Fields[sFieldName] != null)
                         {
-                            _oSHPFiles.Fields[sFieldName].Value = vFieldValue;
+                            _oSHPFile.Fields[sFieldName].Value = vFieldValue;
                             lRetVal = 1;
                         }
                     }
@@ -253,7 +253,7 @@ namespace CYRAVEL
         {
             if (_lFieldDefPending)
             {
-                _oSHPFiles.WriteFieldDefs();
+                _oSHPFile.WriteFieldDefs();
                 _lFieldDefPending = false;
             }
         }
