@@ -16,12 +16,12 @@ namespace braraVia.StadtCAD
     private short _ShowResultOfEach;
     private short _ShowFinalResult;
     private double _ToleranceDoubled;
-    private double _TolaranceDeviation;
+    private double _ToleranceDeviation;
     private double _ToleranceChordToSpline;
 
     public double AngleOfArcSegments {get {return _AngleOfArcSegments;} set {_AngleOfArcSegments = Math.Abs(value);} }
     public double ToleranceChordToSpline {get {return _ToleranceChordToSpline;} set {_ToleranceChordToSpline = Math.Abs(value);} }
-    public double TolaranceDeviation {get {return _TolaranceDeviation;} set {_TolaranceDeviation = Math.Abs(value);} }
+    public double ToleranceDeviation {get {return _ToleranceDeviation;} set {_ToleranceDeviation = Math.Abs(value);} }
     public double ToleranceDoubled {get {return _ToleranceDoubled;} set {_ToleranceDoubled = Math.Abs(value);} }
     public bool CleanUpPolylines {get {return _CleanUpPolylines == 1;} set {_CleanUpPolylines = (short)(value ? 1 : 0);} }
     public bool CleanUpDoubleSegments {get {return _CleanUpDoubleSegments == 1;} set {_CleanUpDoubleSegments = (short)(value ? 1 : 0);} }
@@ -40,7 +40,7 @@ namespace braraVia.StadtCAD
         oCleanupSettings._CreateNewPolylines = 0;
         oCleanupSettings._ShowFinalResult = 1;
         oCleanupSettings._ShowResultOfEach = 1;
-        oCleanupSettings._TolaranceDeviation = 0.0;
+        oCleanupSettings._ToleranceDeviation = 0.0;
         oCleanupSettings._ToleranceChordToSpline = 0.01;
         oCleanupSettings._ToleranceDoubled = 0.01;
         return oCleanupSettings;
@@ -66,7 +66,7 @@ namespace braraVia.StadtCAD
           oResults._CreateNewPolylines = (short)ExtDic.GetFirstValue(oTransaction, oGlobal, "ENT_CLEAN_NEW", oResults._CreateNewPolylines);
           oResults._ShowFinalResult = (short)ExtDic.GetFirstValue(oTransaction, oGlobal, "ENT_CLEAN_PRT", oResults._ShowFinalResult);
           oResults._ShowResultOfEach = (short)ExtDic.GetFirstValue(oTransaction, oGlobal, "ENT_CLEAN_TXT", oResults._ShowResultOfEach);
-          oResults._TolaranceDeviation = (double)ExtDic.GetFirstValue(oTransaction, oGlobal, "ENT_CLEAN_ABW", oResults._TolaranceDeviation);
+          oResults._ToleranceDeviation = (double)ExtDic.GetFirstValue(oTransaction, oGlobal, "ENT_CLEAN_ABW", oResults._ToleranceDeviation);
           oResults._ToleranceChordToSpline = (double)ExtDic.GetFirstValue(oTransaction, oGlobal, "ENT_CLEAN_SPL", oResults._ToleranceChordToSpline);
           oResults._ToleranceDoubled = (double)ExtDic.GetFirstValue(oTransaction, oGlobal, "ENT_CLEAN_TOL", oResults._ToleranceDoubled);
           
@@ -99,7 +99,7 @@ namespace braraVia.StadtCAD
         ExtDic.SetFirstValue(oTransaction,  oGlobal, "ENT_CLEAN_NEW", _CreateNewPolylines);
         ExtDic.SetFirstValue(oTransaction,  oGlobal, "ENT_CLEAN_PRT", _ShowFinalResult);
         ExtDic.SetFirstValue(oTransaction,  oGlobal, "ENT_CLEAN_TXT", _ShowResultOfEach);
-        ExtDic.SetFirstValue(oTransaction,  oGlobal, "ENT_CLEAN_ABW", _TolaranceDeviation);
+        ExtDic.SetFirstValue(oTransaction,  oGlobal, "ENT_CLEAN_ABW", _ToleranceDeviation);
         ExtDic.SetFirstValue(oTransaction,  oGlobal, "ENT_CLEAN_SPL", _ToleranceChordToSpline);
         ExtDic.SetFirstValue(oTransaction,  oGlobal, "ENT_CLEAN_TOL", _ToleranceDoubled);
         
