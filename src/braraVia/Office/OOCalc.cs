@@ -332,11 +332,11 @@ namespace braraVia.Office {
     }
 
     /// <summary>
-    /// Makes the document visisbility.
+    /// Sets the document visibility.
     /// </summary>
     /// <param name="oController">Document controller.</param>
     /// <param name="isVisible">If set to <c>true</c> document is visible.</param>
-    public static void DocVisisbility(object oController, bool isVisible) {
+    public static void DocVisibility(object oController, bool isVisible) {
       int nVisible = (isVisible ? 1 : 0);
       object oFrame     = Do(oController, @"GetFrame");
       object oContainer = Do(oFrame, @"GetContainerWindow");
